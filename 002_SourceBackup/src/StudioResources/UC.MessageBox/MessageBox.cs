@@ -1,0 +1,8 @@
+namespace StudioResources.UserControls 
+{ 
+    public enum PresenterMessageBoxResult 
+    { 
+        FirstOption = 1, 
+        SecondOption = 2 
+    } 
+}

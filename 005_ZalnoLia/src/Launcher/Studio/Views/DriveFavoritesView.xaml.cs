@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using RalbeRexLib;
+using Launcher.Studio.Core;
+using Launcher.Studio.ViewModels;
+
+namespace Launcher.Studio.Views
+{
+    /// <summary>
+    /// Interaction logic for DriveFavoritesView.xaml
+    /// </summary>
+    public partial class DriveFavoritesView : UserControl
+    {
+        public DriveFavoritesView()
+        {
+            InitializeComponent();
+        }
+    }
+}

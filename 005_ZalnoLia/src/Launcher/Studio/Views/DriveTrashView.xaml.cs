@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using RalbeRexLib;
+using Launcher.Studio.Core;
+using Launcher.Studio.ViewModels;
+
+namespace Launcher.Studio.Views
+{
+    public partial class DriveTrashView : UserControl
+    {
+        public DriveTrashView()
+        {
+            InitializeComponent();
+        }
+    }
+}

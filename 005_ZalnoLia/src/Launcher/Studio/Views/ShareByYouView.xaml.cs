@@ -1,0 +1,16 @@
+using RalbeRexLib;
+using System.Windows;
+using System.Windows.Controls;
+using Launcher.Studio.Core;
+using Launcher.Studio.ViewModels;
+
+namespace Launcher.Studio.Views
+{
+    public partial class ShareByYouView : UserControl
+    {
+        public ShareByYouView()
+        {
+            InitializeComponent();
+        }
+    }
+}

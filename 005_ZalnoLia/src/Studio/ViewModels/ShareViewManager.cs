@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace Launcher.Studio.ViewModels
+{
+    public class ShareViewManager
+    {
+        public ShareViewManager()
+        {
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using Launcher.Studio.Common;
+using Launcher.Studio.ViewModels.HomePage;
+using Launcher.Studio.Views.HomePage.ToolBars;
+using StudioResources;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Launcher.Studio.Views.HomePage.ToolBars
+{
+    /// <summary>
+    /// Interaction logic for WidgetsToolPanel.xaml
+    /// </summary>
+    public partial class WidgetsToolPanel : UserControl
+    {
+        public WidgetsToolPanel()
+        {
+            this.InitializeComponent();
+        }
+
+        private void ChangeWidgetsButtonStyles(GlobalEventArgs arg, string buttonStyle)
+        {
+            if (arg.Parameters != null)
+            {
+                if(arg.Parameters.ToString() == EnumWidgetsMode.Sticky.ToString())
+                {
+                    this.btnStickyNote.Style = TryFindResource(buttonStyle) as Style;
+                }
+                else if (arg.Parameters.ToString() == EnumWidgetsMode.LowerThird.ToString())
+                {
+                    this.btnLowerThird.Style = TryFindResource(buttonStyle) as Style;
+                }
+            }
+        }
+
+        public void WidgetsViewUnselected(GlobalEventArgs arg)
+        {
+            try
+            {
+                this.ChangeWidgetsButtonStyles(arg, "BlackBrushButtonStyle");
+                wigetsTextTool.Visibility = Visibility.Collapsed;
+            }
+            catch (Exception ex)
+            {
+                Global.LogError("WidgetsViewUnselected error: " + ex);
+            }
+        }
+
+        public void WidgetsViewSelected(GlobalEventArgs arg)
+        {
+            try
+            {
+                this.ChangeWidgetsButtonStyles(arg, "BlueBrushButtonStyle");
+                wigetsTextTool.Visibility = Visibility.Visible;
+            }
+            catch (Exception ex)
+            {
+                Global.LogError("WidgetsViewSelected error: " + ex);
+            }
+        }
+    }
+}

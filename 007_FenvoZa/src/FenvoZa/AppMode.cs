@@ -1,0 +1,8 @@
+namespace FenvoZa
+{
+    public enum AppMode
+    {
+        ChromaCam,
+        Presenter
+    }
+}
