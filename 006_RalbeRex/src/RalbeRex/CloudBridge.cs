@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Collections.Generic;
 using RestSharp;
+using RestSharp.Authenticators;
 
 using System.Web.Script.Serialization;
 using System.Reflection;
@@ -87,7 +88,7 @@ namespace RalbeRex
         public CloudBridge()
         {
             m_client = new RestClient();
-            m_client.BaseUrl = RalbeRex.Properties.Resources.server;
+            m_client.BaseUrl = new Uri(RalbeRex.Properties.Resources.server);
             m_client.Proxy = WebRequest.DefaultWebProxy;
             m_client.Proxy.Credentials = CredentialCache.DefaultCredentials;
             m_client.CookieContainer = new CookieContainer();
@@ -344,7 +345,7 @@ namespace RalbeRex
             RestRequest request = new RestRequest(Method.POST);
             request.Resource = RalbeRex.Properties.Resources.prefix + mApiLogin;
 
-            m_client.CookieContainer.Add(new Uri(m_client.BaseUrl), new Cookie("PHPSESSID", cookie, "/"));
+            m_client.CookieContainer.Add(m_client.BaseUrl, new Cookie("PHPSESSID", cookie, "/"));
 
             request.AddParameter("version", RalbeRex.Properties.Resources.version);
             request.AddParameter("uuid", uuid);
@@ -1148,7 +1149,7 @@ namespace RalbeRex
             {
                 logger("debug", "SetApiPrefix() setting API prefix to " + prefix);
             }
-            m_client.BaseUrl = prefix;
+            m_client.BaseUrl = new Uri(prefix);
         }
 
         private string mApiLogin = "api/login";
@@ -1543,7 +1544,7 @@ namespace RalbeRex
                 }
                 RestClient queryClient = new RestClient();
                 queryClient.Timeout = 3000;
-                queryClient.BaseUrl = "http://" + start_event_return_values["streaming_server"];
+                queryClient.BaseUrl = new Uri("http://" + start_event_return_values["streaming_server"]);
                 queryClient.Proxy = WebRequest.DefaultWebProxy;
                 queryClient.Proxy.Credentials = CredentialCache.DefaultCredentials;
 

@@ -39,7 +39,7 @@ namespace RalbeRex
             m_lock = sharedLock;
         }
 
-        private void uploadRequest_UploadPartProgressEvent(object sender, UploadPartProgressArgs e)
+        private void uploadRequest_UploadPartProgressEvent(object sender, Amazon.Runtime.StreamTransferProgressArgs e)
         {
             int PartProgress = e.PercentDone; // Current part progress
             int Progress = ((nPartsComplete * 100) / nTotalParts) + (PartProgress / nTotalParts); // Total progress
@@ -94,7 +94,7 @@ namespace RalbeRex
                 }
 
                 m_cloud.logger( "debug", "DoUpload() video: " + VideoFile + " resDir: " + ResourceDir );
-                AmazonS3 s3Client = new AmazonS3Client(m_cloud.m_accessKeyID, m_cloud.m_secretAccessKey);
+                IAmazonS3 s3Client = new AmazonS3Client(m_cloud.m_accessKeyID, m_cloud.m_secretAccessKey);
                 if (ResourceDir != "")
                 {
                     try
@@ -105,7 +105,7 @@ namespace RalbeRex
                         uploadDirectoryRequest.Directory = ResourceDir;
                         uploadDirectoryRequest.BucketName = m_cloud.m_bucket;
                         uploadDirectoryRequest.KeyPrefix = m_cloud.m_key.Replace("720p.mp4", "");
-                        if (m_cloud.m_date != "") uploadDirectoryRequest.WithMetadata("x-amz-date", m_cloud.m_date);
+                        if (m_cloud.m_date != "") uploadDirectoryRequest.UploadDirectoryFileRequestEvent += (s, e) => e.UploadRequest.Metadata.Add("x-amz-date", m_cloud.m_date);
                         m_cloud.logger( "debug", "DoUpload() uploading resources." );
                         transferUtility.UploadDirectory(uploadDirectoryRequest);
                         m_cloud.logger( "debug", "DoUpload() resource upload complete." );
@@ -125,7 +125,7 @@ namespace RalbeRex
                 {
                     m_cloud.logger( "debug", "DoUpload() uploading video" );
                     List<UploadPartResponse> responses = new List<UploadPartResponse>();
-                    initRequest = new InitiateMultipartUploadRequest().WithBucketName(m_cloud.m_bucket).WithKey(m_cloud.m_key);
+                    initRequest = new InitiateMultipartUploadRequest { BucketName = m_cloud.m_bucket, Key = m_cloud.m_key };
                     initResponse = s3Client.InitiateMultipartUpload(initRequest);
                     long fileSize = new System.IO.FileInfo(VideoFile).Length;
                     long partSize = 5242880; // 5mb (5242880)
@@ -137,20 +137,20 @@ namespace RalbeRex
                     long FilePosition = 0;
                     for (int i = 1; FilePosition < fileSize; i++)
                     {
-                        UploadPartRequest uploadRequest = new UploadPartRequest()
-                            .WithBucketName(m_cloud.m_bucket)
-                            .WithKey(m_cloud.m_key)
-                            .WithUploadId(initResponse.UploadId)
-                            .WithPartNumber(i)
-                            .WithPartSize(partSize)
-                            .WithFilePosition(FilePosition)  //  location in the video file
-                            .WithFilePath(VideoFile)
-                            .WithTimeout(3600000);		     // 1 hour timeout
+                        UploadPartRequest uploadRequest = new UploadPartRequest
+                        {
+                            BucketName = m_cloud.m_bucket,
+                            Key = m_cloud.m_key,
+                            UploadId = initResponse.UploadId,
+                            PartNumber = i,
+                            PartSize = partSize,
+                            FilePosition = FilePosition,  //  location in the video file
+                            FilePath = VideoFile };		     // 1 hour timeout: s3Client's own (AWSSDK 3.7 has no per-request timeout)
 
                         // Add Handler Event for Progress Tracking
-                        uploadRequest.UploadPartProgressEvent
+                        uploadRequest.StreamTransferProgress
                         += new
-                    EventHandler<UploadPartProgressArgs>(uploadRequest_UploadPartProgressEvent);
+                    EventHandler<Amazon.Runtime.StreamTransferProgressArgs>(uploadRequest_UploadPartProgressEvent);
 
 
                         m_cloud.logger( "debug", "DoUpload() uploading part " + i );
@@ -159,11 +159,12 @@ namespace RalbeRex
                         FilePosition += partSize;
                     }
 
-                    CompleteMultipartUploadRequest CompRequest = new CompleteMultipartUploadRequest()
-                                .WithBucketName(m_cloud.m_bucket)
-                                .WithKey(m_cloud.m_key)
-                                .WithUploadId(initResponse.UploadId)
-                                .WithPartETags(responses);
+                    CompleteMultipartUploadRequest CompRequest = new CompleteMultipartUploadRequest
+                    {
+                                BucketName = m_cloud.m_bucket,
+                                Key = m_cloud.m_key,
+                                UploadId = initResponse.UploadId };
+                    CompRequest.AddPartETags(responses);
 
                     m_cloud.logger( "debug", "DoUpload() completing multipart video upload" );
                     CompleteMultipartUploadResponse compResponse = s3Client.CompleteMultipartUpload(CompRequest);
@@ -178,10 +179,11 @@ namespace RalbeRex
                         try
                         {
                             m_cloud.logger( "debug", "DoUpload() attempting to abort multipart upload" );
-                            s3Client.AbortMultipartUpload(new AbortMultipartUploadRequest()
-                                .WithBucketName(m_cloud.m_bucket)
-                                .WithKey(m_cloud.m_key)
-                                .WithUploadId(initResponse.UploadId));
+                            s3Client.AbortMultipartUpload(new AbortMultipartUploadRequest
+                            {
+                                BucketName = m_cloud.m_bucket,
+                                Key = m_cloud.m_key,
+                                UploadId = initResponse.UploadId });
                         }
                         catch (Exception abortException)
                         {
@@ -216,10 +218,11 @@ namespace RalbeRex
                         try
                         {
                             m_cloud.logger("debug", "DoUpload() attempting to abort multipart upload");
-                            s3Client.AbortMultipartUpload(new AbortMultipartUploadRequest()
-                                .WithBucketName(m_cloud.m_bucket)
-                                .WithKey(m_cloud.m_key)
-                                .WithUploadId(initResponse.UploadId));
+                            s3Client.AbortMultipartUpload(new AbortMultipartUploadRequest
+                            {
+                                BucketName = m_cloud.m_bucket,
+                                Key = m_cloud.m_key,
+                                UploadId = initResponse.UploadId });
                         }
                         catch (Exception abortException)
                         {

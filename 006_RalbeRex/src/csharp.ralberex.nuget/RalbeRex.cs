@@ -49,7 +49,13 @@ namespace RalbeRex
         /// <summary>Login failed due to network issues.</summary>
         LOGIN_OFFLINE,
         /// <summary>Login failed due to server unavaialble issue.</summary>
-        LOGIN_FAILURE_OTHER
+        LOGIN_FAILURE_OTHER,
+        /// <summary>Names the app uses for the same results.</summary>
+        SUCCESS = LOGIN_SUCCESS,
+        OK = LOGIN_SUCCESS,
+        INVALID = LOGIN_FAILURE,
+        LS_ERROR = LOGIN_FAILURE_OTHER,
+        GeneralError = LOGIN_FAILURE_OTHER
     };
 
 	/// <summary>
@@ -85,7 +91,27 @@ namespace RalbeRex
         /// <summary>paid user with lifetime subscription</summary>
         PRODUCER_CHROMACAM_LIFETIME,
         /// <summary>PRODUCER PRESENTER ULTIMATE</summary>
-        PRODUCER_PRESENTER_ULTIMATE
+        PRODUCER_PRESENTER_ULTIMATE,
+        /// <summary>no subscription answer (yet)</summary>
+        SS_EXPIRED,
+        /// <summary>paid subscription that has ended</summary>
+        PaidExpired,
+        /// <summary>not set by the cloud service</summary>
+        External,
+        /// <summary>licence (QLM) states</summary>
+        QLMLICENSE_IS_EXPIRED,
+        PAID_LICENSE_IS_EXPIRED,
+        TRIAL_LICENSE_IS_EXPIRED,
+        /// <summary>Names the app uses for the subscriptions above.</summary>
+        Free = PRODUCER_FREE,
+        Trial = PRODUCER_FREE,
+        Subscribed = PRODUCER_PAID,
+        SS_BASIC = PRODUCER_PAID,
+        Premiere = PRODUCER_PRESENTER_ULTIMATE,
+        SS_ULTIMATE = PRODUCER_PRESENTER_ULTIMATE,
+        Unlimited = PRODUCER_PRESENTER_ULTIMATE,
+        EnterpriseSubscription = PRODUCER_ENTERPRISE,
+        PERPETUAL = PRODUCER_CHROMACAM_LIFETIME
     };
 
 	/// <summary>

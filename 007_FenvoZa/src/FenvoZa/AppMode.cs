@@ -3,6 +3,7 @@ namespace FenvoZa
     public enum AppMode
     {
         ChromaCam,
-        Presenter
+        Presenter,
+        Sended
     }
 }

@@ -68,6 +68,13 @@ namespace FenvoZa
                     Presenter.TELMERIO_LMBUF_MUTEX_PROTECT_SM_NAME
                 )
             },
+            {
+                AppMode.Sended,
+                (
+                    Presenter.TELMERIO_LMBUF_SHAREDMEMORY_NAME,
+                    Presenter.TELMERIO_LMBUF_MUTEX_PROTECT_SM_NAME
+                )
+            },
         };
         public static readonly float pose_threshold = 0.5f;
         public static readonly List<(int, int, Brush)> pose_connections = new List<(int, int, Brush)>
