@@ -40,11 +40,15 @@ namespace RalbeRex
         public AvatarDeleteContent Content { get; set; }
     }
 
+    public class AvatarDeleteFailed : AvatarDeleteStatus
+    {
+    }
+
     [XmlRoot("resp")]
     public class AvatarDeleteResponse
     {
         [XmlElement("success")]
-        [XmlElement("failed")]
+        [XmlElement("failed", typeof(AvatarDeleteFailed))]
         public AvatarDeleteStatus Status { get; set; }
     }
 

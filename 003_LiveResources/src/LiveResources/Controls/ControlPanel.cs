@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using SolsavanLive;
+using SolsavanLiveController = NuvixaLive.NuvixaLiveController;
 using RalbeRex;
 
 namespace LiveResources

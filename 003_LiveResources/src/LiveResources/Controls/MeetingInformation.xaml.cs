@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Controls;
-using SolsavanLive;
+using SolsavanLiveController = NuvixaLive.NuvixaLiveController;
 using System.Timers;
 using System.Net.NetworkInformation;
 
@@ -119,7 +119,7 @@ namespace LiveResources
             //since deeper dispatching not allow to access controller
             //another way is to use data binding
             string static_url = String.Empty;
-            _controller.GetViewerURL(out static_url);
+            _controller.GetViewerURL(ref static_url);
             URL = static_url;
 
             //set tool tip

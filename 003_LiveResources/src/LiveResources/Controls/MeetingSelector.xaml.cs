@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using RalbeRex;
 using System;
-using SolsavanLive;
+using SolsavanLiveController = NuvixaLive.NuvixaLiveController;
 using System.Threading;
 
 namespace LiveResources
@@ -109,13 +109,13 @@ namespace LiveResources
             if (Parent != null)
             {
                 string cur_mic = String.Empty;
-                Parent.m_nxLiveController.GetCurrentMic(out cur_mic);
+                Parent.m_nxLiveController.GetCurrentMic(ref cur_mic);
 
                 _liveInfoSetEvent.Reset();
                 ThreadPool.QueueUserWorkItem(SetLiveInfoThread, reqID);
 
                 string static_url = String.Empty;
-                Parent.m_nxLiveController.GetViewerURL(out static_url);
+                Parent.m_nxLiveController.GetViewerURL(ref static_url);
 
                 _currentEventURL = static_url;
 
@@ -141,7 +141,7 @@ namespace LiveResources
             string meetingName = null;
 
             string requestedEv = (string)stateInfo;
-            if (!Parent.m_nxCloud.StartEvent(requestedEv, out viewURL, out static_url, out publish_url, out publish_key, out chat_url, out meetingName))
+            if (!Parent.m_nxCloud.StartEvent(requestedEv, ref viewURL, ref static_url, ref publish_url, ref publish_key, ref chat_url, ref meetingName))
             {
                 _liveInfoSetEvent.Set();
                 return;
@@ -158,7 +158,7 @@ namespace LiveResources
             if (Parent != null)
             {
                 string viewURL = "";
-                Parent.m_nxCloud.EnumerateEvents(out viewURL, out this.events);
+                Parent.m_nxCloud.EnumerateEvents(ref viewURL, out this.events);
                 _getEvent = true;
             }
         }

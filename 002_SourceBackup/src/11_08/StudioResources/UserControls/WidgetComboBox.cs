@@ -10,6 +10,11 @@ namespace StudioResources.UserControls
     {
         private Popup dropDownPopup;
 
+        static WidgetComboBox()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(WidgetComboBox), new FrameworkPropertyMetadata(typeof(WidgetComboBox)));
+        }
+
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();

@@ -345,6 +345,119 @@ namespace StudioResources.UserControls
 
             return messageBox.PresenterMessageBoxResult;
         }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string buttonText, PresenterMessageBoxButton button)
+        {
+            return ShowBox(owner, title, content, null, buttonText, PresenterMessageBoxResult.OK, PresenterMessageBoxResult.OK);
+        }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string buttonText, PresenterMessageBoxType type)
+        {
+            return ShowBox(owner, title, content, null, buttonText, PresenterMessageBoxResult.OK, PresenterMessageBoxResult.OK);
+        }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string buttonText, PresenterMessageBoxImage image)
+        {
+            return ShowBox(owner, title, content, null, buttonText, PresenterMessageBoxResult.OK, PresenterMessageBoxResult.OK);
+        }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string buttonText, MessageBoxIcon icon)
+        {
+            return ShowBox(owner, title, content, null, buttonText, PresenterMessageBoxResult.OK, PresenterMessageBoxResult.OK);
+        }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string buttonText, Visibility menuVisibility, string checkBoxCaption,
+            ref bool checkBoxChanged)
+        {
+            return ShowBox(owner, title, content, null, buttonText, PresenterMessageBoxResult.OK, PresenterMessageBoxResult.OK,
+                menuVisibility, checkBoxCaption, out checkBoxChanged);
+        }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string firstButtonText, string secondButtonText,
+            PresenterMessageBoxButton button, PresenterMessageBoxImage image)
+        {
+            return ShowBox(owner, title, content, firstButtonText, secondButtonText,
+                button == PresenterMessageBoxButton.OKCancel ? PresenterMessageBoxResult.Cancel : PresenterMessageBoxResult.OK,
+                PresenterMessageBoxResult.OK);
+        }
+
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string firstButtonText, string secondButtonText,
+            PresenterMessageBoxButton button, PresenterMessageBoxImage image,
+            Visibility showAgainVisibility, string showAgainText, out bool isNotShowAgainChecked)
+        {
+            return ShowBox(owner, title, content, firstButtonText, secondButtonText,
+                button == PresenterMessageBoxButton.OKCancel ? PresenterMessageBoxResult.Cancel : PresenterMessageBoxResult.OK,
+                PresenterMessageBoxResult.OK, showAgainVisibility, showAgainText, out isNotShowAgainChecked);
+        }
+
+        /// <summary>
+        /// Two buttons: the first answers firstButtonResult, the second its opposite (OK/Cancel, Yes/No).
+        /// </summary>
+        public static PresenterMessageBoxResult Show(Window owner, string title,
+            string content, string firstButtonText, string secondButtonText,
+            PresenterMessageBoxButton button, PresenterMessageBoxResult firstButtonResult)
+        {
+            PresenterMessageBoxResult secondButtonResult;
+            switch (firstButtonResult)
+            {
+                case PresenterMessageBoxResult.Yes:
+                    secondButtonResult = PresenterMessageBoxResult.No;
+                    break;
+                case PresenterMessageBoxResult.No:
+                    secondButtonResult = PresenterMessageBoxResult.Yes;
+                    break;
+                case PresenterMessageBoxResult.OK:
+                    secondButtonResult = PresenterMessageBoxResult.Cancel;
+                    break;
+                default:
+                    secondButtonResult = PresenterMessageBoxResult.OK;
+                    break;
+            }
+            return ShowBox(owner, title, content, firstButtonText, secondButtonText, firstButtonResult, secondButtonResult);
+        }
+
+        private static PresenterMessageBoxResult ShowBox(Window owner, string title, string content,
+            string firstButtonText, string secondButtonText,
+            PresenterMessageBoxResult firstButtonResult, PresenterMessageBoxResult secondButtonResult)
+        {
+            bool isNotShowAgainChecked;
+            return ShowBox(owner, title, content, firstButtonText, secondButtonText, firstButtonResult, secondButtonResult,
+                Visibility.Collapsed, null, out isNotShowAgainChecked);
+        }
+
+        /// <summary>
+        /// The box of the enum overloads: no first button when its text is null; the second button
+        /// answers secondButtonResult, anything else (first button, closing the box) firstButtonResult.
+        /// </summary>
+        private static PresenterMessageBoxResult ShowBox(Window owner, string title, string content,
+            string firstButtonText, string secondButtonText,
+            PresenterMessageBoxResult firstButtonResult, PresenterMessageBoxResult secondButtonResult,
+            Visibility showAgainVisibility, string showAgainText, out bool isNotShowAgainChecked)
+        {
+            PresenterMessageBox messageBox = new PresenterMessageBox
+            {
+                MessageTitle = title,
+                MessageText = content,
+                FirstButtonText = firstButtonText,
+                SecondButtonText = secondButtonText,
+                FirstButtonType = 3,
+                SecondButtonType = 1,
+                FirstButtonVisibility = firstButtonText == null ? Visibility.Collapsed : Visibility.Visible,
+                ShowAgainVisibility = showAgainVisibility,
+                ShowAgainCheckBoxText = showAgainText,
+                Owner = owner
+            };
+            messageBox.ShowDialog();
+            isNotShowAgainChecked = messageBox.NotShowAgainChecked;
+            return messageBox.PresenterMessageBoxResult == PresenterMessageBoxResult.SecondOption ? secondButtonResult : firstButtonResult;
+        }
     }
 
 }

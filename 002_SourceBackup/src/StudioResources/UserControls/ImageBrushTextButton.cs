@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace StudioResources.UserControls
+{
+    public class ImageBrushTextButton : Button
+    {
+    }
+}

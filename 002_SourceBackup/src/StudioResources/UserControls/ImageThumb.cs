@@ -1,0 +1,8 @@
+using System.Windows.Controls.Primitives;
+
+namespace StudioResources.UserControls
+{
+    public class ImageThumb : Thumb
+    {
+    }
+}
