@@ -182,7 +182,8 @@ namespace CloudServer
                     ReplyXml(context, 200, new XElement("status", "SUCCESS"), new XElement("subscription", m_subscription), new XElement("token", NewToken(user)));
                     break;
                 case "api/gettoken":
-                    if (Refused(context, user)) break;
+                    if (Refused(context, user ?? BasicUser(context))) break;
+                    user = user ?? BasicUser(context);
                     ReplyXml(context, 200, new XElement("status", "SUCCESS"), new XElement("token", NewToken(user)));
                     break;
                 case "api/log":
@@ -263,11 +264,7 @@ namespace CloudServer
             string authorization = context.Request.Headers["Authorization"];
             if (authorization != null && authorization.StartsWith("Basic "))
             {
-                string[] pair = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(new[] { ':' }, 2);
-                if (m_user != null && pair.Length == 2 && pair[0] == m_user && pair[1] == m_password)
-                {
-                    user = m_user;
-                }
+                user = BasicUser(context);
             }
             else if (form.ContainsKey("token"))
             {
@@ -287,6 +284,18 @@ namespace CloudServer
             context.Response.AppendCookie(new Cookie("PHPSESSID", session, "/"));
             ReplyXml(context, 200, new XElement("status", "SUCCESS"), new XElement("name", user), new XElement("username", user),
                 new XElement("email", user), new XElement("subscription", m_subscription), new XElement("access_token", NewToken(user)));
+        }
+
+        // The account named by the request's HTTP basic authorisation, when it is the one this service signs in.
+        private string BasicUser(HttpListenerContext context)
+        {
+            string authorization = context.Request.Headers["Authorization"];
+            if (authorization == null || !authorization.StartsWith("Basic "))
+            {
+                return null;
+            }
+            string[] pair = Encoding.UTF8.GetString(Convert.FromBase64String(authorization.Substring(6))).Split(new[] { ':' }, 2);
+            return m_user != null && pair.Length == 2 && pair[0] == m_user && pair[1] == m_password ? m_user : null;
         }
 
         private void Unsplash(HttpListenerContext context, Dictionary<string, string> form)

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls.Primitives;
-using PresenterAvatar.Commands;
+using RelayCommand = LiveResources.RelayCommand;
 
 namespace PresenterAvatar.Styles
 {

@@ -2,7 +2,7 @@ namespace PresenterAvatar.ViewModels
 {
     using Downloader;
     using Newtonsoft.Json;
-    using PresenterAvatar.Commands;
+    using RelayCommand = LiveResources.RelayCommand;
     using PresenterAvatar.Helpers;
     using PresenterAvatar.Models;
     using System;

@@ -1,4 +1,4 @@
-using PresenterAvatar.Commands;
+using RelayCommand = LiveResources.RelayCommand;
 using PresenterAvatar.Helpers;
 using PresenterAvatar.Models;
 using PresenterAvatar.Properties;

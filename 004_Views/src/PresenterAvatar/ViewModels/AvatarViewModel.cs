@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.Win32;
 using PresenterAvatar.Helpers;
 using PresenterAvatar.Models;
-using PresenterAvatar.Commands;
+using RelayCommand = LiveResources.RelayCommand;
 using System.Windows.Data;
 using System.Windows;
 using System.Windows.Threading;

@@ -1,4 +1,4 @@
-using PresenterAvatar.Commands;
+using RelayCommand = LiveResources.RelayCommand;
 using System;
 using System.IO;
 using System.Windows;

@@ -1,4 +1,4 @@
-using PresenterAvatar.Commands;
+using RelayCommand = LiveResources.RelayCommand;
 using System.Windows;
 using System.Windows.Controls;
 

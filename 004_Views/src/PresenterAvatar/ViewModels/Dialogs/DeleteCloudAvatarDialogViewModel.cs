@@ -1,4 +1,4 @@
-using PresenterAvatar.Commands;
+using RelayCommand = LiveResources.RelayCommand;
 
 namespace PresenterAvatar.ViewModels.Dialogs
 {

@@ -1,0 +1,10 @@
+namespace LiveResources
+{
+    public enum MediaStatus
+    {
+        Stopped,
+        Playing,
+        Pause,
+        Play
+    }
+}
