@@ -26,8 +26,11 @@ namespace Xceed.Wpf.Toolkit
         public static readonly RoutedEvent LowerValueChangedEvent = EventManager.RegisterRoutedEvent("LowerValueChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(RangeSlider));
         public static readonly RoutedEvent HigherValueChangedEvent = EventManager.RegisterRoutedEvent("HigherValueChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(RangeSlider));
 
+        private Slider _lowerSlider;
+        private Slider _higherSlider;
         private RepeatButton _lowerRange;
         private RepeatButton _higherRange;
+        private bool _updatingParts;
 
         static RangeSlider()
         {
@@ -36,7 +39,7 @@ namespace Xceed.Wpf.Toolkit
 
         public RangeSlider()
         {
-            SizeChanged += (s, e) => UpdateRanges();
+            SizeChanged += (s, e) => UpdateParts();
         }
 
         public double Minimum
@@ -78,9 +81,43 @@ namespace Xceed.Wpf.Toolkit
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+            if (_lowerSlider != null)
+            {
+                _lowerSlider.ValueChanged -= LowerSlider_ValueChanged;
+            }
+            if (_higherSlider != null)
+            {
+                _higherSlider.ValueChanged -= HigherSlider_ValueChanged;
+            }
+            _lowerSlider = GetTemplateChild("PART_LowerSlider") as Slider;
+            _higherSlider = GetTemplateChild("PART_HigherSlider") as Slider;
             _lowerRange = GetTemplateChild("PART_LowerRange") as RepeatButton;
             _higherRange = GetTemplateChild("PART_HigherRange") as RepeatButton;
-            UpdateRanges();
+            if (_lowerSlider != null)
+            {
+                _lowerSlider.ValueChanged += LowerSlider_ValueChanged;
+            }
+            if (_higherSlider != null)
+            {
+                _higherSlider.ValueChanged += HigherSlider_ValueChanged;
+            }
+            UpdateParts();
+        }
+
+        private void LowerSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (!_updatingParts)
+            {
+                LowerValue = e.NewValue;
+            }
+        }
+
+        private void HigherSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (!_updatingParts)
+            {
+                HigherValue = e.NewValue;
+            }
         }
 
         private static object CoerceLowerValue(DependencyObject d, object value)
@@ -99,14 +136,14 @@ namespace Xceed.Wpf.Toolkit
         {
             d.CoerceValue(LowerValueProperty);
             d.CoerceValue(HigherValueProperty);
-            ((RangeSlider)d).UpdateRanges();
+            ((RangeSlider)d).UpdateParts();
         }
 
         private static void OnLowerValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             RangeSlider slider = (RangeSlider)d;
             d.CoerceValue(HigherValueProperty);
-            slider.UpdateRanges();
+            slider.UpdateParts();
             slider.RaiseEvent(new RoutedEventArgs(LowerValueChangedEvent, slider));
         }
 
@@ -114,13 +151,18 @@ namespace Xceed.Wpf.Toolkit
         {
             RangeSlider slider = (RangeSlider)d;
             d.CoerceValue(LowerValueProperty);
-            slider.UpdateRanges();
+            slider.UpdateParts();
             slider.RaiseEvent(new RoutedEventArgs(HigherValueChangedEvent, slider));
         }
 
-        // The range buttons cover the track below LowerValue and above HigherValue.
-        private void UpdateRanges()
+        // The two sliders show LowerValue and HigherValue; the range buttons cover the track below and above them.
+        private void UpdateParts()
         {
+            _updatingParts = true;
+            UpdateSlider(_lowerSlider, LowerValue);
+            UpdateSlider(_higherSlider, HigherValue);
+            _updatingParts = false;
+
             double length = Maximum - Minimum;
             if (length <= 0 || ActualWidth <= 0)
             {
@@ -133,6 +175,16 @@ namespace Xceed.Wpf.Toolkit
             if (_higherRange != null)
             {
                 _higherRange.Width = ActualWidth * (Maximum - HigherValue) / length;
+            }
+        }
+
+        private void UpdateSlider(Slider slider, double value)
+        {
+            if (slider != null)
+            {
+                slider.Maximum = Maximum;
+                slider.Minimum = Minimum;
+                slider.Value = value;
             }
         }
     }

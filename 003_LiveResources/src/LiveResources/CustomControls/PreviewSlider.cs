@@ -53,6 +53,10 @@ namespace LiveResources
         public static readonly DependencyProperty ThumbCircleRadiusProperty = DependencyProperty.Register("ThumbCircleRadius",
             typeof(double), typeof(PreviewSliderWithBackground), new UIPropertyMetadata(15.0));
 
+        static PreviewSliderWithBackground()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(PreviewSliderWithBackground), new FrameworkPropertyMetadata(typeof(PreviewSliderWithBackground)));
+        }
 
         public override void OnApplyTemplate()
         {

@@ -101,6 +101,11 @@ namespace LiveResources
 
         #region Constructors
 
+        static PreviewRangeSlider()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(PreviewRangeSlider), new FrameworkPropertyMetadata(typeof(PreviewRangeSlider)));
+        }
+
         public PreviewRangeSlider()
         {
             InitializeComponent();

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace PresenterAvatar.Views.UserControls
@@ -10,6 +11,13 @@ namespace PresenterAvatar.Views.UserControls
         public AvatarPanelView()
         {
             this.InitializeComponent();
+        }
+
+        private void PanelButton_Click(object sender, RoutedEventArgs e)
+        {
+            atatar_btn.IsChecked = sender == atatar_btn;
+            action_btn.IsChecked = sender == action_btn;
+            adjust_btn.IsChecked = sender == adjust_btn;
         }
     }
 }

@@ -30,7 +30,6 @@ using Launcher.Studio.Common.UstreamHelper;
 using psy;
 using Launcher.Studio.Views.Script;
 using Launcher.UC.PGI.Presenter;
-using Button = StudioResources.UserControls.Button;
 using System.Windows.Threading;
 
 namespace Launcher.Studio.ViewModels
@@ -951,19 +950,19 @@ namespace Launcher.Studio.ViewModels
 
         private void OnCommand_ChangeToPro()
         {
-            PresenterMessageBoxResult result = PresenterMessageBoxResult.Yes;
+            PresenterMessageBoxResult result = PresenterMessageBoxResult.OK;
             Window owner = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
             if (!Properties.Settings.Default.DontShowMessageSwitchToPro)
             {
                 bool check = Properties.Settings.Default.DontShowMessageSwitchToPro;
-                result = PresenterMessageBox.Show(owner, Lang.SwitchToPro, Lang.SwitchToProMsg, Lang.Back, Lang.Continue, MessageBoxImage.Warning, MessageBoxButton.OK, Visibility.Visible, Lang.DontShowAgain, ref check);
+                result = PresenterMessageBox.Show(owner, Lang.SwitchToPro, Lang.SwitchToProMsg, Lang.Back, Lang.Continue, PresenterMessageBoxButton.OKCancel, PresenterMessageBoxImage.Warning, Visibility.Visible, Lang.DontShowAgain, out check);
                 if (Properties.Settings.Default.DontShowMessageSwitchToPro != check)
                 {
                     Properties.Settings.Default.DontShowMessageSwitchToPro = check;
                     Properties.Settings.Default.Save();
                 }
             }
-            if (result == PresenterMessageBoxResult.Yes)
+            if (result == PresenterMessageBoxResult.OK)
             {
                 if (!app.recordingManager.IsStudioRecording)
                 {

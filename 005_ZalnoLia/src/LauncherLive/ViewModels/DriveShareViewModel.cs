@@ -240,7 +240,7 @@ namespace Launcher.Studio.ViewModels
                             message,
                             LocalText.Lang.CancelText,
                             LocalText.Lang.Drive_Remove,
-                            PresenterMessageBoxButton.OkCancel,
+                            PresenterMessageBoxButton.OKCancel,
                             PresenterMessageBoxResult.OK);
                     if (result == PresenterMessageBoxResult.OK) return;
 

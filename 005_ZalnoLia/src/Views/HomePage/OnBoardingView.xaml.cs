@@ -8,7 +8,6 @@ using Launcher.Studio.Services.Events;
 using Launcher.Studio.ViewModels;
 using Newtonsoft.Json;
 using NuvixaLive;
-using StudioResources.Extension.Common;
 using StudioResources.UserControls;
 using System;
 using System.Windows;

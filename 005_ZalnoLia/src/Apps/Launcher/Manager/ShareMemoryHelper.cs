@@ -94,6 +94,38 @@ namespace Launcher.Manager
                 _presentPPAccessor.Dispose();
         }
 
+        public void Write(PresentData data)
+        {
+            byte[] bytes = getBytes(data);
+            _hSharedMemMtx.WaitOne();
+            try
+            {
+                _hSharedMemMapViewProcessor.WriteArray(0, bytes, 0, bytes.Length);
+            }
+            finally
+            {
+                _hSharedMemMtx.ReleaseMutex();
+            }
+        }
+
+        /// <summary>
+        /// the driver marks its streaming state in the first byte of the streaming memory
+        /// </summary>
+        public bool IsDriverStarted()
+        {
+            if (_presentPPAccessor == null)
+                return false;
+            _presentPPMutex.WaitOne();
+            try
+            {
+                return _presentPPAccessor.ReadByte(0) != 0;
+            }
+            finally
+            {
+                _presentPPMutex.ReleaseMutex();
+            }
+        }
+
         private byte[] getBytes(PresentData str)
         {
             string mystring = str.Width.ToString() + "|" + str.Height.ToString() + "|" + str.PersonaWidth.ToString() + "|" + str.PersonaHeight.ToString() + "|" + str.PersonaLeft.ToString() + "|" + str.PersonaTop.ToString() + "|" + str.CanvasWidth.ToString() + "|" + str.CanvasHeight.ToString() + "|" + str.Action.ToString() + "|" + str.BufferSize.ToString() + "|" + str.PersonaOn.ToString() + "|" + str.Background.ToString() + "|" + str.Id.ToString() + "|" + str.Data.Length + "|" + str.Canvas.Length + "|" + str.Opacity + "|" + str.FlipMode + "|" + str.ShowSplashBg;

@@ -1,4 +1,5 @@
 using Launcher.Manager;
+using Launcher.Studio.Models;
 using Launcher.Studio.Models.Project;
 using Launcher.Studio.ViewModels;
 using Launcher.Studio.ViewModels.Drive;
@@ -1169,7 +1170,7 @@ namespace Launcher.Studio.Common
 
         public static void ShowNoEngoughDriveSpacePopup(Window owner)
         {
-            PresenterMessageBox.Show(owner, LocalText.Lang.Drive_NoEngoughSpaceTitle, "", Launcher.LocalText.Lang.OkayText, PresenterMessageBoxButton.Single);
+            PresenterMessageBox.Show(owner, LocalText.Lang.Drive_NoEngoughSpaceTitle, "", Launcher.LocalText.Lang.OkayText, PresenterMessageBoxButton.OK);
         }
 
         public static bool ShowDriveSubscribeMessage()
@@ -1188,7 +1189,7 @@ namespace Launcher.Studio.Common
                     {
                         isShowingSubscriptionMessage = true;
                         Window window = Global.GetWindow("Milerel Presenter Studio");
-                        result = PresenterMessageBox.Show(window, LocalText.Lang.Drive_SubscriptionEndTitle, LocalText.Lang.Drive_SubscriptionEndContent, Launcher.LocalText.Lang.CancelText, LocalText.Lang.Drive_Subscribe, PresenterMessageBoxButton.Double, PresenterMessageBoxResult.No);
+                        result = PresenterMessageBox.Show(window, LocalText.Lang.Drive_SubscriptionEndTitle, LocalText.Lang.Drive_SubscriptionEndContent, Launcher.LocalText.Lang.CancelText, LocalText.Lang.Drive_Subscribe, PresenterMessageBoxButton.OKCancel, PresenterMessageBoxResult.No);
                         isShowingSubscriptionMessage = false;
                         if (result == PresenterMessageBoxResult.Yes)
                         {

@@ -448,7 +448,7 @@ namespace Launcher.Studio.ViewModels.Drive
                         var itemSyncInfo = DriveCacheInfoManager.Instance.GetDriveItemSyncInfo(item);
                         if (itemSyncInfo == null)
                         {
-                            var thumbDriveItem = DriveItems.FirstOrDefault(p => p.Href == item.Href + Global.UrlPathEncode(p.DisplayName) && ThumbnailExtensionArray.Contains(Path.GetExtension(p.DisplayName)));
+                            var thumbDriveItem = DriveItems.FirstOrDefault(p => p.Href == item.Href + Global.UrlPathEncode(p.DisplayName) && ThumbnailExtensionArray.Contains(Path.GetExtension(p.DisplayName)) && !p.DisplayName.EndsWith(PreviewThumbnailPosfix));
                             var previewThumbDriveItem = DriveItems.FirstOrDefault(p => p.Href == item.Href + Global.UrlPathEncode(p.DisplayName) && PreviewThumbnailExtensionArray.Contains(Path.GetExtension(p.DisplayName)) && p.DisplayName.EndsWith(PreviewThumbnailPosfix));
                             var videoDriveItem = DriveItems.FirstOrDefault(p => p.Href == item.Href + Global.UrlPathEncode(p.DisplayName) && VideoExtensionArray.Contains(Path.GetExtension(p.DisplayName)));
                             if (thumbDriveItem == null || videoDriveItem == null)
@@ -456,7 +456,7 @@ namespace Launcher.Studio.ViewModels.Drive
                                 continue;
                             }
                             var split = item.DisplayName.LastIndexOf("_");
-                            if (split == -1 || split == itemRemotePath.Length - 1)
+                            if (split == -1 || split == item.DisplayName.Length - 1)
                             {
                                 continue;
                             }
@@ -600,7 +600,7 @@ namespace Launcher.Studio.ViewModels.Drive
 
         public Item GetDriveThumbnailItem(string folderHref)
         {
-            var thumbnailDriveItem = DriveItems?.FirstOrDefault(p => p.Href.StartsWith(folderHref) && ThumbnailExtensionArray.Contains(Path.GetExtension(p.Href)));
+            var thumbnailDriveItem = DriveItems?.FirstOrDefault(p => p.Href.StartsWith(folderHref) && ThumbnailExtensionArray.Contains(Path.GetExtension(p.Href)) && !p.DisplayName.EndsWith(PreviewThumbnailPosfix));
             return thumbnailDriveItem;
         }
         //

@@ -992,7 +992,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistTrashBinItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -1038,7 +1038,7 @@ namespace Launcher.Studio.ViewModels
 
                     checkedResult = PresenterMessageBox.Show(this.DriveMainWindow, Lang.Delete_the_project_tips,
                         Lang.Delete_the_project_msg, Lang.CancelText, Lang.OkayText,
-                        PresenterMessageBoxButton.OKCancel, MessageBoxImage.Information, Visibility.Visible, Lang.DontShowAgain, out isChecked);
+                        PresenterMessageBoxButton.OKCancel, PresenterMessageBoxImage.Information, Visibility.Visible, Lang.DontShowAgain, out isChecked);
 
                     if (Settings.Default.DontShowMessageMoveToTrash != isChecked)
                     {
@@ -1057,7 +1057,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -1104,7 +1104,7 @@ namespace Launcher.Studio.ViewModels
                         {
                             Global.LogInfo("TrashBinChangesWillNotApply..., item Href: " + item.Href);
                             PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                                Lang.OkayText, MessageBoxImage.Information);
+                                Lang.OkayText, PresenterMessageBoxImage.Information);
                             await this.LoadData(this.cancellationTokenSource.Token, false);
                             return true;
                         }
@@ -1152,7 +1152,7 @@ namespace Launcher.Studio.ViewModels
                         {
                             Global.LogInfo("CheckDriveChangesWillNotApply..., item Href: " + item.Href);
                             PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                                Lang.OkayText, MessageBoxImage.Information);
+                                Lang.OkayText, PresenterMessageBoxImage.Information);
                             await this.LoadData(this.cancellationTokenSource.Token, false);
                             return true;
                         }
@@ -1313,7 +1313,7 @@ namespace Launcher.Studio.ViewModels
 
                 checkedResult = PresenterMessageBox.Show(this.DriveMainWindow, Lang.Delete_the_project_tips,
                     Lang.Delete_the_project_msg, Lang.CancelText, Lang.OkayText,
-                    PresenterMessageBoxButton.OKCancel, MessageBoxImage.Information, Visibility.Visible, Lang.DontShowAgain, out isChecked);
+                    PresenterMessageBoxButton.OKCancel, PresenterMessageBoxImage.Information, Visibility.Visible, Lang.DontShowAgain, out isChecked);
 
                 if (Settings.Default.DontShowMessageMoveToTrash != isChecked)
                 {
@@ -1525,7 +1525,7 @@ namespace Launcher.Studio.ViewModels
                 }
                 var confirmMessage = string.Format(Lang.Drive_DeleteConfirmMessage, item.DisplayName);
                 var result = StudioResources.UserControls.PresenterMessageBox.Show(this.DriveMainWindow, Lang.DeleteText, confirmMessage, Lang.NoText,
-                    Lang.YesText, StudioResources.UserControls.PresenterMessageBoxButton.OKCancel, MessageBoxImage.Information);
+                    Lang.YesText, StudioResources.UserControls.PresenterMessageBoxButton.OKCancel, PresenterMessageBoxImage.Information);
                 if (result == StudioResources.UserControls.PresenterMessageBoxResult.Cancel)
                 {
                     return;
@@ -1537,7 +1537,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistTrashBinItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -1655,7 +1655,7 @@ namespace Launcher.Studio.ViewModels
                 {
                     Global.LogWarning($"The edit name has special characters, so ignored...");
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.RenameFailedTitle, Lang.InvalidCharacterMesssage,
-                                    Lang.OkayText, MessageBoxImage.Information);
+                                    Lang.OkayText, PresenterMessageBoxImage.Information);
                     return;
                 }
 
@@ -1667,7 +1667,7 @@ namespace Launcher.Studio.ViewModels
                     {
                         string title = string.Format(Lang.Drive_ProjectAlreadyExistsTitle, "\"" + newName + "\"");
                         PresenterMessageBox.Show(this.DriveMainWindow, title, Lang.Drive_ProjectAlreadyExistsContent,
-                                Lang.OKTest, MessageBoxImage.Information);
+                                Lang.OKTest, PresenterMessageBoxImage.Information);
                     }
 
                     return;
@@ -1684,7 +1684,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     if (showLoading)
                     {
                         await this.LoadData(this.cancellationTokenSource.Token, false);
@@ -1792,7 +1792,7 @@ namespace Launcher.Studio.ViewModels
                     if (!DriveSyncTrigger.Instance.HasExistDriveItem(item.Href))
                     {
                         PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                            Lang.OkayText, MessageBoxImage.Information);
+                            Lang.OkayText, PresenterMessageBoxImage.Information);
                         await this.LoadData(this.cancellationTokenSource.Token, false);
                         return;
                     }
@@ -1832,7 +1832,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -1907,7 +1907,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -2026,7 +2026,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(item.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -2073,7 +2073,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(driveItem.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                       Lang.OkayText, MessageBoxImage.Information);
+                       Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }
@@ -2159,7 +2159,7 @@ namespace Launcher.Studio.ViewModels
                 if (!DriveSyncTrigger.Instance.HasExistDriveItem(currentItem.Href))
                 {
                     PresenterMessageBox.Show(this.DriveMainWindow, Lang.Drive_ChangesWillNotApplyTitle, Lang.Drive_ChangesWillNotApplyContent,
-                        Lang.OkayText, MessageBoxImage.Information);
+                        Lang.OkayText, PresenterMessageBoxImage.Information);
                     await this.LoadData(this.cancellationTokenSource.Token, false);
                     return;
                 }

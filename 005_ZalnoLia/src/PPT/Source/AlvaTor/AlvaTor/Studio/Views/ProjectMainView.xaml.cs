@@ -102,7 +102,7 @@ namespace Launcher.Studio.Views
                     Thread.Sleep(500);
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        var wnd = Global.GetWindow("AlvaTor");
+                        var wnd = Global.GetWindow("Milerel Presenter Studio");
                         if (wnd != null)
                         {
                             wnd.Focus();
@@ -472,7 +472,7 @@ namespace Launcher.Studio.Views
                     e.Cancel = true;
                     this.TabList.SelectedItem = changingItem;
 
-                    Window wnd = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("AlvaTor");
+                    Window wnd = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
                     Global.LogInfo("Show msg -> Items_CurrentChanging");
                     RecordingManager.ShowRecordingMsg(wnd);
 
@@ -514,7 +514,7 @@ namespace Launcher.Studio.Views
 
                 if (app.recordingManager.IsStudioRecording)
                 {
-                    Window win = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("AlvaTor");
+                    Window win = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
                     Global.LogInfo("Show msg -> projectmain_Closing");
                     RecordingManager.ShowRecordingMsg(win);
                     e.Cancel = true;
@@ -524,7 +524,7 @@ namespace Launcher.Studio.Views
                         Thread.Sleep(200);
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            var wnd = Global.GetWindow("AlvaTor");
+                            var wnd = Global.GetWindow("Milerel Presenter Studio");
                             if (wnd != null)
                             {
                                 wnd.Focus();

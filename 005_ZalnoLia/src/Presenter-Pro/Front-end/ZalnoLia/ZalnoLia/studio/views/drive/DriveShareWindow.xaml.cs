@@ -15,6 +15,7 @@ namespace Launcher.Studio.Views
         {
             DataContext = viewModel;
             InitializeComponent();
+            Loaded += (sender, e) => viewModel.WindowLoadedCommand.Execute(this);
         }
 
         private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -30,6 +30,7 @@ namespace Launcher.Studio.Views
             InitializeComponent();
             this.DataContext = new MilerelDriveViewModel();
             StateChanged += ProjectMainWindow_StateChanged; ;
+            Loaded += (sender, e) => ((MilerelDriveViewModel)DataContext).DriveWindowLoadedCommand.Execute(this);
         }
 
         private void ProjectMainWindow_StateChanged(object sender, EventArgs e)
@@ -97,6 +98,11 @@ namespace Launcher.Studio.Views
         private void List_ManipulationBoundaryFeedback(object sender, ManipulationBoundaryFeedbackEventArgs e)
         {
             e.Handled = true;
+        }
+
+        private void ContextMenu_Click(object sender, RoutedEventArgs e)
+        {
+            ((System.Windows.Controls.Primitives.Popup)sender).IsOpen = false;
         }
 
         new public void Show()

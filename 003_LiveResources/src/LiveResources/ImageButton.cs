@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace LiveResources
+{
+    public class ImageButton : Button
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Controls.Primitives;
+
+namespace PresenterAvatar.Styles
+{
+    public class CustomToggleButton : ToggleButton
+    {
+    }
+}

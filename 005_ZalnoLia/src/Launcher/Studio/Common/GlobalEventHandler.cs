@@ -1,0 +1,4 @@
+namespace Launcher.Studio.Common
+{
+    public delegate void GlobalEventHandler<T>(T args);
+}

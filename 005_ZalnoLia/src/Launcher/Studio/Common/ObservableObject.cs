@@ -1,0 +1,6 @@
+namespace Launcher.Studio.Common
+{
+    public class ObservableObject : TestAnn.Common.ObservableObject
+    {
+    }
+}

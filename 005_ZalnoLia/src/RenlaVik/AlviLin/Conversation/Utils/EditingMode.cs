@@ -1,0 +1,10 @@
+namespace RenlaVik.AlviLin.Conversation.Utils
+{
+    public enum EditingMode
+    {
+        None,
+        Ink,
+        Text,
+        Emoji
+    }
+}

@@ -1,0 +1,8 @@
+namespace RenlaVik.AlviLin.Conversation.Utils
+{
+    public enum ToolType
+    {
+        ToolTypePencil,
+        ToolTypeMarker
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for the psy engine's small types (AppType, Gesture, WEffect, WEffectsFactory).
+using System;
+using System.Collections.Generic;
+
+namespace psy
+{
+    public enum AppType
+    {
+        Live
+    }
+
+    public enum Gesture
+    {
+        SwipeLeft,
+        SwipeRight
+    }
+
+    // a stand-in effect holds no native filter or running state: Reset and Dispose have nothing to do
+    public class WEffect : IDisposable
+    {
+        public WEffect(string name, float opacity)
+        {
+            Name = name;
+            Opacity = opacity;
+        }
+
+        public string Name { get; }
+
+        public float Opacity { get; }
+
+        public void Reset()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public static class WEffectsFactory
+    {
+        public static List<string> GetLiveEffectNames()
+        {
+            return new List<string> { "No Effect", "Black and White", "Sepia" };
+        }
+
+        public static WEffect CreateEffect(string name)
+        {
+            return new WEffect(name, 1f);
+        }
+
+        public static WEffect CreateTransparentEffect(string name, float opacity)
+        {
+            return new WEffect(name, opacity);
+        }
+    }
+}
