@@ -7,6 +7,12 @@ using Xunit;
 
 namespace Program.Tests.PresenterAvatarTests
 {
+    // Tests that point LocalApplicationData elsewhere run alone, after the parallel ones.
+    [CollectionDefinition("LocalApplicationData", DisableParallelization = true)]
+    public class LocalApplicationDataCollection
+    {
+    }
+
     // The avatar runtime install check: %LOCALAPPDATA%\Milerel\Avatar\version.txt against the embedded AvatarBuildInfo.
     // LocalApplicationData is pointed at a temp folder (XDG_DATA_HOME under Mono) for the test.
     [Collection("LocalApplicationData")]

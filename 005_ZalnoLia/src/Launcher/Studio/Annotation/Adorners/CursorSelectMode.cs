@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Annotation.Adorners
+{
+    public enum CursorSelectMode
+    {
+        None,
+        Normal,
+        Move
+    }
+}

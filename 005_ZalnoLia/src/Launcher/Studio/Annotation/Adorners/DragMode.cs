@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Annotation.Adorners
+{
+    public enum DragMode
+    {
+        None,
+        Move,
+        Resize
+    }
+}

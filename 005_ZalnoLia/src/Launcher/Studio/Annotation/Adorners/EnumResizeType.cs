@@ -1,0 +1,10 @@
+namespace Launcher.Studio.Annotation.Adorners
+{
+    public enum EnumResizeType
+    {
+        NorthWest,
+        NorthEast,
+        SouthWest,
+        SouthEast
+    }
+}

@@ -1,0 +1,10 @@
+namespace Launcher.Studio.Annotation
+{
+    public enum ShapeMode
+    {
+        None,
+        Line,
+        Rectangle,
+        Ellipse
+    }
+}

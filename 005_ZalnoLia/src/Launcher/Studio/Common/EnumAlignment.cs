@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Common
+{
+    public enum EnumAlignment
+    {
+        Left,
+        Center,
+        Right
+    }
+}

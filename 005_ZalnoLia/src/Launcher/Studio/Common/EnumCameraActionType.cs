@@ -1,0 +1,11 @@
+namespace Launcher.Studio.Common
+{
+    public enum EnumCameraActionType
+    {
+        None,
+        StartCameraByNone,
+        StartCameraByName,
+        StartCameraByNameAndSize,
+        StopCamera
+    }
+}

@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Common
+{
+    public enum EnumWidgetsMode
+    {
+        None,
+        Sticky,
+        LowerThird
+    }
+}

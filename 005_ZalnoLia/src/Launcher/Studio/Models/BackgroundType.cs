@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Models
+{
+    public enum BackgroundType
+    {
+        BgImage,
+        Blur,
+        Canvas
+    }
+}

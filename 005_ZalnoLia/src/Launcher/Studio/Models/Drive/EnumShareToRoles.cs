@@ -1,0 +1,8 @@
+namespace Launcher.Studio.Models.Drive
+{
+    public enum EnumShareToRoles
+    {
+        Viewer,
+        Editor
+    }
+}

@@ -1,0 +1,6 @@
+namespace Launcher.Studio.Models.Drive
+{
+    public enum EnumShareToType
+    {
+    }
+}

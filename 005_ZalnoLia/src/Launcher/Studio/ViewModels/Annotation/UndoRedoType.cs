@@ -1,0 +1,10 @@
+namespace Launcher.Studio.ViewModels.Annotation
+{
+    public enum UndoRedoType
+    {
+        AddOrRemove,
+        Transformed,
+        AddOrRemovedItem,
+        AddOrRemoveImage
+    }
+}

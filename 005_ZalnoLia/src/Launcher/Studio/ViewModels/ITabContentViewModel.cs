@@ -1,0 +1,6 @@
+namespace Launcher.Studio.ViewModels
+{
+    public interface ITabContentViewModel
+    {
+    }
+}

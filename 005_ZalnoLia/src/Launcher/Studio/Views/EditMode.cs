@@ -1,0 +1,8 @@
+namespace Launcher.Studio.Views
+{
+    public enum EditMode
+    {
+        View,
+        Edit
+    }
+}

@@ -1,0 +1,11 @@
+namespace Launcher.Studio.Views
+{
+    public enum EnumDriveView
+    {
+        AllFiles,
+        Recent,
+        Favorites,
+        Shares,
+        Trash
+    }
+}

@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Views.HomePage.ToolBars
+{
+    public enum EnumColorPanelType
+    {
+        Normal,
+        Multitude,
+        OnlyPalette
+    }
+}

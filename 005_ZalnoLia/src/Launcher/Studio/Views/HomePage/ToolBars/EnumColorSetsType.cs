@@ -1,0 +1,8 @@
+namespace Launcher.Studio.Views.HomePage.ToolBars
+{
+    public enum EnumColorSetsType
+    {
+        Others,
+        Sticky
+    }
+}

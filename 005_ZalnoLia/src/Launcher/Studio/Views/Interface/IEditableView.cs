@@ -1,0 +1,8 @@
+namespace Launcher.Studio.Views.Interface
+{
+    public interface IEditableView : IView
+    {
+        void EnableEditMode();
+        void DisableEditMode();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Launcher.Studio.Views
+{
+    public enum VideoAction
+    {
+        Play,
+        Pause,
+        Stop
+    }
+}

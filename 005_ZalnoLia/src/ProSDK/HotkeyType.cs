@@ -1,0 +1,30 @@
+namespace ProSDK
+{
+    public enum HotkeyType
+    {
+        Zoomin,
+        Zoomin2,
+        Zoomout,
+        Zoomout2,
+        Left,
+        Center,
+        Right,
+        P1,
+        P2,
+        P3,
+        P4,
+        AlphaAdd,
+        AlphaMinus,
+        HintsMode,
+        Undo,
+        Redo,
+        Delete,
+        Pencil,
+        Highlight,
+        Text,
+        Color,
+        ClearScreen,
+        ShowScreen,
+        Cursor
+    }
+}
