@@ -11,25 +11,19 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using Launcher.Studio.Common;
 using System.Threading;
-using Launcher.Avatar.Support;
 using Launcher.Studio.ViewModels.SettingsViewModels;
 using Launcher.Studio.Views;
 using Launcher.Manager;
 using CaptureSampleCore;
-using Launcher.Avatar.Support.CommonAvatarTool;
 using Launcher.Studio.Common.Hotkeys;
 using Launcher.Studio.Views.HomePage;
 using Launcher.Studio.Views.SettingsViews;
 using Launcher.Studio.Views.Project;
-using Launcher.Studio.ViewModels.EditSceneProperty;
 using System.Threading.Tasks;
 using Infralution.Localization.Wpf;
 using Launcher.LocalText;
 using StudioResources.UserControls;
-using Launcher.Studio.Common.UstreamHelper;
 using psy;
-using Launcher.Studio.Views.Script;
-using Launcher.UC.PGI.Presenter;
 using System.Windows.Threading;
 
 namespace Launcher.Studio.ViewModels

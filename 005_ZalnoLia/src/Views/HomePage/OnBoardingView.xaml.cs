@@ -1,10 +1,7 @@
 using Launcher.Control;
-using Launcher.Helper;
 using Launcher.LocalText;
 using Launcher.Manager;
-using Launcher.Models;
 using Launcher.Studio.Common;
-using Launcher.Studio.Services.Events;
 using Launcher.Studio.ViewModels;
 using Newtonsoft.Json;
 using NuvixaLive;

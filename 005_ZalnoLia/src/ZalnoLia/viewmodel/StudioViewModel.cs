@@ -1,7 +1,5 @@
-using Launcher.Studio.Commands;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Project;
-using Launcher.Studio.Utils;
 using System.CodeDom;
 using System.Windows;
 using System.Windows.Controls;

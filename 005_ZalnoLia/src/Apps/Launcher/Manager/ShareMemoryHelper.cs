@@ -1,10 +1,8 @@
-using Launcher.Helpers;
 using Launcher.Properties;
 
 using Launcher.Studio.Common;
 using Newtonsoft.Json;
 using psy;
-using psy.shared;
 using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;

@@ -4,7 +4,6 @@ using Launcher.Studio.Views.HomePage;
 using System;
 using System.IO;
 using System.Windows;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using StudioResources.UserControls;
 
 namespace Launcher.Studio.Views.Project

@@ -1,4 +1,3 @@
-using Launcher.Helpers;
 using Launcher.Studio.Common;
 using System;
 using System.Management;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Launcher.Studio.Common;
-using Launcher.Studio.Controls;
 using Launcher.Studio.ViewModels;
 using StudioResources.UserControls;
 

@@ -8,7 +8,6 @@ using Launcher.Studio.ViewModels;
 using Launcher.Studio.ViewModels.SettingsViewModels;
 using Launcher.Studio.Views.HomePage;
 using Launcher.Studio.Views.HomePage.ToolBars;
-using Launcher.Studio.Views.ProjectSelection;
 using System;
 using System.ComponentModel;
 using System.Linq;
