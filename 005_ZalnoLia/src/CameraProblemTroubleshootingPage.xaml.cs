@@ -1,5 +1,4 @@
 using DepthCameraDetectLibraryNet;
-using PsyInterface;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using System.Windows.Threading;
-using PsyInterface;
 using System.ComponentModel;
 
 namespace Launcher {

@@ -277,14 +277,14 @@ namespace Launcher {
                         handled = true;
                         break;
                     }
-                case UsbNotification.WmDevicechange: {
+                case UsbNotification.WM_DEVICECHANGE: {
                         int hr = (int)wParam;
-                        if (hr == UsbNotification.DbtDeviceremovecomplete || hr == UsbNotification.DbtDevicearrival) {
+                        if (hr == UsbNotification.DBT_DEVICEREMOVALCOMPLETE || hr == UsbNotification.DBT_DEVICEARRIVAL) {
                             UsbNotification.DevBroadcastHdr devType = new UsbNotification.DevBroadcastHdr();
                             Marshal.PtrToStructure(lParam, devType);
 
-                            if (devType.DeviceType == UsbNotification.DbtDevtypDeviceinterface) {
-                                if (hr == UsbNotification.DbtDevicearrival) {
+                            if (devType.DeviceType == UsbNotification.DBT_DEVTYP_DEVICEINTERFACE) {
+                                if (hr == UsbNotification.DBT_DEVICEARRIVAL) {
 
                                     Dispatcher.BeginInvoke(new Action(() => {
                                         UpdateCameraListForArrivalInBackground(null);
@@ -304,7 +304,7 @@ namespace Launcher {
                                         string serialString = deviceNames[1];
                                         string stableString = deviceNames[2];
                                         deviceNameStr = deviceType + "\\" + serialString + "\\" + stableString;
-                                        string deviceName = UsbNotification.GetFriendlyName(deviceNameStr);
+                                        string deviceName = UsbNotification.GetFriendlyName(deviceNameStr, -1);
 
                                         var cameras = new List<string>();
                                         this.Dispatcher.Invoke(new Action(() => {

@@ -1,5 +1,4 @@
 using LiveResources;
-using LiveResources.MainPanel;
 using Microsoft.WindowsAPICodePack.Shell;
 using RalbeRex;
 using NuvixaLive;
@@ -22,17 +21,9 @@ using System.Collections;
 using WinFormsKeys = System.Windows.Forms.Keys;
 using Launcher.Properties;
 using Launcher.Manager;
-using ChannelsResolution;
-using CaptureSample;
-using TUIOsharp;
-using TUIOsharp.DataProcessors;
-using TUIOsharp.Entities;
 using System.Windows.Shapes;
 using QlmLicenseLib;
-using Launcher.Tools;
 using System.Windows.Automation;
-using IWshRuntimeLibrary;
-using IWshApplication = IWshRuntimeLibrary.File;
 using Application = System.Windows.Application;
 using File = System.IO.File;
 using Path = System.IO.Path;
@@ -53,6 +44,8 @@ namespace Launcher
         PRESETX_HOVER_2,
         PRESETX_HOVER_3,
         PRESETX_HOVER_4,
+        PRESETX_HOVER_RESET_TO_DEFAULT,
+        PRESETX_HOVER_SAVE_A_NEW_ONE,
 
         PRESETX_HOVER_UNKNOWN = 999,
     }

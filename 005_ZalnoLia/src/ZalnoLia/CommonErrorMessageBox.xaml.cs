@@ -1,4 +1,3 @@
-using Common;
 using LiveResources;
 using System;
 using System.Security.Permissions;
@@ -14,7 +13,34 @@ namespace Launcher
     /// </summary>
     public partial class CommonErrorMessageBox : Window
     {
-        public CommonErrorMessageBox(string title, string content, bool isHideSecondButton, int type = 0)
+        public enum ButtonMessageType
+        {
+            None,
+            OkayButtonType,
+            OkayCancelButtonType,
+            RemoveCancelButtonType
+        }
+
+        public CommonErrorMessageBox(string title, string content, bool isShowCancelButton, ButtonMessageType messageType)
+            : this(title, content, isShowCancelButton)
+        {
+            switch (messageType)
+            {
+                case ButtonMessageType.OkayButtonType:
+                    yesBtn.Text = LocalText.Lang.OKTest;
+                    break;
+                case ButtonMessageType.OkayCancelButtonType:
+                    yesBtn.Text = LocalText.Lang.OKTest;
+                    noBtn.Text = LocalText.Lang.CancelText;
+                    break;
+                case ButtonMessageType.RemoveCancelButtonType:
+                    yesBtn.Text = LocalText.Lang.RemoveText;
+                    noBtn.Text = LocalText.Lang.CancelText;
+                    break;
+            }
+        }
+
+        public CommonErrorMessageBox(string title, string content, bool isHideSecondButton = false, int type = 0)
         {
             InitializeComponent();
 

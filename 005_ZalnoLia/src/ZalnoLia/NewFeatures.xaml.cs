@@ -3,12 +3,9 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using psy;
-using psy.layouts;
-using PPTExportLib;
 using Newtonsoft.Json;
 using System.Diagnostics;
 using System.Windows.Interop;
-using Launcher.Notifications;
 using LiveResources;
 using Infralution.Localization.Wpf;
 

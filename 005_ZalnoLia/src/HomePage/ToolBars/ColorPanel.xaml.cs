@@ -1,7 +1,5 @@
 using Launcher.Studio.Common;
 using Launcher.Studio.Common.ColorPicker;
-using Launcher.Studio.Common.Constant;
-using Launcher.Studio.ViewModels.Annotation.DrawInk;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows;

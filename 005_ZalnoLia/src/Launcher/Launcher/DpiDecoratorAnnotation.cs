@@ -7,7 +7,6 @@ using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Automation;
 using LiveResources;
-using Requirements;
 
 namespace Launcher
 {

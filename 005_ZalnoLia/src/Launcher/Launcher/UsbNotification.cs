@@ -10,13 +10,13 @@ namespace Launcher
     {
 
         #region External Variables
-        public const int DBT_DEVICE_REMOVAL_COMPLETE = 0x8004;
-        public const int DBT_DEVICE_ARRIVAL = 0x8000;
-        public const int WM_DEVICE_CHANGE = 0x0219; // device change event      
+        public const int DBT_DEVICEREMOVALCOMPLETE = 0x8004;
+        public const int DBT_DEVICEARRIVAL = 0x8000;
+        public const int WM_DEVICECHANGE = 0x0219; // device change event      
         public const uint DIGCF_PRESENT = 0x00000002;
         public const uint DIGCF_ALLCLASSES = 0x00000004;
         const int MAX_STRING_LENGTH = 2048;
-        public const int DBT_DEV_TYPE_DEVICE_INTERFACE = 5;
+        public const int DBT_DEVTYP_DEVICEINTERFACE = 5;
         public const uint SPDRP_DEVICEDESC = 0x00000000; // DeviceDesc (R/W)
         public const uint SPDRP_HARDWAREID = 0x00000001; // HardwareID (R/W)
         public const uint SPDRP_DRIVER = 0x00000009; // Driver (R/W)
@@ -88,7 +88,7 @@ namespace Launcher
         {
             DevBroadcastDeviceInterface devBroadcastDeviceInterface = new DevBroadcastDeviceInterface()
             {
-                DeviceType = DBT_DEV_TYPE_DEVICE_INTERFACE,
+                DeviceType = DBT_DEVTYP_DEVICEINTERFACE,
                 Reserved = 0,
                 ClassGuid = guid
             };

@@ -2932,6 +2932,12 @@ namespace Launcher.LocalText {
             }
         }
         
+        internal static string MsgWrongUserNameOrPassword {
+            get {
+                return ResourceManager.GetString("MsgWrongUserNameOrPassword", resourceCulture);
+            }
+        }
+        
         internal static string MsgUnStartPPDuetoHWValidation {
             get {
                 return ResourceManager.GetString("MsgUnStartPPDuetoHWValidation", resourceCulture);

@@ -4,7 +4,6 @@ using Launcher.Studio.Models;
 using Launcher.Studio.Models.Drive;
 using Launcher.Studio.Models.Project;
 using psy;
-using psy.ClassExtensions;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -1,21 +1,14 @@
 using Blue.Windows;
 using CaptureSampleCore;
-using jabber;
-using jabber.connection;
 using LiveResources;
 using Newtonsoft.Json;
 using Launcher.LocalText;
 using Launcher.Manager;
 using Launcher.Properties;
+using Settings = Launcher.Properties.Settings;
 using Launcher.Studio.Common;
-using Launcher.Studio.Logic.Web.SupportCenter;
-using Launcher.Studio.Views.ControlPanel;
-using Launcher.Studio.Views.CustomViews;
 using Launcher.Studio.Views.SettingsViews;
-using Launcher.Views.ControlPanel;
-using QuasaVan;
 using psy;
-using PsyZypsy;
 using StudioResources.UserControls;
 using System;
 using System.Collections.Generic;
@@ -342,7 +335,7 @@ namespace Launcher
                                                 if (Launcher.Studio.Common.CameraManager.IsNoShowLoadingWinForOpenVino
                                                     && Launcher.Studio.Common.CameraManager.IsNeedInitializeOpenVino())
                                                 {
-                                                    StudioResources.UserControls.PresenterMessageBox.Show(this, Lang.CameraErrorWinTitle, Lang.CameraErrorWinTipsEx, Lang.OkayText, MessageBoxType.Ok);
+                                                    StudioResources.UserControls.PresenterMessageBox.Show(this, Lang.CameraErrorWinTitle, Lang.CameraErrorWinTipsEx, Lang.OkayText, PresenterMessageBoxType.OK);
                                                     System.Windows.Application.Current.Shutdown();
                                                 }
                                                 else

@@ -21,26 +21,19 @@ using RalbeRex;
 using System.Collections;
 using System.Xml;
 using Winforms = System.Windows.Forms;
-using jabber.protocol.client;
 using RenlaVik.AlviLin.Conversation.Views;
-using jabber.connection;
-using jabber;
 using System.ComponentModel;
 using System.IO.Pipes;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Web.Script.Serialization;
 using nQuant;
 using LiveResources;
-using NuvixaLive.Helpers;
 using Launcher.Manager;
 using Launcher.Studio.Common;
-using static Launcher.Globalization.CultureUtilities;
-using Euclid.Client.Locales;
 using Launcher.LocalText;
 using System.Globalization;
 using System.Windows.Shell;
 using System.Resources;
-using Launcher.LocalText.en;
 using System.Threading.Tasks;
 using System.Windows.Resources;
 using System.Net;
@@ -1448,6 +1441,8 @@ namespace Launcher
                     ExitTheApp();
 
                 };
+
+            Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 
             if (string.IsNullOrEmpty(ScreenshotPath))
             {

@@ -548,7 +548,7 @@ namespace Launcher
         //
         // functions uses to animate background glass
         //
-        private void ShowGlass(int speed, bool autoHide, int delay)
+        protected override void ShowGlass(int speed, bool autoHide, int delay)
         {
             DoubleAnimation da = new DoubleAnimation(this.GlassOpacity, 0.25, new
                 Duration(new TimeSpan(0, 0, 0, 0, speed)));
@@ -566,7 +566,7 @@ namespace Launcher
             sb.Begin(this, true);
         }
 
-        private void HideGlass(int speed, int delay)
+        protected override void HideGlass(int speed, int delay)
         {
             Duration duration = new Duration(new TimeSpan(0, 0, 0, 0, speed));
             DoubleAnimation da = new DoubleAnimation(this.GlassOpacity, 0.0, duration);
@@ -578,7 +578,7 @@ namespace Launcher
             sb.Begin(this, true);
         }
 
-        private void ShowWatermark(int speed, bool autoHide, int delay)
+        protected override void ShowWatermark(int speed, bool autoHide, int delay)
         {
             DoubleAnimation da = new DoubleAnimation(this.WatermarkOpacity, 1.0, new
                 Duration(new TimeSpan(0, 0, 0, 0, speed)));
@@ -596,7 +596,7 @@ namespace Launcher
             sb.Begin(this, true);
         }
 
-        private void HideWatermark(int speed, int delay)
+        protected override void HideWatermark(int speed, int delay)
         {
             Duration duration = new Duration(new TimeSpan(0, 0, 0, 0, speed));
             DoubleAnimation da = new DoubleAnimation(this.WatermarkOpacity, 0.0, duration);

@@ -4,7 +4,6 @@ using SolidBrush = System.Drawing.SolidBrush;
 using Cursors = System.Windows.Input.Cursors;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
-using Launcher.Studio.Service;
 
 namespace Launcher.Studio.ViewModels
 {

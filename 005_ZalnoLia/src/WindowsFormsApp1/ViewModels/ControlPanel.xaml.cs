@@ -1,20 +1,12 @@
-using Launcher.Studio.Model;
 using Launcher.Studio.Views.SettingsViews;
-using Live.Av;
 using LiveResources;
 using Newtonsoft.Json;
-using NuvixaAgent.Logger;
 using RalbeRex;
 using NuvixaLive;
 using Nuvixa;
 using psy;
 using FenvoZa;
-using PsyPlatform;
-using QRCoder;
 using QlmLicenseLib;
-using shortid;
-using shortid.Configuration;
-using StickyWindow;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -32,12 +24,7 @@ using System.Windows.Documents;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Launcher.Utilities;
 using Infralution.Localization.Wpf;
-using Google.Apis.Auth;
-using Google.Apis.Drive.v3;
-using Nuvixa.Extend;
-using Launcher.Services;
 
 namespace Launcher
 {
@@ -76,6 +63,7 @@ namespace Launcher
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         public static extern int MoveWindow(IntPtr hWnd, int x, int y, int nWidth, int nHeight, bool BRePaint);
         public const int WM_GENTLESTOP = 0x666;
+        public const int WM_HOTKEY = 0x0312;
         public const int WM_COMMAND = 0x112;
         public const int WM_CLOSE = 0xF060;
 

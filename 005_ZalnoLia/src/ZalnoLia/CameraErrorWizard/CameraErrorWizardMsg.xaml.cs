@@ -111,7 +111,7 @@ namespace Launcher
             {
                 if (app.m_newControlPanel != null)
                 {
-                    app.m_newControlPanel.UpdateCameraList(updateResolution:false, loadFromFile:true);
+                    app.m_newControlPanel.UpdateCameraList(false, true);
                 }
                 CloseWindow(true);
             }

@@ -1,34 +1,16 @@
 using Infralution.Localization.Wpf;
-using InputSimulator;
 using LiveResources;
 using Microsoft.Win32;
 using Launcher;
 using Launcher.LocalText;
 using Launcher.Manager;
-using Launcher.ScreenPointComparer;
-using Launcher.ScreenPointComparer.Comparer;
 using Launcher.Studio.Common;
-using Launcher.Studio.Model;
-using LiveProcess;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Nuvixa.Api.Client.Models.RecordRoomDtos;
-using Nuvixa.Api.Client.Models.RoomDtos;
-using Nuvixa.LicenseRequirement;
-using Nuvixa.Schanges.Users.Services;
-using Nuvixa.SchangesApiClient.Models.Dtos.RegistrationDtos;
 using nQuant;
 using PresenterAvatar;
 using PresenterAvatar.ViewModels;
 using FenvoZa;
-using PsyPlatform.Console;
-using PsyPlatform.Platform;
-using PsyPlatform.Profile;
-using PsyPlatform.Upgrade;
-using SharpDX.Direct3D;
-using SharpDX.Direct3D11;
-using SharpDX.DXGI;
-using SharpDX.Mathematics.Interop;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics.Eventing.Reader;
@@ -50,10 +32,8 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using WinForms = System.Windows.Forms;
 using WindowsInput;
-using WindowsInput.Native;
 using System.Security.Policy;
 using System.Security.Cryptography;
-using preProcess.Camera;
 
 namespace Launcher
 {

@@ -8,31 +8,13 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Image = System.Windows.Controls.Image;
-using ServerAPIs;
-using LiveResources.Util;
-using Livestream;
 using Application = System.Windows.Application;
 using Color = System.Windows.Media.Color;
-using Launcher.Session;
-using Persona.Chat;
-using QuasaVan;
-using LiveResources.Windows;
-using StickyWindow;
-using LiveResources.Windows.Prompt;
 using System.Windows.Threading;
-using Launcher.PresenterSync;
-using StudioResources.Windows.Control;
-using MinimalMVVM;
-using Launcher.Utils;
-using StudioResources.Utils;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using GarroLia.Util;
 using System.Diagnostics.Eventing.Reader;
 using static System.Net.Mime.MediaTypeNames;
-using static Persona.ViewModel.GlobalDefines;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using LiveResources.Util2;
 namespace Launcher
 {
     /// <summary>

@@ -1,16 +1,8 @@
-using Launcher.Controls.Draw.Mask;
-using Launcher.Controls.Draw.Shapes;
 using Launcher.Properties;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
-using Launcher.Studio.WP.ColorSelector;
 using Newtonsoft.Json;
 using psy;
-using psy.shared;
-using psyplatform.net;
-using psyplatform.net.Cmds;
-using psyplatform.net.Events;
-using psyplatform.net.Exceptions;
 using System;
 using System.Drawing.Imaging;
 using System.IO.MemoryMappedFiles;
@@ -19,15 +11,9 @@ using System.Security.Cryptography;
 using System.Windows;
 using System.IO.Compression;
 using System.Windows.Interop;
-using Launcher.Studio.Presentations;
 using Microsoft.Win32;
-using Launcher.Elements;
-using Launcher.Configurations;
-using Launcher.Studio.Helpers;
-using Launcher.Models;
 using System.Web.Script.Serialization;
 using System.Security.Cryptography.X509Certificates;
-using Launcher.Studio.WP.FilterEffect;
 
 namespace Launcher.Manager
 {

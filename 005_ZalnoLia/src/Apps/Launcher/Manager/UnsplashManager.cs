@@ -4,9 +4,7 @@ using System.Net;
 using System.Windows;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
-using Launcher.Studio.Services;
 using Newtonsoft.Json;
-using psyplatform.net;
 
 namespace Launcher.Manager
 {
@@ -24,7 +22,7 @@ namespace Launcher.Manager
                 }
 
                 object obj = null;
-                if (app.m_cloud != null && app.m_cloud.QueryUnsplashImages(keywords, currentPage, pageSize, out obj))
+                if (app.m_cloud != null && app.m_cloud.QueryUnsplashImages(keywords, currentPage, pageSize, ref obj))
                 {
                     var resultDataString = obj as string;
                     if (!string.IsNullOrWhiteSpace(resultDataString))

@@ -1,12 +1,9 @@
-using RalbeRexLib;
 using Launcher.Studio.Models;
 using Launcher.Studio.ViewModels;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Launcher.Studio.Core;
-using StudioResources.Helpers;
 using System.Net.Http;
 
 namespace Launcher.Studio.Views

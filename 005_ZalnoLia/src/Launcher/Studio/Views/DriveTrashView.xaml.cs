@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using RalbeRexLib;
-using Launcher.Studio.Core;
 using Launcher.Studio.ViewModels;
 
 namespace Launcher.Studio.Views

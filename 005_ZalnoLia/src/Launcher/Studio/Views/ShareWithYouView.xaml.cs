@@ -1,7 +1,5 @@
-using RalbeRexLib;
 using System.Windows;
 using System.Windows.Controls;
-using Launcher.Studio.Core;
 using Launcher.Studio.ViewModels;
 
 namespace Launcher.Studio.Views

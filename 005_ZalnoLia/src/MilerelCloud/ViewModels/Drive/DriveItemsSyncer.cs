@@ -5,7 +5,6 @@ using Launcher.Studio.Common.WebDAVClient;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Drive;
 using Launcher.Studio.ViewModels;
-using QuasaVan;
 using MilerelDriveCore.WebDavClient.Model;
 using System;
 using System.Collections.Generic;

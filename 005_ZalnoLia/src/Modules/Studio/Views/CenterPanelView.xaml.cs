@@ -1,9 +1,6 @@
-using Launcher.Interface;
 using Launcher.Manager;
-using Launcher.Studio.Affiliate;
 using Launcher.Studio.Annotation;
 using Launcher.Studio.Common;
-using Launcher.Studio.Integration;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Project;
 using Launcher.Studio.ViewModels;
@@ -19,12 +16,10 @@ using System.Windows.Media;
 using System.Drawing;
 using System.Windows.Input.StylusPlugIns;
 using System.Windows.Threading;
-using Launcher.Studio.Views.Annotation;
 using System.Windows.Media.Effects;
 using Color = System.Drawing.Color;
 using Image = System.Windows.Controls.Image;
 using Point = System.Windows.Point;
-using LeftRight.Argu;
 
 namespace Launcher.Studio.Views
 {

@@ -3,9 +3,6 @@ using Launcher.Manager;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
 using Launcher.Studio.Views.HomePage;
-using Nuvixa.ImageProcessing;
-using ZalnoLiaSourceBroadcast.Common;
-using PPDriverCore.Model;
 using StudioResources.UserControls;
 using System;
 using System.Collections.Generic;
@@ -91,7 +88,7 @@ namespace Launcher.Studio.ViewModels
                     currentModel = selectModel;
                     if (bgMode == BackgroundType.Blur && RecordingDatasManager.container == null)
                     {
-                        PPDriverManager.SendMessage(Global.PersonaBytes, "");
+                        PPDriverManager.SendMessage(Global.PersonaBytes, "", 0);
                     }
                     else
                     {
@@ -268,7 +265,7 @@ namespace Launcher.Studio.ViewModels
                 var result = PresenterMessageBoxResult.Cancel;
                 var showCheckbox = Properties.Settings.Default.DontShowMessageMoveToTrash;
                 var window = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Launcher.Studio.Common.Global.GetWindow("Milerel Presenter Studio");
-                result = PresenterMessageBox.Show(window, LocalText.Lang.Driver_DeleteBackgroundTitle, LocalText.Lang.Driver_DeleteBackgroundPrompt, LocalText.Lang.CancelText, LocalText.Lang.OkayText, PresenterMessageBoxButton.OKCancel, PresenterMessageBoxImage.None, Visibility.Hidden, LocalText.Lang.DontShowAgain, ref showCheckbox);
+                result = PresenterMessageBox.Show(window, LocalText.Lang.Driver_DeleteBackgroundTitle, LocalText.Lang.Driver_DeleteBackgroundPrompt, LocalText.Lang.CancelText, LocalText.Lang.OkayText, PresenterMessageBoxButton.OKCancel, PresenterMessageBoxImage.None, Visibility.Hidden, LocalText.Lang.DontShowAgain, out showCheckbox);
                 if (result == PresenterMessageBoxResult.OK)
                 {
                     if (File.Exists(filePath))

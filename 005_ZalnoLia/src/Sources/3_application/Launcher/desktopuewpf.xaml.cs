@@ -260,7 +260,7 @@ namespace Launcher
         
         #endregion IDesktopUe
 
-        private void ShowGlass(int speed, bool autoHide, int delay)
+        protected override void ShowGlass(int speed, bool autoHide, int delay)
         {
             DoubleAnimation animate_opacity = new DoubleAnimation(GlassBackground.Opacity, 0.25, new TimeSpan(0, 0, 0, 0, speed));
 
@@ -277,7 +277,7 @@ namespace Launcher
             sb.Begin(GlassBackground);
         }
 
-        private void HideGlass(int speed, int delay)
+        protected override void HideGlass(int speed, int delay)
         {
             DoubleAnimation animate_opacity = new DoubleAnimation(GlassBackground.Opacity, 0, new TimeSpan(0, 0, 0, 0, speed));
 
@@ -290,7 +290,7 @@ namespace Launcher
             sb.Begin(GlassBackground);
         }
 
-        private void ShowWatermark(int speed, bool autoHide, int delay)
+        protected override void ShowWatermark(int speed, bool autoHide, int delay)
         {
             DoubleAnimation animate_opacity = new DoubleAnimation(UEDesktopWatermark.Opacity, 1, new TimeSpan(0, 0, 0, 0, speed));
 
@@ -307,7 +307,7 @@ namespace Launcher
             sb.Begin(UEDesktopWatermark);
         }
 
-        private void HideWatermark(int speed, int delay)
+        protected override void HideWatermark(int speed, int delay)
         {
             DoubleAnimation animate_opacity = new DoubleAnimation(UEDesktopWatermark.Opacity, 0, new TimeSpan(0, 0, 0, 0, speed));
 

@@ -1,5 +1,4 @@
 using Launcher.Studio.ViewModels.SettingsViewModels;
-using StudioResources.Resources;
 using System.Windows.Controls;
 
 namespace Launcher.Studio.Views.SettingsViews

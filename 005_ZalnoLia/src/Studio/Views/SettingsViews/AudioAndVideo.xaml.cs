@@ -32,6 +32,7 @@ namespace Launcher.Studio.Views.SettingsViews
                 {
                     cbxAudio.IsEnabled = true;
                 }
+                AudioVideoViewModel.Instance.OpenAudioVideosSettingCommand.Execute(this);
             }
             catch (Exception)
             {

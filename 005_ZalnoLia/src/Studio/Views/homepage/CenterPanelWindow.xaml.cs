@@ -1,27 +1,16 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Studio;
-using Studio.Controller;
 using Launcher.LocalText;
-using Studio.Core;
-using RalbeRex.Model;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
-using Studio.UI;
-using Launcher.Studio.Controller;
-using Studio.Handlers;
-using Studio.Models;
 using StudioResources;
-using Launcher.Studio.Services;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Interop;
 using System.Windows.Forms;
 using System.Threading.Tasks;
 using System.Threading;
-using MilerelApp.Helper;
-using Launcher.Studio.Views.Layout;
 
 namespace Launcher.Studio.Views.HomePage
 {

@@ -22,7 +22,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using StickyWindowTool;
 using StudioResources.UserControls;
 using Orientation = System.Windows.Controls.Orientation;
 
@@ -2437,7 +2436,7 @@ namespace Launcher
 						{
 							minTrimDuration = TIME_TO_SKIP_TRIM,
 							minCutDuration = TIME_TO_SKIP_CUT,
-							FocusedPreviewControls = new List<Control> { PlayPauseButton },
+							FocusedPreviewControls = new List<System.Windows.Controls.Control> { PlayPauseButton },
 							errorLogAction = Global.LogError,
 							trimRange = trimRange,
 							cutRanges = cutRanges,

@@ -14,7 +14,6 @@ using System.Windows.Input;
 using System.Xml;            // To read XML data types.
 using System.Xml.Schema;     // To read XML schemas.
 using System.Xml.Serialization;
-using PPTExportLib;
 using System.Xml.Linq;              // For serializing instances of generic types.
 namespace Launcher
 {

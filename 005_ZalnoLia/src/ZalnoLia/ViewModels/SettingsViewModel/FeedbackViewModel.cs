@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Launcher.LocalText;
 using Launcher.Properties;
 using Launcher.Studio.Common;
-using Launcher.Studio.Common.Commands;
 using Launcher.Studio.Common.Extensions;
 using Launcher.Studio.Models.Project;
 using RalbeRex;

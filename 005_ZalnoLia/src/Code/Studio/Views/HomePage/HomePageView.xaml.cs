@@ -3,7 +3,6 @@ using Launcher.Studio.Annotation.Utility;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Project;
-using Launcher.Studio.Tool;
 using Launcher.Studio.ViewModels;
 using Launcher.Studio.ViewModels.Annotation;
 using Launcher.Studio.Views.HomePage;

@@ -1,11 +1,8 @@
 using Launcher.Manager;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models.Project;
-using Launcher.Studio.Utils;
 using Launcher.Studio.ViewModels;
-using Launcher.Studio.ViewModels.ShareProject;
 using Launcher.Studio.Views.HomePage;
-using Launcher.TestCenterModule.Classes;
 using psy;
 using StudioResources.UserControls;
 using System;

@@ -1,12 +1,10 @@
 using Launcher.LocalText;
 using Launcher.Manager;
-using Launcher.Manager.FFmpeg;
 using Launcher.Studio.Common;
 using Launcher.Studio.Common.WebDAVClient;
 using Launcher.Studio.Common.WebDavClient.Helpers;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Drive;
-using Launcher.Studio.Windows;
 using Launcher.Studio.Views.HomePage;
 using StudioResources;
 using StudioResources.UserControls;

@@ -1,14 +1,7 @@
-using Google.Apis.Auth.OAuth2;
-using Google.Apis.Drive.v3;
-using Google.Apis.Slides.v1;
 using Launcher.LocalText;
 using LiveResources;
-using LiveResources.SignalRConnector;
+using TextRadioButton = PresenterAvatar.Styles.TextRadioButton;
 using RalbeRex;
-using PPTExportLib;
-using PPTExportLib.Common;
-using PPTExportLib.GoogleSlide;
-using PPTExportLib.WordPoint;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,21 +14,13 @@ using System.Net.Sockets;
 using System.Diagnostics;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using psyplatform;
 using WinAPI = LiveResources.WinAPI;
 using System.Windows.Threading;
-using QRCoder;
 using System.Security.Cryptography;
 using System.Timers;
-using GoogleAPI;
 using System.Net.Http;
-using Live.app.Components;
-using HelperClass;
-using Nuvixa.Helpers;
-using Web.Live;
 using Microsoft.Win32;
 using System.Web;
-using Launcher.Events;
 using System.Windows.Media.Effects;
 using System.Diagnostics.Eventing.Reader;
 
@@ -275,7 +260,7 @@ namespace Launcher
             {
                 RalbeRex.CheckSubscriptionResult checkSubscriptionResult = new CheckSubscriptionResult();
 
-                var checkToDisableUpgrade = this.CheckToDisableUpgrade(out checkSubscriptionResult);
+                var checkToDisableUpgrade = this.CheckToDisableUpgrade(ref checkSubscriptionResult);
                 if (!checkToDisableUpgrade)
                     this.License_Info_Panel.Visibility = Visibility.Visible;
             }

@@ -1,4 +1,3 @@
-using ACSLogger;
 using Launcher.Manager;
 using Launcher.LocalText;
 using Launcher.Properties;

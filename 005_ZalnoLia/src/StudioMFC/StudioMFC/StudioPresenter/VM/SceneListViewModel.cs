@@ -1,21 +1,14 @@
 using Launcher.LocalText;
 using Launcher.Studio.Common;
-using Launcher.Studio.Common.Configurations;
 using Launcher.Studio.Common.Events;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Project;
-using Launcher.Studio.Models.SettingModels;
 using Launcher.Studio.ViewModels.Annotation;
 using Launcher.Studio.ViewModels.SettingsViewModels;
 using Launcher.Studio.Views;
 using Launcher.Studio.Views.Interface;
-using Launcher.Studio.Views.Tools.BasicView;
-using Launcher.Studio.Views.Tools.ToolPlugin.ToolBaseViews;
-using Launcher.Studio.Views.Tools.ToolPlugin.ToolViews;
 using Launcher.Studio.Views.HomePage;
 using Newtonsoft.Json;
-using PPTExportLib.Models;
-using PSLog;
 using QlmLicenseLib;
 using System;
 using System.Collections.Generic;
@@ -25,8 +18,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Launcher.Studio.ViewModels.ToolBarModels;
-using MyToolBar;
 
 namespace Launcher.Studio.ViewModels
 {

@@ -1,6 +1,5 @@
 using Launcher.Studio.Annotation.Adorners;
 using Launcher.Studio.Common;
-using Launcher.Studio.MessageReceiver;
 using StudioResources.UserControls;
 using System;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using Launcher.Studio.Annotation;
 using Launcher.Studio.Common;
 using Launcher.Studio.Models;
 using Launcher.Studio.Models.Project;
-using Launcher.Studio.View;
 using Launcher.Studio.ViewModels;
 using Launcher.Studio.ViewModels.HomePage;
 using Launcher.Studio.Views.HomePage;

@@ -9,7 +9,6 @@ using Launcher.Studio.Common;
 using Launcher.Studio.Common.Events;
 using Launcher.Studio.Models.Project;
 using StudioResources.UserControls;
-using static Launcher.Studio.ViewModels.PreviewViewModels.EffectsViewModel;
 
 
 namespace Launcher.Studio.Views.SettingsViews

@@ -1,6 +1,5 @@
 using Launcher.Studio.Annotation;
 using Launcher.Studio.Common;
-using Launcher.Studio.Events;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -20,6 +20,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using Settings = Launcher.Properties.Settings;
 
 namespace Launcher.Studio.ViewModels.SettingsViewModels
 {
@@ -209,7 +210,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
             bool showChecked = false;
             if (Launcher.Manager.WindowManager.MainWindow != null && Launcher.Manager.WindowManager.MainWindow.IsVisible)
             {
-                StudioResources.UserControls.PresenterMessageBox.Show(Launcher.Manager.WindowManager.MainWindow, Lang.PresenterStudio, Lang.RecordingAudioError, Lang.OKTest, ExpansionButtonsRight.ButtonType.Normal, Visibility.Collapsed, Lang.DontShowAgain, out showChecked);
+                StudioResources.UserControls.PresenterMessageBox.Show(Launcher.Manager.WindowManager.MainWindow, Lang.PresenterStudio, Lang.RecordingAudioError, Lang.OKTest, 1, Visibility.Collapsed, Lang.DontShowAgain, ref showChecked);
             }
         }
 
@@ -220,7 +221,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
             if (CameraManager.IsNoShowLoadingWinForOpenVino && CameraManager.IsNeedInitializeOpenVino())
             {
                 Window parent = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
-                StudioResources.UserControls.PresenterMessageBox.Show(parent, Lang.CameraErrorWinTitle, Lang.CameraErrorWinTipsEx, Lang.OkayText, ExpansionButtonsRight.ButtonType.Normal);
+                StudioResources.UserControls.PresenterMessageBox.Show(parent, Lang.CameraErrorWinTitle, Lang.CameraErrorWinTipsEx, Lang.OkayText, 1);
                 System.Windows.Application.Current.Shutdown();
             }
             else

@@ -3,18 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using Launcher.Studio.Models.Project;
 using Launcher.Studio.Common;
-using StudioResources.Utils;
-using StudioResources.Enumerations;
 using System.Resources;
 using Launcher.Studio.ViewModels;
 using System.Windows.Input;
 using System.Windows.Media;
-using LiveResources.WindowsPublisher;
-using DragManView.ViewModels;
-using DragManView.Common;
-using DragManView.IRemoteBehavior;
-using DragManView.LocalBehavior;
-using Launcher.Studio.Views.PowerPointShare;
 using System.Threading.Tasks;
 
 namespace Launcher.Studio.Views.HomePage.ToolBars

@@ -1,0 +1,17 @@
+namespace Launcher
+{
+    /// <summary>
+    /// One live effect of the engine, listed by name
+    /// </summary>
+    public class EffectItemData
+    {
+        public EffectItemData(psy.WEffect source, string name)
+        {
+            Source = source;
+            Name = name;
+        }
+
+        public psy.WEffect Source { get; private set; }
+        public string Name { get; private set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Launcher.Manager
+{
+    public enum WinState
+    {
+        Stop,
+        Start
+    }
+}

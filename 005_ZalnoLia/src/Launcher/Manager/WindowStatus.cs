@@ -1,0 +1,8 @@
+namespace Launcher.Manager
+{
+    public enum WindowStatus
+    {
+        Normal,
+        Maxmize
+    }
+}

@@ -1,0 +1,4 @@
+namespace Launcher.Studio.Annotation.Adorners
+{
+    public delegate void StrokesHasTransformEventHandler(StrokesHasTransformEventArgs args);
+}

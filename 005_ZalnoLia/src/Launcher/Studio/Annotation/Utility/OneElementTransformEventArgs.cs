@@ -1,0 +1,8 @@
+using System;
+
+namespace Launcher.Studio.Annotation.Utility
+{
+    public class OneElementTransformEventArgs : EventArgs
+    {
+    }
+}
