@@ -76,6 +76,7 @@ namespace Launcher
             app.m_password = password;
             app.m_chatServer = chatServer;
             app.m_chatToken = chatToken;
+            app.m_loggingOut = false;
             Global.LoginUserName = result.username;
             Global.LoginUserEmail = string.IsNullOrEmpty(result.email) ? result.username : result.email;
             Global.SubscriptionStatus = result.subscriptionStatus;
@@ -177,7 +178,6 @@ namespace Launcher
             app.m_newControlPanel.Show();
             app.m_newControlPanel.Activate();
             app.m_newControlPanel.StartCamera();
-            Hide();
         }
 
         public void OnLanguageChanged()

@@ -152,6 +152,10 @@ namespace Launcher.Studio.ViewModels
         {
             if (clipManager != null)
             {
+                if (clipManager.IsSwitching)
+                {
+                    return;
+                }
                 clipManager.KeepActiveClip();
             }
             _projectModel.Serialize();

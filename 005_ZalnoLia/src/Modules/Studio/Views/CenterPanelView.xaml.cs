@@ -330,7 +330,7 @@ namespace Launcher.Studio.Views
                 RecordingDatasManager.RecordViewbox = this.viewbox;
                 var rootGt = this.thumb.TransformToAncestor(Window.GetWindow(this));
                 var rootPosition = rootGt.Transform(new Point(0, 0));
-                RecordingDatasManager.RecordingRec = new Rect(new Point(rootPosition.X, WindowManager.CurrentState == ProcessWlType.Normal ? dd.ScreenProportion == EnumAspectRatio.Ratio16_9 ? normalTop16_9 : normalTop4_3 : rootPosition.Y), new System.Windows.Size(this.viewbox.Width, this.viewbox.Height));
+                RecordingDatasManager.RecordingRec = new Rect(new Point(rootPosition.X, WindowManager.CurrentState == WinState.Stop ? dd.ScreenProportion == EnumAspectRatio.Ratio16_9 ? normalTop16_9 : normalTop4_3 : rootPosition.Y), new System.Windows.Size(this.viewbox.Width, this.viewbox.Height));
             }
         }
         public bool IsClickOnPersona()

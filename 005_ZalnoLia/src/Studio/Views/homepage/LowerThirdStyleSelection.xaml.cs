@@ -69,7 +69,7 @@ namespace Launcher.Studio.Views.HomePage
 		{
 			if (!string.IsNullOrEmpty(this.logoStr64))
 			{
-				this.LogoImage = this.logoStr64.Base64StringToBitmap();
+				this.LogoImage = Global.Base64StringToBitmap(this.logoStr64);
 			}
 			if (this.ltType != LowerThirdType.None)
 			{
@@ -131,7 +131,7 @@ namespace Launcher.Studio.Views.HomePage
 						bitmap.CacheOption = BitmapCacheOption.OnLoad;
 						bitmap.EndInit();
 						this.LogoImage = bitmap;
-						this.logoStr64 = bitmap.BitmapToBase64String();
+						this.logoStr64 = Global.BitmapToBase64String(bitmap);
 						this.btnLogo.Visibility = Visibility.Hidden;
 						this.addLT.IsEnabled = true;
 					}
@@ -140,7 +140,7 @@ namespace Launcher.Studio.Views.HomePage
 			catch (Exception ex1)
 			{
 				Window owner2 = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
-				PresenterMessageBox.Show(owner2, Lang.Change_icon_fail, ex1.Message, Lang.OkayText, PresenterMessageBox.PresenterMessageBoxType.Ok);
+				PresenterMessageBox.Show(owner2, Lang.Change_icon_fail, ex1.Message, Lang.OkayText, PresenterMessageBoxType.OK);
 			}
 		}
 

@@ -55,6 +55,11 @@ namespace Launcher.Studio.ViewModels.Annotation
 
         public Clip ActiveClip { get; private set; }
 
+        /// <summary>
+        /// True while the canvas is being changed to another clip.
+        /// </summary>
+        public bool IsSwitching { get; private set; }
+
         public bool CanUndo
         {
             get { return ActiveClip != null && ActiveClip.CanUndo; }
@@ -112,25 +117,57 @@ namespace Launcher.Studio.ViewModels.Annotation
                 KeepCanvas(ActiveClip);
                 ActiveClip.UndoListChanged -= ActiveClip_UndoRedoListChanged;
                 ActiveClip.RedoListChanged -= ActiveClip_UndoRedoListChanged;
+                ActiveClip = null;
             }
-            ClearCanvas();
+            IsSwitching = true;
+            try
+            {
+                ClearCanvas();
+                Clip clip = projectMode.ClipLst.FirstOrDefault(c => c.ID == sceneID);
+                if (clip == null)
+                {
+                    clip = CreateClips(sceneID);
+                }
+                ActiveClip = clip;
+                ActiveClip.UndoListChanged += ActiveClip_UndoRedoListChanged;
+                ActiveClip.RedoListChanged += ActiveClip_UndoRedoListChanged;
+                ShowClip(clip);
+            }
+            finally
+            {
+                IsSwitching = false;
+            }
+            ActiveClip_UndoRedoListChanged(null, null);
+            RaiseViewListChanged();
+        }
 
+        /// <summary>
+        /// Every scene gets its clip and the clips follow the order of the scenes
+        /// (the scene list inserts a duplicated scene's clip at the scene's index).
+        /// </summary>
+        private Clip CreateClips(Guid sceneID)
+        {
+            foreach (SceneEntityModel scene in projectMode.SceneLst)
+            {
+                if (!projectMode.ClipLst.Any(c => c.ID == scene.ID))
+                {
+                    projectMode.ClipLst.Add(new Clip() { ID = scene.ID });
+                }
+            }
+            List<Guid> order = projectMode.SceneLst.Select(scene => scene.ID).ToList();
+            projectMode.ClipLst = projectMode.ClipLst.OrderBy(c => order.Contains(c.ID) ? order.IndexOf(c.ID) : int.MaxValue).ToList();
             Clip clip = projectMode.ClipLst.FirstOrDefault(c => c.ID == sceneID);
             if (clip == null)
             {
                 clip = new Clip() { ID = sceneID };
                 projectMode.ClipLst.Add(clip);
             }
-            ActiveClip = clip;
-            ActiveClip.UndoListChanged += ActiveClip_UndoRedoListChanged;
-            ActiveClip.RedoListChanged += ActiveClip_UndoRedoListChanged;
-            ShowClip(clip);
-            ActiveClip_UndoRedoListChanged(null, null);
-            RaiseViewListChanged();
+            return clip;
         }
 
         /// <summary>
         /// A duplicated scene's clip is inserted after the scene was selected: show it instead of the empty one made then.
+        /// Its layers get their own copies of the models (and of the stickies' text), so the copy is edited alone.
         /// </summary>
         public void ReloadActiveClip()
         {
@@ -142,6 +179,18 @@ namespace Launcher.Studio.ViewModels.Annotation
             Clip inserted = projectMode.ClipLst.FirstOrDefault(c => c.ID == id && c != ActiveClip);
             if (inserted != null)
             {
+                inserted.LayerList = inserted.LayerList.Select(layer => new LayerInfo()
+                {
+                    ViewID = Guid.NewGuid(),
+                    TypeOfLayer = layer.TypeOfLayer,
+                    IsLock = layer.IsLock,
+                    IsVisable = layer.IsVisable,
+                    IsShareScreen = layer.IsShareScreen,
+                    IsGoogleSlide = layer.IsGoogleSlide,
+                    IsGif = layer.IsGif,
+                    Description = layer.Description,
+                    ViewObject = CopyOfModel(layer.ViewObject)
+                }).ToList();
                 projectMode.ClipLst.Remove(ActiveClip);
                 ActiveClip.UndoListChanged -= ActiveClip_UndoRedoListChanged;
                 ActiveClip.RedoListChanged -= ActiveClip_UndoRedoListChanged;
@@ -150,12 +199,48 @@ namespace Launcher.Studio.ViewModels.Annotation
             }
         }
 
+        private object CopyOfModel(object model)
+        {
+            if (model is StickyEntityModel)
+            {
+                StickyEntityModel sticky = model as StickyEntityModel;
+                StickyEntityModel copy = sticky.DeepCopy();
+                sticky.SetRelatedProject(projectMode);
+                copy.SetRelatedProject(projectMode);
+                string textFile = sticky.GetRichTextBoxFilePath();
+                if (File.Exists(textFile))
+                {
+                    string copyFile = copy.GetRichTextBoxFilePath();
+                    Directory.CreateDirectory(Path.GetDirectoryName(copyFile));
+                    File.Copy(textFile, copyFile, true);
+                }
+                return copy;
+            }
+            if (model is LowerThridEntityModel)
+            {
+                return (model as LowerThridEntityModel).Clone();
+            }
+            if (model is VideoEntityModel)
+            {
+                return (model as VideoEntityModel).Clone();
+            }
+            if (model is ImageEntityModel)
+            {
+                return (model as ImageEntityModel).Clone();
+            }
+            if (model is ShareItemEntity)
+            {
+                return (model as ShareItemEntity).Clone();
+            }
+            return model;
+        }
+
         /// <summary>
         /// Writes what the canvas shows into the active clip (before saving the project).
         /// </summary>
         public void KeepActiveClip()
         {
-            if (ActiveClip != null)
+            if (ActiveClip != null && !IsSwitching)
             {
                 KeepCanvas(ActiveClip);
             }
@@ -406,7 +491,14 @@ namespace Launcher.Studio.ViewModels.Annotation
                     return video == null ? null : new VideoView(InkPad, video);
                 case ViewType.ShareView:
                     ShareItemEntity share = layer.ViewObject as ShareItemEntity;
-                    return share == null ? null : new ShareView(InkPad, share);
+                    if (share == null) return null;
+                    ShareView shareView = new ShareView(InkPad, share);
+                    if (!share.IsShareScreen)
+                    {
+                        // the window handle is not saved: find the application's window again
+                        shareView.RetryShareApp();
+                    }
+                    return shareView;
                 case ViewType.ImageView:
                     ImageEntityModel image = layer.ViewObject as ImageEntityModel;
                     return image == null ? null : new ImageView(InkPad, image);
