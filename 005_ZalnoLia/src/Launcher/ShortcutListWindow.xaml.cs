@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace Launcher
@@ -10,6 +11,18 @@ namespace Launcher
         public ShortcutListWindow()
         {
             InitializeComponent();
+        }
+
+        // closed by its own close button: the control panel opens a new one next time
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            ControlPanel controlPanel = ((App)Application.Current).m_newControlPanel;
+            if (controlPanel != null && controlPanel._shortcutListWindow == this)
+            {
+                controlPanel._shortcutListWindow = null;
+                controlPanel.btn_system_keys.IsChecked = false;
+            }
         }
     }
 }
