@@ -17,6 +17,8 @@ namespace Program.Tests.RalbeRexTests
         public readonly RalbeRex.CloudBridge Cloud = new RalbeRex.CloudBridge();
         private readonly CloudService m_service;
 
+        public string Prefix => m_service.Prefix;
+
         public CloudStandIn()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
