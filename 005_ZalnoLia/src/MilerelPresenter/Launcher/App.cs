@@ -3481,6 +3481,7 @@ namespace Launcher
             if (m_annoTools == null)
             {
                 m_annoTools = new AnnotationTools();
+                m_annoTools.AnnotationWorkingScreenChanged += new AnnotationTools.AnnotationWorkingScreenChangedHandler(OnAnnotationWorkingScreenChanged);
             }
             m_annoTools.Activate();
             m_annoTools.Show();
