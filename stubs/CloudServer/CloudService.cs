@@ -99,7 +99,14 @@ namespace CloudServer
                 }
                 catch (Exception ex)
                 {
-                    Reply(context, 500, "text/plain", ex.Message);
+                    try
+                    {
+                        Reply(context, 500, "text/plain", ex.Message);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // the listener has already answered this request (e.g. 411 for a POST without a length)
+                    }
                 }
             }
         }
