@@ -456,7 +456,7 @@ namespace Launcher
             Properties.Settings.Default.RememberLauncherMode = cb.IsChecked;
             if (Properties.Settings.Default.RememberLauncherMode)
             {
-                Properties.Settings.Default.ChoosenLauncherMode = "pro";
+                Properties.Settings.Default.ChoosenLauncherMode = "Pro";
             }
             Properties.Settings.Default.Save();
         }

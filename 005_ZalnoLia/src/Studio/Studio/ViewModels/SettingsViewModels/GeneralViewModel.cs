@@ -463,7 +463,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
             Settings.Default.RememberLauncherMode = obj != null && obj.ToString().ToLower() == "true";
             if (Settings.Default.RememberLauncherMode)
             {
-                Settings.Default.ChoosenLauncherMode = "studio";
+                Settings.Default.ChoosenLauncherMode = "Studio";
             }
             Settings.Default.Save();
             Global.Publish(new GlobalEventArgs(EnumCommandType.RememberLauncherModeChanged));
