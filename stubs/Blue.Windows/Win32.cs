@@ -9,9 +9,6 @@ namespace Blue.Private.Win32Imports
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         public static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, IntPtr lParam);
 
-        [DllImport("user32.dll")]
-        public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
-
         public static IntPtr MakeLParam(int LoWord, int HiWord)
         {
             return new IntPtr((HiWord << 16) | (LoWord & 0xFFFF));

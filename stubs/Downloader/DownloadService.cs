@@ -11,16 +11,12 @@ namespace Downloader
     public enum DownloadStatus
     {
         None,
-        Created,
-        Running,
-        Stopped,
-        Completed,
-        Failed
+        Running
     }
 
     public class DownloadConfiguration
     {
-        public int ParallelCount { get; set; } = 1;
+        public int ParallelCount { get; set; }
         public bool ParallelDownload { get; set; }
         public int MaxTryAgainOnFailover { get; set; }
         public bool ClearPackageOnCompletionWithFailure { get; set; }
@@ -30,13 +26,10 @@ namespace Downloader
     {
         public DownloadProgressChangedEventArgs(long received, long total)
         {
-            ReceivedBytesSize = received;
-            TotalBytesToReceive = total;
+            ProgressPercentage = total > 0 ? 100.0 * received / total : 0;
         }
 
-        public long ReceivedBytesSize { get; }
-        public long TotalBytesToReceive { get; }
-        public double ProgressPercentage => TotalBytesToReceive > 0 ? 100.0 * ReceivedBytesSize / TotalBytesToReceive : 0;
+        public double ProgressPercentage { get; }
     }
 
     public class DownloadService : IDisposable
@@ -47,7 +40,6 @@ namespace Downloader
         public DownloadService(DownloadConfiguration options)
         {
             m_options = options ?? new DownloadConfiguration();
-            Status = DownloadStatus.Created;
         }
 
         public DownloadStatus Status { get; private set; }
@@ -80,7 +72,7 @@ namespace Downloader
                 }
             }
             bool cancelled = token.IsCancellationRequested;
-            Status = cancelled ? DownloadStatus.Stopped : error != null ? DownloadStatus.Failed : DownloadStatus.Completed;
+            Status = DownloadStatus.None;
             if ((cancelled || error != null) && m_options.ClearPackageOnCompletionWithFailure && File.Exists(fileName))
             {
                 File.Delete(fileName);

@@ -1,5 +1,4 @@
-// Stand-in for Infralution.Localization.Wpf's CultureManager: sets the UI culture of the application and raises UICultureChanged.
-using System;
+// Stand-in for Infralution.Localization.Wpf's CultureManager: sets the UI culture of the application.
 using System.Globalization;
 using System.Threading;
 
@@ -7,23 +6,10 @@ namespace Infralution.Localization.Wpf
 {
     public static class CultureManager
     {
-        private static CultureInfo m_uiCulture;
-
-        public static event EventHandler UICultureChanged;
-
         public static CultureInfo UICulture
         {
-            get { return m_uiCulture ?? Thread.CurrentThread.CurrentUICulture; }
-            set
-            {
-                if (value == null || value.Equals(m_uiCulture))
-                {
-                    return;
-                }
-                m_uiCulture = value;
-                Thread.CurrentThread.CurrentUICulture = value;
-                UICultureChanged?.Invoke(null, EventArgs.Empty);
-            }
+            get { return Thread.CurrentThread.CurrentUICulture; }
+            set { Thread.CurrentThread.CurrentUICulture = value; }
         }
     }
 }

@@ -11,9 +11,7 @@ namespace MilerelDriveCore.WebDavClient.Model
 
     public class OCSMeta
     {
-        public string Status { get; set; }
         public int StatusCode { get; set; }
-        public string Message { get; set; }
     }
 
     public class GetLoginTokenData

@@ -1,11 +1,10 @@
 // Stand-in for Nuvixa.PriorityQueue: a queue whose Max() takes out the highest-priority item.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Nuvixa
 {
-    public class PriorityQueue<T> : IEnumerable<T> where T : IComparable<T>
+    public class PriorityQueue<T> where T : IComparable<T>
     {
         private readonly List<T> m_items;
 
@@ -43,16 +42,6 @@ namespace Nuvixa
         public void Clear()
         {
             m_items.Clear();
-        }
-
-        public IEnumerator<T> GetEnumerator()
-        {
-            return m_items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

@@ -3,11 +3,8 @@ namespace Launcher
 {
     public class LicenseActivation
     {
-        private readonly QLM.LicenseValidator m_validator;
-
         public LicenseActivation(ref QLM.LicenseValidator validator)
         {
-            m_validator = validator;
         }
 
         public bool? ShowDialog()

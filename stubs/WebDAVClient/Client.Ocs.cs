@@ -70,7 +70,7 @@ namespace WebDAVClient
                 object data = Ocs(root, state, url, method, payloadContent ?? new Dictionary<string, string>(), ref status);
                 return new OCSEntity<T>
                 {
-                    Meta = new OCSMeta { Status = status == 200 ? "ok" : "failure", StatusCode = status, Message = status == 200 ? "OK" : "Request refused (" + status + ")" },
+                    Meta = new OCSMeta { StatusCode = status },
                     Data = status == 200 ? (T)data : default(T),
                 };
             });

@@ -18,16 +18,6 @@ namespace psy
     // a stand-in effect holds no native filter or running state: Reset and Dispose have nothing to do
     public class WEffect : IDisposable
     {
-        public WEffect(string name, float opacity)
-        {
-            Name = name;
-            Opacity = opacity;
-        }
-
-        public string Name { get; }
-
-        public float Opacity { get; }
-
         public void Reset()
         {
         }
@@ -46,12 +36,12 @@ namespace psy
 
         public static WEffect CreateEffect(string name)
         {
-            return new WEffect(name, 1f);
+            return new WEffect();
         }
 
         public static WEffect CreateTransparentEffect(string name, float opacity)
         {
-            return new WEffect(name, opacity);
+            return new WEffect();
         }
     }
 }

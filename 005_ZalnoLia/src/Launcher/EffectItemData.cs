@@ -8,10 +8,8 @@ namespace Launcher
         public EffectItemData(psy.WEffect source, string name)
         {
             Source = source;
-            Name = name;
         }
 
         public psy.WEffect Source { get; private set; }
-        public string Name { get; private set; }
     }
 }

@@ -13,7 +13,7 @@ namespace LiveResources
     public partial class FlatMessageBox : Window
     {
         public enum MessageType { YesNo, Ok,Expiration, None,
-            WARNING = Ok, Close = Ok, Info = Ok, YesOnly = Ok, CONFIRMATION = YesNo, MB_YESNO = YesNo, Alert = YesNo, TwoChoice = YesNo };
+            WARNING = Ok, Close = Ok, Info = Ok, CONFIRMATION = YesNo, MB_YESNO = YesNo, Alert = YesNo };
 
         public static DependencyProperty MessageBackgroundProperty = DependencyProperty.Register("MessageBackground",typeof(Brush),typeof(FlatMessageBox));
         public static DependencyProperty MessageForegroundProperty = DependencyProperty.Register("MessageForeground", typeof(Brush), typeof(FlatMessageBox));

@@ -26,7 +26,6 @@ namespace Launcher.Studio.ViewModels
         public SceneListViewModel _sceneVM;
 
         private ClipManager m_clipManager;
-        private bool m_IsEnabledShowAvatars;
 
         public HomePageViewModel(ProjectEntityModel projectModel, SceneListViewModel sceneVM)
         {
@@ -34,7 +33,6 @@ namespace Launcher.Studio.ViewModels
             _sceneVM = sceneVM;
             DeleteCommand = new DelegateCommand(OnDeleteCommand);
 
-            Global.Subscribe(OnGlobalEvent);
             DuplicateSceneEvent.SceneDuplicated += OnSceneDuplicated;
             SaveProjectChangedEvent.ProjectChanged += OnProjectChanged;
         }
@@ -53,13 +51,11 @@ namespace Launcher.Studio.ViewModels
             {
                 if (m_clipManager != null)
                 {
-                    m_clipManager.UndoRedoStateChanged -= ClipManager_UndoRedoStateChanged;
                     m_clipManager.ViewListChanged -= ClipManager_ViewListChanged;
                 }
                 m_clipManager = value;
                 if (m_clipManager != null)
                 {
-                    m_clipManager.UndoRedoStateChanged += ClipManager_UndoRedoStateChanged;
                     m_clipManager.ViewListChanged += ClipManager_ViewListChanged;
                 }
             }
@@ -78,37 +74,11 @@ namespace Launcher.Studio.ViewModels
             }
         }
 
-        public bool CanUndo
-        {
-            get { return clipManager != null && clipManager.CanUndo; }
-        }
-
-        public bool CanRedo
-        {
-            get { return clipManager != null && clipManager.CanRedo; }
-        }
-
-        public bool IsEnabledShowAvatars
-        {
-            get { return m_IsEnabledShowAvatars; }
-            set
-            {
-                m_IsEnabledShowAvatars = value;
-                OnPropertyChanged("IsEnabledShowAvatars");
-            }
-        }
+        public bool IsEnabledShowAvatars { get; set; }
 
         private bool IsCurrentProject
         {
             get { return _projectModel.ProjectID == Global.CurrentProjectID; }
-        }
-
-        private void OnGlobalEvent(GlobalEventArgs args)
-        {
-            if (args != null && args.CommandType == EnumCommandType.RefreshDeleteState)
-            {
-                RefreshDeleteState();
-            }
         }
 
         private void OnSceneDuplicated(SceneEntityModel scene)
@@ -125,11 +95,6 @@ namespace Launcher.Studio.ViewModels
             {
                 SaveProject();
             }
-        }
-
-        private void ClipManager_UndoRedoStateChanged(object sender, EventArgs e)
-        {
-            RefreshUndoRedoState();
         }
 
         private void ClipManager_ViewListChanged(object sender, EventArgs e)
@@ -222,15 +187,13 @@ namespace Launcher.Studio.ViewModels
             RecordingDatasManager.HasShareOrVideo = clipManager.InkPad.VideoList.Count > 0 || clipManager.InkPad.ShareList.Count > 0;
         }
 
+        // no view here shows the delete or undo/redo state
         public void RefreshDeleteState()
         {
-            OnPropertyChanged("CanDelete");
         }
 
         public void RefreshUndoRedoState()
         {
-            OnPropertyChanged("CanUndo");
-            OnPropertyChanged("CanRedo");
         }
 
         public void OnSwitchTo16X9(object obj)
@@ -319,7 +282,6 @@ namespace Launcher.Studio.ViewModels
         public void UnregisterEvent()
         {
             RemoveGlobalKey();
-            Global.UnSubscribe(OnGlobalEvent);
             DuplicateSceneEvent.SceneDuplicated -= OnSceneDuplicated;
             SaveProjectChangedEvent.ProjectChanged -= OnProjectChanged;
             clipManager = null;

@@ -24,7 +24,6 @@ namespace Launcher.Studio.Views
         [DllImport("gdi32")]
         private static extern int DeleteObject(IntPtr o);
 
-        private InkPadCanvas canvas = null;
         private DispatcherTimer captureTimer;
         private DispatcherTimer retryTimer;
         private Guid _ViewID = Guid.NewGuid();
@@ -34,7 +33,6 @@ namespace Launcher.Studio.Views
         public ShareView(InkPadCanvas canvas, ShareItemEntity shareInfo)
         {
             InitializeComponent();
-            this.canvas = canvas;
             ShareInfo = shareInfo;
             if (ShareInfo.Width <= 0 || ShareInfo.Height <= 0)
             {

@@ -1,15 +1,12 @@
-using System;
 using System.Windows.Input;
 
 namespace Launcher.Studio.Common.Events
 {
     public static class KeyCodeChangedEvent
     {
-        public static event Action<Key, Key, string> KeyCodeChanged;
-
+        // nothing here listens for a changed shortcut key
         public static void KeyChanged(Key oldKey, Key newKey, string shortcutName)
         {
-            KeyCodeChanged?.Invoke(oldKey, newKey, shortcutName);
         }
     }
 }

@@ -2,7 +2,6 @@ namespace Launcher.Studio.Models.Drive
 {
     public enum EnumShareToRoles
     {
-        Viewer,
-        Editor
+        Viewer
     }
 }

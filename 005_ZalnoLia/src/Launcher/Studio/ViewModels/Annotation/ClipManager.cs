@@ -40,11 +40,6 @@ namespace Launcher.Studio.ViewModels.Annotation
         }
 
         /// <summary>
-        /// Raised when the undo or redo list of the active clip changes.
-        /// </summary>
-        public event EventHandler UndoRedoStateChanged;
-
-        /// <summary>
         /// Raised when the views of the active clip change.
         /// </summary>
         public event EventHandler ViewListChanged;
@@ -59,16 +54,6 @@ namespace Launcher.Studio.ViewModels.Annotation
         /// True while the canvas is being changed to another clip.
         /// </summary>
         public bool IsSwitching { get; private set; }
-
-        public bool CanUndo
-        {
-            get { return ActiveClip != null && ActiveClip.CanUndo; }
-        }
-
-        public bool CanRedo
-        {
-            get { return ActiveClip != null && ActiveClip.CanRedo; }
-        }
 
         public void load()
         {
@@ -115,8 +100,6 @@ namespace Launcher.Studio.ViewModels.Annotation
                     return;
                 }
                 KeepCanvas(ActiveClip);
-                ActiveClip.UndoListChanged -= ActiveClip_UndoRedoListChanged;
-                ActiveClip.RedoListChanged -= ActiveClip_UndoRedoListChanged;
                 ActiveClip = null;
             }
             IsSwitching = true;
@@ -129,15 +112,12 @@ namespace Launcher.Studio.ViewModels.Annotation
                     clip = CreateClips(sceneID);
                 }
                 ActiveClip = clip;
-                ActiveClip.UndoListChanged += ActiveClip_UndoRedoListChanged;
-                ActiveClip.RedoListChanged += ActiveClip_UndoRedoListChanged;
                 ShowClip(clip);
             }
             finally
             {
                 IsSwitching = false;
             }
-            ActiveClip_UndoRedoListChanged(null, null);
             RaiseViewListChanged();
         }
 
@@ -192,8 +172,6 @@ namespace Launcher.Studio.ViewModels.Annotation
                     ViewObject = CopyOfModel(layer.ViewObject)
                 }).ToList();
                 projectMode.ClipLst.Remove(ActiveClip);
-                ActiveClip.UndoListChanged -= ActiveClip_UndoRedoListChanged;
-                ActiveClip.RedoListChanged -= ActiveClip_UndoRedoListChanged;
                 ActiveClip = null;
                 SetActiveClip(id);
             }
@@ -383,14 +361,6 @@ namespace Launcher.Studio.ViewModels.Annotation
         private void InkPad_ViewsChanged(object sender, IView e)
         {
             InkPad.Dispatcher.BeginInvoke(new Action(() => RefreshViewlist()));
-        }
-
-        private void ActiveClip_UndoRedoListChanged(object sender, EventArgs e)
-        {
-            if (UndoRedoStateChanged != null)
-            {
-                UndoRedoStateChanged(this, EventArgs.Empty);
-            }
         }
 
         private void RefreshViewlist()

@@ -14,7 +14,6 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
     public class ToolBarWindow : Window
     {
         private System.Windows.Forms.Screen currentScreen;
-        private DpiScale dpiScale;
         private double locationTop = -99999999;
         private double locationLeft = -99999999;
 
@@ -59,7 +58,6 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                 if (currentScreen == null)
                 {
                     currentScreen = screen;
-                    dpiScale = temp;
                 }
             }
             Show();
