@@ -20,11 +20,13 @@ namespace LiveResources
             DWM_EC_ENABLECOMPOSITION = 1
         }
 
+        // The annotation tool bar registers these on the control panel's window: the values of the
+        // Launcher's ProSDK.HotkeyType cases (Cursor, Undo, Redo) that ControlPanel.HwndHook handles.
         public enum HotkeyId
         {
-            ResColorPage = 0x5001,
-            ResAnnotationUndo = 0x5002,
-            ResAnnotationRedo = 0x5003
+            ResColorPage = 23, // Esc: cursor tool, main panel back on top
+            ResAnnotationUndo = 14,
+            ResAnnotationRedo = 15
         }
 
         [Flags]

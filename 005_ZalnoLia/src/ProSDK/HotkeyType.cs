@@ -1,5 +1,6 @@
 namespace ProSDK
 {
+    // Hotkey ids ControlPanel.HwndHook handles (Launcher.HotKeySetting and LiveResources.WinAPI.HotkeyId use these values).
     public enum HotkeyType
     {
         Zoomin,
