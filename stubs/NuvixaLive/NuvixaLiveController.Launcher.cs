@@ -54,14 +54,16 @@ namespace NuvixaLive
             return m_state == PState.RECORDING;
         }
 
+        // true from a broadcast's start until Stop (the error handlers stop it)
         public bool IsBroadcasting()
         {
-            return false;
+            return m_broadcasting;
         }
 
-        // no broadcast server: nothing to prepare
+        // no broadcast server: the same error as StartBroadcastAnimation
         public void PrepareToBroadcast()
         {
+            BroadcastError();
         }
 
         // starts a take: the recording time is signalled every second until Stop
@@ -70,7 +72,11 @@ namespace NuvixaLive
             Stop(true);
             m_recordingSeconds = 0;
             m_state = PState.RECORDING;
-            m_recordTimer = new Timer(_ => SignalUpdateRecordingTime?.Invoke(Interlocked.Increment(ref m_recordingSeconds)), null, 1000, 1000);
+            m_recordTimer = new Timer(_ =>
+            {
+                int seconds = Interlocked.Increment(ref m_recordingSeconds);
+                Raise(() => SignalUpdateRecordingTime?.Invoke(seconds));
+            }, null, 1000, 1000);
             return true;
         }
 
@@ -79,6 +85,7 @@ namespace NuvixaLive
             m_recordTimer?.Dispose();
             m_recordTimer = null;
             m_state = PState.STOPPED;
+            m_broadcasting = false;
         }
 
         public void Cleanup()
@@ -112,12 +119,12 @@ namespace NuvixaLive
 
         public void TriggerMicLongPause()
         {
-            SignalAudioInputError?.Invoke("The microphone stopped sending sound.");
+            Raise(() => SignalAudioInputError?.Invoke("The microphone stopped sending sound."));
         }
 
         public void TriggerMicManyShortPause()
         {
-            SignalAudioInputError?.Invoke("The microphone keeps dropping out.");
+            Raise(() => SignalAudioInputError?.Invoke("The microphone keeps dropping out."));
         }
 
         public void GetMicNames(ref List<string> micNames)

@@ -31,7 +31,8 @@ namespace psy
     {
         public static List<string> GetLiveEffectNames()
         {
-            return new List<string> { "No Effect", "Black and White", "Sepia" };
+            // in the order the control panel selects them: 0 none, 2 gray scale, 3 sepia
+            return new List<string> { "No Effect", "Transparent", "Black and White", "Sepia" };
         }
 
         public static WEffect CreateEffect(string name)
