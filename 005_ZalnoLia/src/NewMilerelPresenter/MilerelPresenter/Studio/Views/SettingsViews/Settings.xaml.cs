@@ -31,6 +31,7 @@ namespace Launcher.Studio.Views.SettingsViews
         {
             this.InitializeComponent();
             this.Closing += Settings_Closing;
+            this.Closed += Settings_Closed;
             this.gridProgress.DataContext = GeneralViewModel.Instance;
 
             Account.IsChecked = true;
@@ -47,6 +48,11 @@ namespace Launcher.Studio.Views.SettingsViews
             {
                 this.Owner.Activate();
             }
+        }
+
+        void Settings_Closed(object sender, System.EventArgs e)
+        {
+            _instance = null;
         }
 
         public void CloseSetting()
