@@ -66,6 +66,17 @@ namespace Launcher.Studio.Views
             if (_viewModel != null)
                 _viewModel.ProjectItemMoreCommand.Execute(null);
         }
+        private void LstProject_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            ListBoxItem item = ItemsControl.ContainerFromElement(lstProject, e.OriginalSource as DependencyObject) as ListBoxItem;
+            if (item == null)
+            {
+                e.Handled = true;
+                return;
+            }
+            _viewModel.ProjectItemMoreCommand.Execute(item.DataContext);
+        }
+
         private void ManageView_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (_viewModel != null)
