@@ -47,6 +47,11 @@ namespace Launcher.Studio.Views.HomePage
         private void Skip()
         {
             if (Global.RenameOnboardingProjectEvent != null) Global.RenameOnboardingProjectEvent(null, null);
+            if (isNeedMaxmized)
+            {
+                (WindowManager.MainWindow as ProjectMainView).DoMaxmize();
+            }
+            Global.IsOnboardingWindow = false;
             WindowManager.OnBoardingWindow.Close();
         }
 
