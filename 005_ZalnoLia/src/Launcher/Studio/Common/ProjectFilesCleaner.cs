@@ -2,6 +2,7 @@ using Launcher.Studio.Models;
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace Launcher.Studio.Common
 {
@@ -30,7 +31,7 @@ namespace Launcher.Studio.Common
                     {
                         continue;
                     }
-                    string data = File.ReadAllText(dataFile);
+                    string data = string.Join("\n", XDocument.Load(dataFile).DescendantNodes().OfType<XText>().Select(t => t.Value));
                     foreach (string file in Directory.GetFiles(sceneLocation))
                     {
                         string name = Path.GetFileName(file);
