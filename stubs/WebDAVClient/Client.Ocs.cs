@@ -147,7 +147,7 @@ namespace WebDAVClient
                     FileSystemInfo info = path != null && path.StartsWith(ownerHome, StringComparison.Ordinal) ? Info(Local(root, path)) : null;
                     if (info != null)
                     {
-                        elements.Add(Element(url, share, withMe ? "/" + info.Name : "/" + path.Substring(ownerHome.Length), info is DirectoryInfo));
+                        elements.Add(Element(share, withMe ? "/" + info.Name : "/" + path.Substring(ownerHome.Length), info));
                     }
                 }
                 return new DriveShareElementList { DriveShareItems = elements };
@@ -187,10 +187,9 @@ namespace WebDAVClient
                     Owner = user,
                     ShareWith = type == 3 ? null : shareWith,
                     Time = UnixTime(DateTime.UtcNow),
-                    Token = Guid.NewGuid().ToString("N").Substring(0, 15),
                 };
                 state.Shares.Add(entry);
-                return Element(url, entry, "/" + path.Substring(home.Length + 1), info is DirectoryInfo);
+                return Element(entry, "/" + path.Substring(home.Length + 1), info);
             }
             if (endpoint.StartsWith(shares + "/", StringComparison.Ordinal) && method == "DELETE")
             {
@@ -205,7 +204,8 @@ namespace WebDAVClient
             return null;
         }
 
-        private DriveShareElement Element(string url, DriveState.ShareEntry share, string relativePath, bool folder)
+        // a public link is the file: URI of the shared item itself, which opens it
+        private static DriveShareElement Element(DriveState.ShareEntry share, string relativePath, FileSystemInfo info)
         {
             return new DriveShareElement
             {
@@ -213,8 +213,8 @@ namespace WebDAVClient
                 ShareType = share.Type.ToString(),
                 ShareTimeStamp = share.Time,
                 RelativePath = relativePath,
-                ItemType = folder ? "folder" : "file",
-                ShareUrl = share.Type == 3 ? ServerAddress(url).TrimEnd('/') + "/s/" + share.Token : null,
+                ItemType = info is DirectoryInfo ? "folder" : "file",
+                ShareUrl = share.Type == 3 ? new Uri(info.FullName).AbsoluteUri : null,
                 ShareWith = share.ShareWith,
                 ShareWithDisplayName = share.ShareWith,
                 OwnerId = share.Owner,

@@ -47,7 +47,8 @@ namespace WebDAVClient
                 {
                     throw new DirectoryNotFoundException("Not found on the drive: " + serverPath);
                 }
-                List<Item> items = new List<Item>();
+                // as a PROPFIND answer: the folder itself first, then what is below it
+                List<Item> items = new List<Item> { MakeItem(serverPath, new DirectoryInfo(local), state) };
                 AddChildren(root, serverPath, depth ?? 1, state, items);
                 return (IEnumerable<Item>)items;
             });
@@ -432,7 +433,8 @@ namespace WebDAVClient
             return new Item
             {
                 Href = Encode(serverPath) + (dir != null ? "/" : ""),
-                DisplayName = info.Name,
+                // a user's home folder (the drive view's root) has no name
+                DisplayName = parts.Length == 4 ? "" : info.Name,
                 IsCollection = dir != null,
                 ContentLength = dir != null ? dir.GetFiles("*", SearchOption.AllDirectories).Sum(p => p.Length) : ((FileInfo)info).Length,
                 LastModified = modified.AddTicks(-(modified.Ticks % TimeSpan.TicksPerSecond)),

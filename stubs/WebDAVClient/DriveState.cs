@@ -24,7 +24,6 @@ namespace WebDAVClient
             public string Owner;
             public string ShareWith;
             public long Time;
-            public string Token;
         }
 
         private static readonly object s_lock = new object();
@@ -94,7 +93,7 @@ namespace WebDAVClient
             }
             else if (f[0] == "share")
             {
-                Shares.Add(new ShareEntry { Id = long.Parse(f[1]), FileId = long.Parse(f[2]), Type = int.Parse(f[3]), Owner = f[4], ShareWith = f[5], Time = long.Parse(f[6]), Token = f[7] });
+                Shares.Add(new ShareEntry { Id = long.Parse(f[1]), FileId = long.Parse(f[2]), Type = int.Parse(f[3]), Owner = f[4], ShareWith = f[5], Time = long.Parse(f[6]) });
             }
         }
 
@@ -111,7 +110,7 @@ namespace WebDAVClient
             }
             foreach (ShareEntry share in Shares)
             {
-                yield return string.Join("\t", "share", share.Id, share.FileId, share.Type, share.Owner, share.ShareWith ?? "", share.Time, share.Token ?? "");
+                yield return string.Join("\t", "share", share.Id, share.FileId, share.Type, share.Owner, share.ShareWith ?? "", share.Time);
             }
         }
 
