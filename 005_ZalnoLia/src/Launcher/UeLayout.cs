@@ -19,6 +19,6 @@ namespace Launcher
         public int WorkAreaTop { get; set; }
         public int WorkAreaWidth { get; set; }
         public int WorkAreaHeight { get; set; }
-        public bool IsDefault { get; set; }
+        public bool IsDefault { get; set; } = true;
     }
 }
