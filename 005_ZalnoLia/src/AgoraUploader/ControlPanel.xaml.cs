@@ -668,6 +668,7 @@ namespace Launcher
                 _isPersonaSizeChanged = true;
             }
             #endregion
+            UEslider.DataContext = toggle_bg_btn.DataContext = m_desktopUeWin;
             var app = System.Windows.Application.Current as App;
             app.MakeUnexpectedWindowsCollapsed();
         }

@@ -493,6 +493,12 @@ namespace Launcher
             ChangeSettingMic(btn.IsChecked || btn_record_active.Visibility == Visibility.Visible);
         }
 
+        private void Hints_State_Change(object sender, RoutedEventArgs e)
+        {
+            var app = Application.Current as App;
+            app.m_controlPanel_ButtonClicked("toggle_hints_btn");
+        }
+
         public void DiscardAllPresetxHoverMenu()
         {
             preset_p1_hover_menu.Visibility = preset_p2_hover_menu.Visibility = preset_p3_hover_menu.Visibility = preset_p4_hover_menu.Visibility = Visibility.Collapsed;
