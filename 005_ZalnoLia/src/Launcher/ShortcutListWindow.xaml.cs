@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Launcher.Studio.Common.MockDatas;
 
 namespace Launcher
 {
@@ -10,6 +11,8 @@ namespace Launcher
     {
         public ShortcutListWindow()
         {
+            // the Shortcuts page reads Settings.Default.Shortcuts: filled as the Studio settings window fills it
+            ShortcutMockData.GetDataShortcuts();
             InitializeComponent();
         }
 
