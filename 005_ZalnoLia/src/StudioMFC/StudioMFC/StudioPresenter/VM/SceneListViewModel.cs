@@ -710,8 +710,10 @@ namespace Launcher.Studio.ViewModels
                     currentDrawingEntityId = value.ID;
                 }
 
+                if (_SelectedScene != null) _SelectedScene.PersonaEvent -= SelectedScene_PersonaEvent;
                 _SelectedScene = value;
                 if (_SelectedScene != null) _SelectedScene.CanDeleteByKey = true;
+                if (_SelectedScene != null) _SelectedScene.PersonaEvent += SelectedScene_PersonaEvent;
 
                 App app = Application.Current as App;
                 if (_SelectedScene != null)
@@ -781,6 +783,18 @@ namespace Launcher.Studio.ViewModels
                         }
                     });
                 });
+            }
+        }
+
+        /// <summary>
+        /// The selected scene's persona was set to a preset position (or resized on the canvas): the canvas places it there.
+        /// A dragged persona (CUSTOM) stays where the drag puts it.
+        /// </summary>
+        private void SelectedScene_PersonaEvent(object sender, string e)
+        {
+            if (e == "PresetPosition" && ((SceneEntityModel)sender).Position != PERSONA_POSITION.CUSTOM)
+            {
+                Global.Publish(new GlobalEventArgs(EnumCommandType.SetPersonaPosition, null));
             }
         }
 
