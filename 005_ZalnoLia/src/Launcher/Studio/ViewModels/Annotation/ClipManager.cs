@@ -381,12 +381,17 @@ namespace Launcher.Studio.ViewModels.Annotation
         }
 
         /// <summary>
-        /// The clip keeps the canvas' strokes and views.
+        /// The clip keeps the canvas' strokes and views. With no view left, its saved layers are gone too
+        /// (saving rebuilds the layers only from views, and showing the clip again makes views from the layers).
         /// </summary>
         private void KeepCanvas(Clip clip)
         {
             clip.Strokes = InkPad.Strokes;
             clip.Viewlist = InkPad.Children.OfType<IView>().ToList();
+            if (clip.Viewlist.Count == 0)
+            {
+                clip.LayerList.Clear();
+            }
             clip.ShareList = new List<ShareView>(InkPad.ShareList);
             clip.VideoList = new List<VideoView>(InkPad.VideoList);
             clip.StickyEntityList = new List<StickyEntityModel>(InkPad.StickyEntityList);
