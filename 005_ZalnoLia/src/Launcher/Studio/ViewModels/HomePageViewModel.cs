@@ -284,7 +284,8 @@ namespace Launcher.Studio.ViewModels
             RemoveGlobalKey();
             DuplicateSceneEvent.SceneDuplicated -= OnSceneDuplicated;
             SaveProjectChangedEvent.ProjectChanged -= OnProjectChanged;
-            clipManager = null;
+            // the clip manager stays: the view's Unloaded, which follows, still lets go of its canvas' events
+            m_clipManager.ViewListChanged -= ClipManager_ViewListChanged;
         }
     }
 }
