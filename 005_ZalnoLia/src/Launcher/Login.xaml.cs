@@ -88,6 +88,12 @@ namespace Launcher
 
             app.InitHeartbeatTimer();
             app.m_heartbeatTimer.Start();
+            // one heartbeat now applies the subscription by the heartbeat's rule, instead of 120 s later
+            app.m_heartbeatTimer_Elapsed(null, null);
+            if (app.m_loggingOut)
+            {
+                return;
+            }
 
             Hide();
             app.CreateAndShowWelcomeScreen();

@@ -356,7 +356,7 @@ namespace Launcher
             }
         }
 
-        private void m_heartbeatTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        public void m_heartbeatTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             try
             {
