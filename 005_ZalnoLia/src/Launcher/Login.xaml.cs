@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using Launcher.Manager;
 using Launcher.Properties;
@@ -97,6 +98,15 @@ namespace Launcher
 
             Hide();
             app.CreateAndShowWelcomeScreen();
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            // closed by the user (not hidden after signing in): the program ends, as with its other windows
+            if (IsVisible)
+            {
+                Application.Current.Shutdown();
+            }
         }
 
         private void SignInButton_Click(object sender, RoutedEventArgs e)
