@@ -25,8 +25,9 @@ namespace CloudServer
         }
     }
 
-    // Usage: CloudServer --port N --user NAME --password PW [--data FOLDER] [--subscription NAME]
-    // Signs in only NAME/PW; answers subscription PRODUCER_FREE unless --subscription names another.
+    // Usage: CloudServer --port N --user NAME --password PW [--data FOLDER]
+    // Signs in only NAME/PW; answers every account as unpaid (subscription PRODUCER_FREE),
+    // unless a test's own call passes another subscription.
     // The data folder keeps what is sent (events.log, reports/, emails/, feedback/) and seeds
     // avatars/<id>/<files> and unsplash/<image files>, served back under files/.
     public class CloudService
@@ -39,14 +40,15 @@ namespace CloudServer
         private readonly List<string[]> m_events = new List<string[]>();
         private string m_user;
         private string m_password;
-        private string m_subscription = "PRODUCER_FREE";
+        private string m_subscription;
         private string m_host;
 
         public string Prefix { get; private set; }
         public string DataFolder { get; private set; }
 
-        public CloudService(string[] args)
+        public CloudService(string[] args, string subscription = "PRODUCER_FREE")
         {
+            m_subscription = subscription;
             int port = 8080;
             DataFolder = Path.Combine(Environment.CurrentDirectory, "CloudServerData");
             for (int i = 0; i + 1 < args.Length; i += 2)
@@ -57,7 +59,6 @@ namespace CloudServer
                     case "--user": m_user = args[i + 1]; break;
                     case "--password": m_password = args[i + 1]; break;
                     case "--data": DataFolder = Path.GetFullPath(args[i + 1]); break;
-                    case "--subscription": m_subscription = args[i + 1]; break;
                     default: throw new ArgumentException("Unknown option " + args[i]);
                 }
             }
