@@ -316,7 +316,8 @@ namespace CloudServer
             {
                 id = Path.GetFileNameWithoutExtension(f),
                 alt_description = Path.GetFileNameWithoutExtension(f),
-                urls = new { full = FileUrl("unsplash", Path.GetFileName(f)), regular = FileUrl("unsplash", Path.GetFileName(f)), thumb = FileUrl("unsplash", Path.GetFileName(f)) }
+                urls = new { full = FileUrl("unsplash", Path.GetFileName(f)), regular = FileUrl("unsplash", Path.GetFileName(f)), thumb = FileUrl("unsplash", Path.GetFileName(f)) },
+                user = new { name = "", links = new { html = FileUrl("unsplash", Path.GetFileName(f)) } }
             });
             Reply(context, 200, "application/json", m_json.Serialize(new { total = found.Length, total_pages = (found.Length + perPage - 1) / perPage, results = results }));
         }
