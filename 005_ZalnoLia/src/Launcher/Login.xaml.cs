@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using Launcher.Manager;
 using Launcher.Properties;
@@ -88,9 +89,24 @@ namespace Launcher
 
             app.InitHeartbeatTimer();
             app.m_heartbeatTimer.Start();
+            // one heartbeat now applies the subscription by the heartbeat's rule, instead of 120 s later
+            app.m_heartbeatTimer_Elapsed(null, null);
+            if (app.m_loggingOut)
+            {
+                return;
+            }
 
             Hide();
             app.CreateAndShowWelcomeScreen();
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            // closed by the user (not hidden after signing in): the program ends, as with its other windows
+            if (IsVisible)
+            {
+                Application.Current.Shutdown();
+            }
         }
 
         private void SignInButton_Click(object sender, RoutedEventArgs e)
