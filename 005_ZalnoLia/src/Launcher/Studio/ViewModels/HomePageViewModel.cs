@@ -219,7 +219,8 @@ namespace Launcher.Studio.ViewModels
         }
 
         /// <summary>
-        /// Undo, redo (Ctrl and the keys set in the shortcuts) and Delete work on the canvas while this project is shown.
+        /// Undo, redo (Ctrl and the keys set in the shortcuts) and Delete work on the canvas while this project is shown;
+        /// Delete takes the selected scene away when the scene was the last thing clicked.
         /// </summary>
         public void AddGlobalKey()
         {
@@ -261,6 +262,11 @@ namespace Launcher.Studio.ViewModels
             else if (key == Key.Delete && CanDelete)
             {
                 clipManager.InkPad.Trash(true);
+                handled = true;
+            }
+            else if (key == Key.Delete && _sceneVM.SelectedScene != null && _sceneVM.SelectedScene.CanDeleteByKey)
+            {
+                Global.Publish(new GlobalEventArgs(EnumCommandType.DeleteSceneByKeyboard));
                 handled = true;
             }
         }

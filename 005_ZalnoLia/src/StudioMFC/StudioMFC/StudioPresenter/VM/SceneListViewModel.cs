@@ -325,7 +325,8 @@ namespace Launcher.Studio.ViewModels
                     }
                     else if (args.CommandType == EnumCommandType.DeleteSceneByKeyboard)
                     {
-                        OnCommand_Delete();
+                        if (ProjectModel.ProjectID == Global.CurrentProjectID)
+                            OnCommand_Delete();
                     }
                     else if (args.CommandType == EnumCommandType.ResetDeleteSceneFlag
                         || args.CommandType == EnumCommandType.HideSelectionAdorner)
