@@ -110,6 +110,7 @@ namespace Launcher.Studio.Views
             _viewModel.ScreenProportionChanged += homepageViewModel_ScreenProportionChanged;
 
             this.centerPanelView.inkCanvas.TrashChanged += inkCanvas_TrashChanged;
+            this.widgetsToolPanel.widgetsPanelView.NewStickyEvent += widgetsPanelView_NewStickyEvent;
 
             this.mainContainer.MouseDown += (s, args) =>
             {
@@ -672,6 +673,13 @@ namespace Launcher.Studio.Views
         private void InkPad_VideoAddingOrRemoving(object sender, OneElementAddingOrRemovingEventArgs e)
         {
             _viewModel.InkPad_VideoAddingOrRemoving();
+        }
+
+        // a sticky note drawn on the canvas in sticky mode
+        private void widgetsPanelView_NewStickyEvent(NewStickyEventArgs args)
+        {
+            args.Entity.SetRelatedProject(_viewModel.clipManager.projectMode);
+            _viewModel.clipManager.InkPad.AddNewSticky(args.Entity, true, args.IsDragToAdd);
         }
 
         private void sceneListViewMode_IsEmptySceneListPropertyChanged(object sender, EventArgs e)

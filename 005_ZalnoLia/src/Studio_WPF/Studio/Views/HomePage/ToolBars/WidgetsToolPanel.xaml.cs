@@ -3,6 +3,7 @@ using Launcher.Studio.ViewModels.HomePage;
 using Launcher.Studio.Views.HomePage.ToolBars;
 using StudioResources;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -30,6 +31,25 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                 {
                     this.btnLowerThird.Style = TryFindResource(buttonStyle) as Style;
                 }
+            }
+        }
+
+        private void btnStickyNote_Click(object sender, RoutedEventArgs e)
+        {
+            Global.Publish(new GlobalEventArgs(EnumCommandType.EnterStickyMode));
+        }
+
+        /// <summary>
+        /// The chosen style is drawn on the canvas next (InkPadCanvas adds it where it is dragged).
+        /// </summary>
+        private void btnLowerThird_Click(object sender, RoutedEventArgs e)
+        {
+            LowerThirdStyleSelection selection = new LowerThirdStyleSelection();
+            selection.Owner = Window.GetWindow(this);
+            selection.ShowDialog();
+            if (selection.isAddNew)
+            {
+                Global.Publish(new GlobalEventArgs(EnumCommandType.EnterLowerThirdMode, widgetsPanelView.LowerThirdList.First(m => m.Type == selection.ltType)));
             }
         }
 
