@@ -88,6 +88,7 @@ namespace Launcher.Studio.Views
                 sceneListViewModel.SelectedSceneChanged += sceneListViewMode_SelectedSceneChanged;
                 sceneListViewModel.IsEmptySceneListPropertyChanged += sceneListViewMode_IsEmptySceneListPropertyChanged;
                 sceneListViewModel.SceneAdded += sceneListViewModel_SceneAdded;
+                sceneListViewModel.AddFileHandler += sceneListViewModel_AddFileHandler;
             }
             AnnotationViewModel = new AnnotationViewModel(centerPanelView.inkCanvas, projectModel, sceneListViewModel);
 
@@ -1127,6 +1128,33 @@ namespace Launcher.Studio.Views
         private void MainContainer_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             Global.Publish(new GlobalEventArgs(CommonType.ResetDeleteSceneFlag));
+        }
+
+        // menu Image: the chosen picture is added to the scene's canvas
+        private void sceneListViewModel_AddFileHandler(object sender, EventArgs e)
+        {
+            string file = ChooseImageFile();
+            if (file != null)
+            {
+                Global.Publish(new GlobalEventArgs(CommonType.AddImageFile, new ImageEntityModel() { SourcePath = file, OriginalFileName = Path.GetFileName(file) }));
+            }
+        }
+
+        // menu Background: the chosen picture becomes the scene's background layer
+        private void menuBackground_Click(object sender, RoutedEventArgs e)
+        {
+            string file = ChooseImageFile();
+            if (file != null)
+            {
+                Global.Publish(new GlobalEventArgs(CommonType.AddBackgroundLayer, file));
+            }
+        }
+
+        private static string ChooseImageFile()
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "(*.jpg,*.png,*.jpeg,*.bmp)|*.jpg;*.png;*.jpeg;*.bmp";
+            return dialog.ShowDialog() == true ? dialog.FileName : null;
         }
     }
 }
