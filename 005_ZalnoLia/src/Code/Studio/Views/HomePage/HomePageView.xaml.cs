@@ -88,6 +88,7 @@ namespace Launcher.Studio.Views
                 sceneListViewModel.SelectedSceneChanged += sceneListViewMode_SelectedSceneChanged;
                 sceneListViewModel.IsEmptySceneListPropertyChanged += sceneListViewMode_IsEmptySceneListPropertyChanged;
                 sceneListViewModel.SceneAdded += sceneListViewModel_SceneAdded;
+                sceneListViewModel.AddFileHandler += sceneListViewModel_AddFileHandler;
             }
             AnnotationViewModel = new AnnotationViewModel(centerPanelView.inkCanvas, projectModel, sceneListViewModel);
 
@@ -110,6 +111,7 @@ namespace Launcher.Studio.Views
             _viewModel.ScreenProportionChanged += homepageViewModel_ScreenProportionChanged;
 
             this.centerPanelView.inkCanvas.TrashChanged += inkCanvas_TrashChanged;
+            this.widgetsToolPanel.widgetsPanelView.NewStickyEvent += widgetsPanelView_NewStickyEvent;
 
             this.mainContainer.MouseDown += (s, args) =>
             {
@@ -674,6 +676,13 @@ namespace Launcher.Studio.Views
             _viewModel.InkPad_VideoAddingOrRemoving();
         }
 
+        // a sticky note drawn on the canvas in sticky mode
+        private void widgetsPanelView_NewStickyEvent(NewStickyEventArgs args)
+        {
+            args.Entity.SetRelatedProject(_viewModel.clipManager.projectMode);
+            _viewModel.clipManager.InkPad.AddNewSticky(args.Entity, true, args.IsDragToAdd);
+        }
+
         private void sceneListViewMode_IsEmptySceneListPropertyChanged(object sender, EventArgs e)
         {
             if (AnnotationViewModel != null && sender != null)
@@ -1119,6 +1128,33 @@ namespace Launcher.Studio.Views
         private void MainContainer_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             Global.Publish(new GlobalEventArgs(CommonType.ResetDeleteSceneFlag));
+        }
+
+        // menu Image: the chosen picture is added to the scene's canvas
+        private void sceneListViewModel_AddFileHandler(object sender, EventArgs e)
+        {
+            string file = ChooseImageFile();
+            if (file != null)
+            {
+                Global.Publish(new GlobalEventArgs(CommonType.AddImageFile, new ImageEntityModel() { SourcePath = file, OriginalFileName = Path.GetFileName(file) }));
+            }
+        }
+
+        // menu Background: the chosen picture becomes the scene's background layer
+        private void menuBackground_Click(object sender, RoutedEventArgs e)
+        {
+            string file = ChooseImageFile();
+            if (file != null)
+            {
+                Global.Publish(new GlobalEventArgs(CommonType.AddBackgroundLayer, file));
+            }
+        }
+
+        private static string ChooseImageFile()
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "(*.jpg,*.png,*.jpeg,*.bmp)|*.jpg;*.png;*.jpeg;*.bmp";
+            return dialog.ShowDialog() == true ? dialog.FileName : null;
         }
     }
 }
