@@ -60,10 +60,11 @@ namespace NuvixaLive
             return m_broadcasting;
         }
 
-        // no broadcast server: the same error as StartBroadcastAnimation
+        // no broadcast server: the attempt's error, which the StartBroadcastAnimation that follows does not repeat
         public void PrepareToBroadcast()
         {
             BroadcastError();
+            m_attemptReported = true;
         }
 
         // starts a take: the recording time is signalled every second until Stop

@@ -16,6 +16,7 @@ namespace NuvixaLive
         private string m_publishUrl = string.Empty;
         private string m_currentMic = string.Empty;
         private bool m_broadcasting;
+        private bool m_attemptReported;
 
         // the signals come on the thread that created the controller (the UI thread), as their handlers expect
         private readonly SynchronizationContext m_signalContext = SynchronizationContext.Current ?? new SynchronizationContext();
@@ -47,9 +48,14 @@ namespace NuvixaLive
         }
 
         // No broadcast server here: the stream cannot be published, so the engine reports the error (its handlers end the broadcast).
+        // one report per attempt: PrepareToBroadcast has already reported the one that this start follows
         public void StartBroadcastAnimation(bool skipAnimation)
         {
-            BroadcastError();
+            if (!m_attemptReported)
+            {
+                BroadcastError();
+            }
+            m_attemptReported = false;
         }
 
         private void BroadcastError()

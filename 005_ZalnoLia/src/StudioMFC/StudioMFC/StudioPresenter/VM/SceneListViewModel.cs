@@ -445,6 +445,7 @@ namespace Launcher.Studio.ViewModels
 
         private void OnCommand_Delete()
         {
+            IsOpenMoreOperationsMenu = false;
             DeleteScene();
             SaveProjectChangedEvent.SaveProjectChanged();
         }
@@ -542,6 +543,7 @@ namespace Launcher.Studio.ViewModels
 
         private void OnCommand_Rename()
         {
+            IsOpenMoreOperationsMenu = false;
             if (SelectedScene != null)
             {
                 SelectedScene.IsEditSceneName = true;
@@ -552,6 +554,7 @@ namespace Launcher.Studio.ViewModels
 
         private void OnCommand_Duplicate()
         {
+            IsOpenMoreOperationsMenu = false;
             if (SelectedScene != null)
             {
                 DuplicateScene(SelectedScene);
