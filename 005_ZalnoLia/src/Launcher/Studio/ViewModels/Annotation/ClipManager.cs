@@ -23,6 +23,11 @@ namespace Launcher.Studio.ViewModels.Annotation
         private bool m_Replaying = false;
         private double m_Volume = -1;
 
+        /// <summary>
+        /// The logo chosen in LowerThirdStyleSelection for the lower third dragged next.
+        /// </summary>
+        public static string NewLowerThirdLogo;
+
         public ClipManager(InkPadCanvas inkPad, ProjectEntityModel projectModel)
         {
             InkPad = inkPad;
@@ -76,7 +81,10 @@ namespace Launcher.Studio.ViewModels.Annotation
                 LowerThridEntityModel model = args.Parameters as LowerThridEntityModel;
                 if (model != null && InkPad.LowerThird == null)
                 {
-                    InkPad.LowerThird = new LowerThirdView(model);
+                    model.Logo = NewLowerThirdLogo;
+                    model.DefaultWidth = Math.Max(model.width, Global.MinLowerThirdViewWidth);
+                    model.DefaultHeight = Global.MinLowerThirdViewHeight;
+                    ShowView(new LowerThirdView(model));
                     InkPad.RefreshLayerForLowerThird();
                 }
             }
@@ -524,6 +532,7 @@ namespace Launcher.Studio.ViewModels.Annotation
             }
             else if (view is LowerThirdView)
             {
+                view.Position = (view as LowerThirdView).GetEntityModel().Position;
                 InkPad.LowerThird = view as LowerThirdView;
             }
             else

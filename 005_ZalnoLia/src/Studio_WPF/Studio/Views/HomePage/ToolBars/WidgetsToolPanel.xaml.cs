@@ -49,6 +49,7 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
             selection.ShowDialog();
             if (selection.isAddNew)
             {
+                Launcher.Studio.ViewModels.Annotation.ClipManager.NewLowerThirdLogo = selection.logoStr64;
                 Global.Publish(new GlobalEventArgs(EnumCommandType.EnterLowerThirdMode, widgetsPanelView.LowerThirdList.First(m => m.Type == selection.ltType)));
             }
         }
