@@ -19,6 +19,8 @@ namespace AssistantExecution
             {
                 Task.Factory.StartNew(() =>
                 {
+                    try
+                    {
                     if (!string.IsNullOrWhiteSpace(App.ProjectsLocation))
                     {
                         var assistantDir = System.IO.Path.Combine(App.ProjectsLocation, "Milerel Presenter");
@@ -26,6 +28,10 @@ namespace AssistantExecution
                         {
                             Directory.Delete(assistantDir, true);
                         }
+                    }
+                    }
+                    catch (Exception)
+                    {
                     }
 
                     Thread.Sleep(1000);
