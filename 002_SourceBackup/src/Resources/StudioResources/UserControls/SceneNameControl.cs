@@ -93,7 +93,8 @@ namespace StudioResources.UserControls
             if (control != null)
             {
                 bool isCanEdit = (bool)e.NewValue;
-                TextBox txtBox = control.Template.FindName("txtSceneName", control) as TextBox;
+                TextBox txtBox = control.Template == null ? null : control.Template.FindName("txtSceneName", control) as TextBox;
+                if (txtBox == null) return;
 
                 if (isCanEdit)
                 {
