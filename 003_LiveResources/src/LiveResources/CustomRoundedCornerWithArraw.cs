@@ -19,7 +19,7 @@ namespace LiveResources
 
         static CustomRoundedCornerWithArraw()
         {
-            ArrowMarginProperty = DependencyProperty.Register(nameof(ArrowMargin), typeof(Thickness), typeof(CustomContentControl));
+            ArrowMarginProperty = DependencyProperty.Register(nameof(ArrowMargin), typeof(Thickness), typeof(CustomRoundedCornerWithArraw));
             BackgroundProperty = DependencyProperty.Register(nameof(Background), typeof(Brush), typeof(CustomRoundedCornerWithArraw));
             BorderBrushProperty = DependencyProperty.Register(nameof(BorderBrush), typeof(Brush), typeof(CustomRoundedCornerWithArraw));
 
