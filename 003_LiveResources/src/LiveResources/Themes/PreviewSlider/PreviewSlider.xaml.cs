@@ -915,7 +915,7 @@ namespace LiveResources
 
         private void RaiseEvent(RoutedEvent evt, DragCompletedEventArgs e)
         {
-            var newEventArgs = new DragCompletedEventArgs(e.HorizontalChange, e.VerticalChange, true)
+            var newEventArgs = new DragCompletedEventArgs(e.HorizontalChange, e.VerticalChange, e.Canceled)
             {
                 Source = this,
                 RoutedEvent = evt
