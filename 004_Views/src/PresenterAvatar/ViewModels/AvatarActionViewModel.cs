@@ -583,20 +583,23 @@ namespace PresenterAvatar.ViewModels
                                 {
                                     avatarAction.DefaultIdle = true;
                                     
-                                    OnDefaultIdleCommand(avatarAction);
+                                    _defaultIdleActionTimer.Dispatcher.Invoke(() => OnDefaultIdleCommand(avatarAction));
                                 }
                             }
-                            if (file.Contains("off"))
+                            lock (_actionLock)
                             {
-                                AvatarActions.Insert(0, avatarAction);
-                            }
-                            else
-                            {
-                                AvatarActions.Add(avatarAction);
+                                if (Path.GetFileName(file).Contains("off"))
+                                {
+                                    AvatarActions.Insert(0, avatarAction);
+                                }
+                                else
+                                {
+                                    AvatarActions.Add(avatarAction);
+                                }
                             }
                             if(avatarAction.AnimationState == this.AvatarActionInfo.AvatarActionState)
                             {
-                                OnMouseClickCommand(avatarAction);
+                                _defaultIdleActionTimer.Dispatcher.Invoke(() => OnMouseClickCommand(avatarAction));
                             }
                             if (Settings.Default.FavoritesAnimations.Contains(avatarAction.AnimationState))
                             {
