@@ -177,7 +177,7 @@ namespace PresenterAvatar.ViewModels
                 File.Delete(delete.FilePath);
                 File.Delete(delete.ImageThumb);
                 AvatarSelectionDeleted?.Invoke(this, delete.FilePath);
-                Avatars.Remove(delete);
+                lock (_avatarLock) Avatars.Remove(delete);
 
                 if (!Avatars.Where(x => x.FilePath != null).Any() &&
                     EmptyCollection != null)
@@ -273,7 +273,7 @@ namespace PresenterAvatar.ViewModels
                 {
                     foreach (var path in Directory.GetFiles(rootDir, "*.png"))
                     {
-                        if (isDefault && path.Contains("off"))
+                        if (isDefault && Path.GetFileName(path).Contains("off"))
                             continue;
 
                         var newAvatar = new Avatar();
@@ -307,13 +307,13 @@ namespace PresenterAvatar.ViewModels
 
                             continue;
                         }
-                        if (isDefault && path.Contains("add"))
+                        if (isDefault && Path.GetFileName(path).Contains("add"))
                         {
-                            Avatars.Insert(0, newAvatar);
+                            lock (_avatarLock) Avatars.Insert(0, newAvatar);
                         }
                         else
                         {
-                            Avatars.Add(newAvatar);
+                            lock (_avatarLock) Avatars.Add(newAvatar);
                         }
                     }
                 }
@@ -751,7 +751,7 @@ namespace PresenterAvatar.ViewModels
         /// <param name="avatar"></param>
         private void AddNewAvatar(Avatar avatar)
         {
-            Avatars.Insert(DEFAULT_INSERT_AVATAR_INDEX, avatar);
+            lock (_avatarLock) Avatars.Insert(DEFAULT_INSERT_AVATAR_INDEX, avatar);
         }
 
         /// <summary>
@@ -1093,7 +1093,8 @@ namespace PresenterAvatar.ViewModels
         {
             if (ImportCloudAvatarCancellation.IsCancellationRequested == true)
             {
-                // do nothing
+                // count the skipped item as complete
+                IsModelDownloadComplete();
                 return false;
             }
 
