@@ -10,11 +10,11 @@ namespace PresenterAvatar.Styles
         {
             AvatarAction res = item as AvatarAction;
 
-            if (res.AnimationState.Contains(AvatarAction.TYPING_PRESET_STATE))
+            if (res != null && res.AnimationState != null && res.AnimationState.Contains(AvatarAction.TYPING_PRESET_STATE))
             {
                 return ThirdCustomDataTemplate;
             }
-            else if (string.IsNullOrEmpty(res.AnimationState))
+            else if (res == null || string.IsNullOrEmpty(res.AnimationState))
             {
                 return FirstDefaultDataTemplate;
             }
