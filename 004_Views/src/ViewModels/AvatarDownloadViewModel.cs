@@ -209,10 +209,12 @@ namespace PresenterAvatar.ViewModels
             catch (OperationCanceledException ex)
             {
                 Global.Logger?.Log(psy.Severity.Error, "Cancel OnDownloadFileAvatarCompleted Cancel: " + ex.Message);
+                CloseDownloadAvatar();
             }
             catch (Exception ex)
             {
                 Global.Logger?.Log(psy.Severity.Error, "OnDownloadFileAvatarCompleted error: " + ex.Message);
+                CloseDownloadAvatar();
             }
 
         }

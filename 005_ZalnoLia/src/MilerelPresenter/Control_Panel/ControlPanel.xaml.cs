@@ -273,7 +273,7 @@ namespace Launcher
                             {
                                 var updating_camera_list = new Action(() =>
                                 {
-                                    if (CameraComboBox.Items.Count <= 0)
+                                    if (CameraComboBox.Items.Count <= 0 || Lang.none.Equals(CameraComboBox.Items[0] as string))
                                     {
                                         CameraComboBox.ItemsSource = camera_list;
                                         CameraComboBox.SelectedIndex = 0;
@@ -453,6 +453,10 @@ namespace Launcher
                                     this.Dispatcher.Invoke(() =>
                                     {
                                         cameraCount = CameraComboBox.Items.Count;
+                                        if (cameraCount == 1 && Lang.none.Equals(CameraComboBox.Items[0] as string))
+                                        {
+                                            cameraCount = 0;
+                                        }
                                     });
                                     if (cameraCount <= 0)
                                     {
@@ -577,11 +581,11 @@ namespace Launcher
             SyncedAction(() =>
             {
                 CameraManager.StopCamera(m_liveController);
-                lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
-                {
-                    _cameraStopping = false;
-                }
             });
+            lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
+            {
+                _cameraStopping = false;
+            }
 
             if (IsShowAvatar)
             {
