@@ -189,6 +189,7 @@ namespace Launcher
             if (_panel != null) { app.m_newControlPanel.ToggleUeBtnChecked = true; }
             // Timer
             dispatcherTimerCoverSlider.Interval = new TimeSpan(0, 0, 0, 0, (int)SLIDER_UPDATE_TIME);
+            dispatcherTimerCoverSlider.Tick += dispatcherTimerCoverSlider_Tick;
             // Workers
             InitBackgroundWorkers();
             // Events
@@ -497,6 +498,7 @@ namespace Launcher
 
         private void dispatcherTimerCoverSlider_Tick(object sender, EventArgs e)
         {
+            dispatcherTimerCoverSlider.Stop();
             ScrubUpdateInternal();
         }
 
@@ -1140,7 +1142,7 @@ namespace Launcher
             {
                 if (TakeSelector.Count > 0)
                 {
-                    TakeIndex = (TakeSelectorView.SelectedIndex + 1) + " / " + TakeSelector.Count;
+                    TakeIndex = (TakeSelectorView.SelectedIndex / 2 + 1) + " / " + (TakeSelector.Count / 2);
                 }
                 else
                 {
@@ -1423,6 +1425,7 @@ namespace Launcher
         // Event handlers
         private void Upload_Work(object sender, DoWorkEventArgs e)
         {
+            _backgroundWorkerThreadUpload = Thread.CurrentThread;
             int index = (int)e.Argument;
             var currentApp = (App)Application.Current;
             currentApp.m_nxLiveController.UploadTake((int)(TakeSelector.Count - index + 1) / 2 - 1);
@@ -1454,7 +1457,6 @@ namespace Launcher
             var currentApp = (Application.Current as App);
             try
             {
-                _backgroundWorkerThreadUpload = Thread.CurrentThread;
                 bool checkMonitorPersona = (bool)e.Argument;
                 if (null != currentApp.m_nxLiveController)
                 {
