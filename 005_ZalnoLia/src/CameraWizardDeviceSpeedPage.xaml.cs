@@ -50,6 +50,7 @@ namespace Launcher {
         void PerformanceTest_DoWork(object sender, DoWorkEventArgs e) {
             App app = (App)Application.Current;
 
+            try {
             int frames = app.m_liveController.GetNumDeviceFrames10Sec();
             if (!_deviceSpeedWorker.CancellationPending) {
                 this.Dispatcher.BeginInvoke(new Action(() => {
@@ -84,7 +85,9 @@ namespace Launcher {
                     nextButton.Visibility = System.Windows.Visibility.Visible;
                 }));
             }
-            _finishEvent.Set();
+            } finally {
+                _finishEvent.Set();
+            }
         }
 
         void PerformanceTest_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
