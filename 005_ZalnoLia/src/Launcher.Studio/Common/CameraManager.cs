@@ -58,7 +58,8 @@ namespace Launcher.Studio.Common
                         {
                             if (cameraActionRunning)
                             {
-                                if (cameraActionType != previousCameraActionType ||
+                                if (!cameraActionResult ||
+                                    cameraActionType != previousCameraActionType ||
                                     cameraName != previousCameraName ||
                                     cameraWidth != previousCameraWidth ||
                                     cameraHeight != previousCameraHeight)
@@ -93,6 +94,8 @@ namespace Launcher.Studio.Common
                     catch (Exception error)
                     {
                         Global.LogError("cameraAction error: " + error);
+                        cameraActionResult = false;
+                        cameraActionRunning = false;
                     }
 
                 }
