@@ -649,13 +649,20 @@ namespace Launcher.Studio.ViewModels
                 if (tabItem != null && tabItem.HomeView != null)
                 {
                     onboardPage = tabItem.HomeView;
+                    onboardPage.OnboardingFinishedEvent -= OnboardingFinished;
                     onboardPage.OnboardingFinishedEvent += OnboardingFinished;
                     onboardPage.SceneListView.ShowOnBoardingStep();
+                    onboardPage.SceneListView.Step1 -= Step1;
                     onboardPage.SceneListView.Step1 += Step1;
+                    onboardPage.rightPanelView.Step3 -= Step3;
                     onboardPage.rightPanelView.Step3 += Step3;
+                    onboardPage.rightPanelView.personaBar.Step2 -= Step2;
                     onboardPage.rightPanelView.personaBar.Step2 += Step2;
+                    onboardPage.Step4 -= Step4;
                     onboardPage.Step4 += Step4;
+                    onboardPage.Step5 -= Step5;
                     onboardPage.Step5 += Step5;
+                    onboardPage.Step6 -= Step6;
                     onboardPage.Step6 += Step6;
                 }
             }
@@ -738,6 +745,7 @@ namespace Launcher.Studio.ViewModels
                         SelectedIndex = TabItems.IndexOf(model);
                     }
                     flag = true;
+                    break;
                 }
             }
             return flag;
