@@ -275,6 +275,10 @@ namespace Launcher
 
         public void PresetPredefined(int index, System.Drawing.Rectangle currentScreenRec)
         {
+            if (m_desktopUeWin.WorkingScreen == null)
+            {
+                m_desktopUeWin.ComputeToWorkWithUeScreen();
+            }
             double topTopPresetTop = TopCustomPreset <= 0 ? PresetTopComputation(m_desktopUeWin.WorkingScreen.WorkingArea) : TopCustomPreset;
 
             Settings.Default.CustomLayouts.Layouts[index].IsDefault = true;

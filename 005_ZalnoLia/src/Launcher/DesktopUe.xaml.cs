@@ -1231,6 +1231,11 @@ namespace Launcher
         public void ComputeToWorkWithUeScreen(double prevBottom = 0)
         {
             App app = (App)System.Windows.Application.Current;
+            if (WorkingScreen == null)
+            {
+                WorkingScreen = Screen.FromHandle(new WindowInteropHelper(this).Handle);
+                dpi = VisualTreeHelper.GetDpi(this).DpiScaleX;
+            }
             app.m_newControlPanel.MiddleMinLeft = app.m_newControlPanel.PresetMiddleComputation(WorkingScreen.WorkingArea)-this.Width / 12;
             app.m_newControlPanel.MiddleMaxRight = app.m_newControlPanel.PresetRightComputation(WorkingScreen.WorkingArea) - this.Width / 12;
         }
