@@ -437,10 +437,12 @@ namespace Launcher.Studio.Common
 
         public static void CreateOrReplaceImage(string sourceImage, string destImage)
         {
-            var imagesource = new BitmapImage(new Uri(sourceImage));
-            
+            var imagesource = new BitmapImage();
+            imagesource.BeginInit();
+            imagesource.UriSource = new Uri(sourceImage);
             imagesource.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
             imagesource.CacheOption = BitmapCacheOption.OnLoad;
+            imagesource.EndInit();
             
             BitmapEncoder encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(imagesource));
@@ -872,6 +874,7 @@ namespace Launcher.Studio.Common
                     BitmapEncoder enc = new PngBitmapEncoder();
                     enc.Frames.Add(BitmapFrame.Create(image));
                     enc.Save(Asd);
+                    Asd.Position = 0;
 
                     using (Bitmap bitmap = new Bitmap(Asd))
                     {
