@@ -287,7 +287,7 @@ namespace Launcher.Studio.ViewModels
                     return;
                 }
 
-                bool shareResult = false;
+                bool shareResult = true;
                 var message = string.Format(LocalText.Lang.Drive_ShareFailedContent, DriveItemModel.Name);
                 foreach (var email in emailList)
                 {
@@ -313,7 +313,11 @@ namespace Launcher.Studio.ViewModels
                         var shareToUserResult = await WebdavLib.Instance.DriveShareToUser(ShareItemPath, email);
                         if (shareToUserResult != null && shareToUserResult.Meta != null)
                         {
-                            shareResult = shareToUserResult.Meta.StatusCode == 200;
+                            shareResult = shareResult && shareToUserResult.Meta.StatusCode == 200;
+                        }
+                        else
+                        {
+                            shareResult = false;
                         }
                     }
                     else
@@ -321,7 +325,11 @@ namespace Launcher.Studio.ViewModels
                         var shareToEmailResult = await WebdavLib.Instance.DriveShareToEmail(ShareItemPath, email);
                         if (shareToEmailResult != null && shareToEmailResult.Meta != null)
                         {
-                            shareResult = shareToEmailResult.Meta.StatusCode == 200;
+                            shareResult = shareResult && shareToEmailResult.Meta.StatusCode == 200;
+                        }
+                        else
+                        {
+                            shareResult = false;
                         }
                     }
                 }
