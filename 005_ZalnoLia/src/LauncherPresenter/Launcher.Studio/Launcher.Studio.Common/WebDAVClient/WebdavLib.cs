@@ -166,6 +166,17 @@ namespace Launcher.Studio.Common.WebDAVClient
             catch (Exception ex)
             {
                 Global.LogError($"Download error: {ex}");
+                try
+                {
+                    if (File.Exists(toPath))
+                    {
+                        File.Delete(toPath);
+                    }
+                }
+                catch (Exception deleteEx)
+                {
+                    Global.LogError($"Delete incomplete download error: {deleteEx}");
+                }
             }
             finally
             {
@@ -237,6 +248,8 @@ namespace Launcher.Studio.Common.WebDAVClient
                     if (getLoginTokenData.Status != "SUCCESS")
                     {
                         Global.LogError("GetLoginToken failed.");
+                        Global.EnableDriveFeature = false;
+                        Global.Publish(new GlobalEventArgs(EnumCommandType.LoginToDriveFailed, null));
                         return;
                     }
                     var LoginWithTokenData = await LoginWithToken("Presenter", getLoginTokenData.Token);
