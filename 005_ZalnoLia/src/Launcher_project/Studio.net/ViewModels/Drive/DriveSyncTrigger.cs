@@ -43,7 +43,7 @@ namespace Launcher.Studio.ViewModels.Drive
             //5 minutes
             syncTrigger = new System.Timers.Timer();
             int seconds = 300;
-            if (int.TryParse(Properties.Settings.Default.DriveSyncTriggerSeconds, out seconds)) { }
+            if (!int.TryParse(Properties.Settings.Default.DriveSyncTriggerSeconds, out seconds)) { seconds = 300; }
             syncTrigger.Interval = seconds * 1000;
             syncTrigger.Elapsed += SyncTrigger_Elapsed;
         }
