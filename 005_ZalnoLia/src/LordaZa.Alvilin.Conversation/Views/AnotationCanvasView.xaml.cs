@@ -142,9 +142,9 @@ namespace RenlaVik.AlviLin.Conversation.Views
 
         private void ListBoxItem_TouchDown(object sender, System.Windows.Input.TouchEventArgs e)
         {
-            if (DataContext is AnnotationElementViewModel)
+            if ((sender as FrameworkElement)?.DataContext is AnnotationElementViewModel)
             {
-                var element = DataContext as AnnotationElementViewModel;
+                var element = (sender as FrameworkElement).DataContext as AnnotationElementViewModel;
 
                 _startTouchPosition = e.GetTouchPoint(sender as System.Windows.IInputElement).Position;
 
@@ -169,9 +169,9 @@ namespace RenlaVik.AlviLin.Conversation.Views
 
         private void ListBoxItem_TouchMove(object sender, System.Windows.Input.TouchEventArgs e)
         {
-            if (DataContext is AnnotationElementViewModel)
+            if ((sender as FrameworkElement)?.DataContext is AnnotationElementViewModel)
             {
-                var element = DataContext as AnnotationElementViewModel;
+                var element = (sender as FrameworkElement).DataContext as AnnotationElementViewModel;
 
                 var touchPoint = e.GetTouchPoint(sender as System.Windows.IInputElement).Position;
 
