@@ -154,7 +154,7 @@ namespace Launcher
                 app.m_logger.Log(psy.Severity.INFO, $"Record: outFile: {outFileCmdVar}");
                 app.recordingManager.StartRecord(
                     Manager.RecordingManager.CurrentScreen.Bounds.Left,
-                    0,
+                    Manager.RecordingManager.CurrentScreen.Bounds.Top,
                     Manager.RecordingManager.CurrentScreen.Bounds.Width,
                     Manager.RecordingManager.CurrentScreen.Bounds.Height,
                     outFileCmdVar,
