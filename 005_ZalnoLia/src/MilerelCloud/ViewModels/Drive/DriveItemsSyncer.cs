@@ -426,6 +426,16 @@ namespace Launcher.Studio.ViewModels.Drive
                         Global.Publish(new GlobalEventArgs(EnumCommandType.SyncDriveItemFailed, projectName));
                     }
                 }
+                else
+                {
+                    Global.LogError("Upload project failed: " + newProjectName);
+                    if (File.Exists(zipFileName))
+                    {
+                        File.Delete(zipFileName);
+                    }
+
+                    Global.Publish(new GlobalEventArgs(EnumCommandType.SyncDriveItemFailed, projectName));
+                }
             }
             catch (Exception ex)
             {
@@ -643,7 +653,7 @@ namespace Launcher.Studio.ViewModels.Drive
                     return;
                 }
 
-                bool uploadResult = false;
+                bool uploadResult = true;
                 if (driveItemFolder == null)
                 {
                     string encodeFolderName = Global.EncodeUrlString(driveItemFolderName);
@@ -651,9 +661,10 @@ namespace Launcher.Studio.ViewModels.Drive
                 }
 
                 string itemHref = Global.UrlPathEncode(WebdavLib.Instance.BasePath + @"Milerel Presenter/Presenter Recordings/Windows/" + driveItemFolderName + @"/");
-                uploadResult = await WebdavLib.Instance.Upload(itemHref, job.ThumbnailFile, Path.GetFileName(job.ThumbnailFile));
-                uploadResult = await WebdavLib.Instance.Upload(itemHref, job.PreviewThumbnailFile, Path.GetFileName(job.PreviewThumbnailFile));
-                uploadResult = await WebdavLib.Instance.Upload(itemHref, job.FilePath, Path.GetFileName(job.FilePath));
+                uploadResult &= await WebdavLib.Instance.Upload(itemHref, job.ThumbnailFile, Path.GetFileName(job.ThumbnailFile));
+                // the preview may come later (UploadPreviewThumbnailItem), so it does not decide the result
+                await WebdavLib.Instance.Upload(itemHref, job.PreviewThumbnailFile, Path.GetFileName(job.PreviewThumbnailFile));
+                uploadResult &= await WebdavLib.Instance.Upload(itemHref, job.FilePath, Path.GetFileName(job.FilePath));
                 if (uploadResult)
                 {
                     await DriveSyncTrigger.Instance.GetDriveItems();
@@ -671,6 +682,11 @@ namespace Launcher.Studio.ViewModels.Drive
                         Global.LogWarning("driveItem is null, so sync drive item failed...");
                         Global.Publish(new GlobalEventArgs(EnumCommandType.SyncDriveItemFailed, itemId));
                     }
+                }
+                else
+                {
+                    Global.LogError("Upload recording item failed: " + itemId);
+                    Global.Publish(new GlobalEventArgs(EnumCommandType.SyncDriveItemFailed, itemId));
                 }
             }
             catch (Exception ex)
@@ -797,6 +813,7 @@ namespace Launcher.Studio.ViewModels.Drive
             catch (Exception ex)
             {
                 Global.LogError("Extract zip file To project error: " + ex);
+                throw;
             }
         }
 
