@@ -212,6 +212,8 @@ namespace Launcher
             string selected_camera = "";
             System.Threading.ThreadPool.QueueUserWorkItem(t =>
             {
+                try
+                {
                 if (App.IsUpgradeCase || App.ExitApp || App.StopCam)
                 {
                     return;
@@ -490,6 +492,14 @@ namespace Launcher
                         EnableVideoOnOffButton(this.CameraStarted);
                     }
                 });
+                }
+                finally
+                {
+                    lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
+                    {
+                        _cameraStarting = false;
+                    }
+                }
             });
         }
 
