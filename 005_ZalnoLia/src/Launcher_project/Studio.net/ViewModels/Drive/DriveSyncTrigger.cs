@@ -475,7 +475,7 @@ namespace Launcher.Studio.ViewModels.Drive
                                 recording.Id = id;
                             }
                             recording.Title = item.DisplayName.Substring(0, split);
-                            recording.StartRecodingTime = WebDavUtility.GetTime(Path.GetFileNameWithoutExtension(thumbDriveItem.DisplayName));
+                            recording.StartRecodingTime = new DateTime(1970, 1, 1).AddSeconds(long.Parse(Path.GetFileNameWithoutExtension(thumbDriveItem.DisplayName)));
                             addNewList.Add(recording);
                             continue;
                         }

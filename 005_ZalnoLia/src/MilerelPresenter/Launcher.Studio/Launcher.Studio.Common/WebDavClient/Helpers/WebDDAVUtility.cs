@@ -12,19 +12,19 @@ namespace Launcher.Studio.Common.WebDavClient.Helpers
         {
             // 用Timezone.CurrentTimeZone.ToLocalTime实现世界时间转换为本地时间
             // 但这样的结果是将时间转换了两次
-            DateTime startTime = System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1));//获取时间戳
+            DateTime startTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);//获取时间戳
 
             long lTime = long.Parse(timeStamp + "0000000");
 
             TimeSpan toNow = new TimeSpan(lTime);
 
-            return startTime.Add(toNow);
+            return System.TimeZone.CurrentTimeZone.ToLocalTime(startTime.Add(toNow));
 
         }
 
         public static DateTime GetTime(long timeStamp)
         {
-            return System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1)).AddMilliseconds(timeStamp);
+            return System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(timeStamp));
         }
 
         public static bool IsValidEmail(string email)
