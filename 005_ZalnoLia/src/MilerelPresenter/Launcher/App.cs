@@ -1492,9 +1492,23 @@ namespace Launcher
                 RedirectStandardOutput = false,
                 CreateNoWindow = true
             };
-            pDepthCameraDetect.Start();
-            Thread.Sleep(450);
-            pDepthCameraDetect.Kill();
+            try
+            {
+                pDepthCameraDetect.Start();
+                Thread.Sleep(450);
+                if (!pDepthCameraDetect.HasExited)
+                {
+                    pDepthCameraDetect.Kill();
+                }
+            }
+            catch (Exception ex)
+            {
+                m_logger.Log(Severity.Error, "DepthCameraDetect error: " + ex.Message);
+            }
+            finally
+            {
+                pDepthCameraDetect.Dispose();
+            }
         }
 
         /// <summary>
@@ -2153,8 +2167,7 @@ namespace Launcher
             int VAR_A = url.IndexOf("http://", StringComparison.CurrentCultureIgnoreCase);
             int VAR_B = url.IndexOf("https://", StringComparison.CurrentCultureIgnoreCase);
             int VAR_C = url.IndexOf("file:///", StringComparison.CurrentCultureIgnoreCase);
-            VAR_A += VAR_B;
-            bool analyzePass = ((VAR_A == -2) ? false : true);
+            bool analyzePass = (VAR_A == 0 || VAR_B == 0);
             bool analyzePath = ((VAR_C == -1) ? true : false);
             if (url != "" && analyzePass && analyzePath)
             {
