@@ -1015,6 +1015,7 @@ namespace Launcher.Manager
             catch (Exception ex)
             {
                 AllowPower();
+                IsStudioRecording = false;
                 Console.WriteLine(ex);
             }
 
