@@ -251,7 +251,7 @@ namespace Launcher.Studio.Views
             var draggableControl = sender as UIElement;
             if (isDragging && draggableControl != null)
             {
-                Point currentPosition = e.GetPosition(Parent as UIElement);
+                Point currentPosition = e.GetPosition(this);
 
                 if (currentPosition.X - clickPosition.X == 0 || currentPosition.Y - clickPosition.Y == 0)
                     return;
@@ -290,7 +290,8 @@ namespace Launcher.Studio.Views
                         }
                         this.GetPersonaPosition();
 
-                        sce.Position = PERSONA_POSITION.CUSTOM;
+                        if (sce != null)
+                            sce.Position = PERSONA_POSITION.CUSTOM;
                         break;
                     }
                 }
