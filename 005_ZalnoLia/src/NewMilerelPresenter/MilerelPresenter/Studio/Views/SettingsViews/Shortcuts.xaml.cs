@@ -137,11 +137,8 @@ namespace Launcher.Studio.Views.SettingsViews
                     {
                         result = PresenterMessageBox.Show(window, LocalText.Lang.numpad_keycode_Title, LocalText.Lang.numpad_keycode, LocalText.Lang.OkayText, PresenterMessageBoxButton.OK);
                     }
-                    if (result == PresenterMessageBoxResult.Cancel)
-                    {
-                        (sender as TextBox).Text = oldKeyChar;
-                        return;
-                    }
+                    (sender as TextBox).Text = oldKeyChar;
+                    return;
                 }
                 if (isExists == null)
                 {
