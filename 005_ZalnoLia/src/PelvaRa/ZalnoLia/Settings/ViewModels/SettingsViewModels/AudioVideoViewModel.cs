@@ -907,9 +907,13 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
                         App app = System.Windows.Application.Current as App;
                         Action<bool> isReadyHandler = new Action<bool>(isReady =>
                         {
+                            isReadyFrame = isReady;
+                            if (!isReadyFrame)
+                            {
+                                return;
+                            }
                             while (!(isReadyFrame && app.m_liveController.IsCaptured() && CameraManager.HasCameraRunning) || Global.RefreshThumbnailIsRunning())
                             {
-                                isReadyFrame = isReady;
                                 Thread.Sleep(100);
                             }
                             int index = 4;
