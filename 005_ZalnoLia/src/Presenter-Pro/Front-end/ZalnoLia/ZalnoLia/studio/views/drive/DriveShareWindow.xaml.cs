@@ -34,6 +34,7 @@ namespace Launcher.Studio.Views
             if (Instance == null)
             {
                 Instance = this;
+                Closed += (sender, e) => { if (Instance == this) Instance = null; };
                 base.Show();
             }
         }
