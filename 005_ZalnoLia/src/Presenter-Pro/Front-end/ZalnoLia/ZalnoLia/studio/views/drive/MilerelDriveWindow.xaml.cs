@@ -31,6 +31,7 @@ namespace Launcher.Studio.Views
             this.DataContext = new MilerelDriveViewModel();
             StateChanged += ProjectMainWindow_StateChanged; ;
             Loaded += (sender, e) => ((MilerelDriveViewModel)DataContext).DriveWindowLoadedCommand.Execute(this);
+            Closed += (sender, e) => { if (Instance == this) Instance = null; };
         }
 
         private void ProjectMainWindow_StateChanged(object sender, EventArgs e)
