@@ -505,6 +505,10 @@ namespace Launcher.Studio.ViewModels
                 }catch(Exception ex)
                 {
                     Global.LogError("LoadUnsplashImages -> " + ex.Message);
+                    if (!(ex is ThreadAbortException))
+                    {
+                        IsLoading = false;
+                    }
                 }
             });
             loadFileThread.IsBackground = true;
