@@ -230,10 +230,17 @@ namespace RenlaVik.AlviLin.Conversation.ViewModels.AnotationToolsViewModels
                     _currentTextElement.IsEnabled = false;
                 }
 
-                if (_editingElement != null && string.IsNullOrEmpty(_editingElement.Text))
+                if (_editingElement != null)
                 {
-                    _anotationCanvasControl.RunAction(new AnnotationActionTextEdit(_editingElement, _textBeforeEditing));
-                    _anotationCanvasControl.RunAction(_editingElement, false);
+                    if (_editingElement.Text != _textBeforeEditing)
+                    {
+                        _anotationCanvasControl.RunAction(new AnnotationActionTextEdit(_editingElement, _textBeforeEditing));
+                    }
+
+                    if (string.IsNullOrEmpty(_editingElement.Text))
+                    {
+                        _anotationCanvasControl.RunAction(_editingElement, false);
+                    }
                 }
 
                 textElementViewModel.IsEnabled = true;
