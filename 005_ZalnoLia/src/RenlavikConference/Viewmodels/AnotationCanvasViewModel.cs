@@ -399,6 +399,8 @@ namespace RenlaVik.AlviLin.Conversation.ViewModels
         private void Initialize()
         {
             Cleanup();
+            if (_colorSelectorViewModel != null)
+                _colorSelectorViewModel.PropertyChanged += ColorSelectorViewModelOnSelectedColorChanged;
         }
 
         private bool ReallyHasItem(List<AnnotationAction> actions)
