@@ -1232,7 +1232,10 @@ namespace Launcher.Studio.ViewModels
 
                                 await DriveItemsSyncer.Instance.DownloadProject(projectName, false);
                                 Global.LogInfo("Download project: " + projectName + " successfull...");
-                                projectNameList.Add(projectName);
+                                lock (projectNameList)
+                                {
+                                    projectNameList.Add(projectName);
+                                }
                             }
                             //download recording...
                             else if (this.IsRecordingItemHref(item.Href))
@@ -1331,7 +1334,8 @@ namespace Launcher.Studio.ViewModels
             if (changesWillNotApply)
                 return;
 
-            var firstItemHref = this.CurrentViewItems[0].Href;
+            var projectItemHref = this.CurrentViewItems.FirstOrDefault(p => p.HasChecked && this.IsProjectItemHref(p.Href))?.Href;
+            var recordingItemHref = this.CurrentViewItems.FirstOrDefault(p => p.HasChecked && this.IsRecordingItemHref(p.Href))?.Href;
 
             var moveToTrashTasks = new List<Task>();
             foreach (var item in this.CurrentViewItems)
@@ -1368,7 +1372,8 @@ namespace Launcher.Studio.ViewModels
             {
                 this.CancelAndNewCancellationTokenSource();
                 await this.LoadData(this.cancellationTokenSource.Token, false);
-                await this.SyncRelatedItems(firstItemHref);
+                await this.SyncRelatedItems(projectItemHref);
+                await this.SyncRelatedItems(recordingItemHref);
             }
         }
 
@@ -1384,7 +1389,8 @@ namespace Launcher.Studio.ViewModels
             if (changesWillNotApply)
                 return;
 
-            var firstItemHref = this.CurrentViewItems[0].Href;
+            var firstItemHref = this.CurrentViewItems.FirstOrDefault(p => p.HasChecked && this.IsTrashProjectItemHref(p.Href))?.Href
+                ?? this.CurrentViewItems.FirstOrDefault(p => p.HasChecked)?.Href;
 
             var recoverTasks = new List<Task>();
             foreach (var item in this.CurrentViewItems)
@@ -1712,13 +1718,13 @@ namespace Launcher.Studio.ViewModels
                     DriveItemsSyncer.Instance.ChangeProjectName(syncInfo.LocalItemID, localItemID);
 
                     DriveCacheInfoManager.Instance.RemoveFromSyncList(syncInfo.LocalItemID);
-                    syncInfo.LocalItemID = localItemID;
-                    syncInfo.DisplayName = newName;
-                    if (DriveCacheInfoManager.Instance.ItemInUploadList(item.Name))
+                    if (DriveCacheInfoManager.Instance.ItemInUploadList(syncInfo.LocalItemID))
                     {
                         DriveCacheInfoManager.Instance.RemoveFromUploadList(syncInfo.LocalItemID);
                         DriveCacheInfoManager.Instance.AddToUploadList(localItemID);
                     }
+                    syncInfo.LocalItemID = localItemID;
+                    syncInfo.DisplayName = newName;
                     //query drive items from server to udpate last modifed time.
                     await DriveSyncTrigger.Instance.GetDriveItems();
                     var relativeDriveItem = DriveSyncTrigger.Instance.GetDriveItemByFileId(syncInfo.FileId);
@@ -2085,7 +2091,8 @@ namespace Launcher.Studio.ViewModels
                 else
                 {
                     Global.LogInfo("GetDriveShareItems Start... ");
-                    var shareItemList = await WebdavLib.Instance.GetDriveShareItems(EnumDriveShareType.ShareWithYou);
+                    var shareItemList = await WebdavLib.Instance.GetDriveShareItems(
+                        this.IsShareWithItem(driveItem) ? EnumDriveShareType.ShareWithYou : EnumDriveShareType.ShareByYou);
                     Global.LogInfo("GetDriveShareItems End... ");
                     if (shareItemList != null && shareItemList.Data != null && shareItemList.Data.DriveShareItems != null)
                     {
