@@ -39,6 +39,9 @@ namespace Launcher.Manager
         public static extern IntPtr GetWindowDC(IntPtr hwnd);
 
         [DllImport("user32.dll")]
+        static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+        [DllImport("user32.dll")]
         static extern int GetWindowRect(IntPtr hwnd, out System.Drawing.Rectangle lpRect);
 
         public static System.Drawing.Bitmap ImageFromHandle(IntPtr handle)
@@ -141,7 +144,7 @@ namespace Launcher.Manager
                 var bitmap = System.Drawing.Image.FromHbitmap(hBitmap);
                 //Clean up 
 
-                DeleteDC(hdcSrc);
+                ReleaseDC(hWnd, hdcSrc);
                 DeleteDC(hdcDest);
                 DeleteObject(hBitmap);
                 return bitmap;
@@ -179,9 +182,11 @@ namespace Launcher.Manager
             BitBlt(hdcDest2, 0, 0, rect.Right - rect.Left, rect.Bottom - rect.Top, hdcDest, rect.Left, rect.Top, 0x40cc0020);
 
             var bitmap = System.Drawing.Image.FromHbitmap(hBitmap2);
-            DeleteDC(hdcSrc);
+            ReleaseDC(hWnd, hdcSrc);
             DeleteDC(hdcDest);
             DeleteDC(hdcDest2);
+            DeleteObject(hBitmap);
+            DeleteObject(hBitmap2);
             //Return the image
 
             return bitmap;
@@ -294,7 +299,10 @@ namespace Launcher.Manager
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bitmapsource));
                 encoder.Save(stream);
-                returnbitmap = new Bitmap(stream);
+                using (Bitmap temp = new Bitmap(stream))
+                {
+                    returnbitmap = new Bitmap(temp);
+                }
             }
 
             return returnbitmap;
