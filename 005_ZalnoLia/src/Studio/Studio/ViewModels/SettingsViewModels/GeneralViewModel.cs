@@ -155,7 +155,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
                         {
                             string previousTargetPath = Path.Combine(ProjectsLocation, "Milerel Presenter", d.Name);
                             string newTargetPath = Path.Combine(SelectedProjectsLocation, "Milerel Presenter", d.Name);
-                            processResult = ProcessChangingProjectsLocation(previousTargetPath, newTargetPath);
+                            processResult &= ProcessChangingProjectsLocation(previousTargetPath, newTargetPath);
                         }
                         try { Directory.Delete(currentFolderName); }
                         catch (Exception ex) { Global.LogError("Delete Milerel Presenter folder error: " + ex); }
@@ -283,6 +283,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
                     Directory.CreateDirectory(previousTargetPath);
                 }
 
+                bool allMoved = true;
                 var projectList = Directory.GetDirectories(previousTargetPath);
                 foreach (var project in projectList)
                 {
@@ -294,7 +295,12 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
                         {
                             newProjectFolderName = GetNoConfictProjectName(di.Name, newTargetPath);
                             CopyDirectory(project, newProjectFolderName);
+                            newProjectFolderName = null;
                             DeleteDirectory(project);
+                        }
+                        else
+                        {
+                            allMoved = false;
                         }
                     }
                     catch(UnauthorizedAccessException ex)
@@ -311,10 +317,11 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
                     {
                         Global.LogDebug(string.Format("Move project {0} failed, error: {1}", project, ex));
                         DeleteDirectory(newProjectFolderName);
+                        allMoved = false;
                     }
                 }
 
-                if (!newTargetPath.StartsWith(previousTargetPath))
+                if (allMoved && !newTargetPath.StartsWith(previousTargetPath))
                 {
                     DeleteDirectory(previousTargetPath);
                 }
@@ -417,6 +424,10 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
                             {
                                 ProjectEntityModel project = new ProjectEntityModel();
                                 bool isSuccded = project.Deserialize(files[i]);
+                                if (!isSuccded)
+                                {
+                                    throw new InvalidDataException("Project file could not be read: " + files[i]);
+                                }
                                 project.ProjectName = destDirectoryInfo.Name;
                                 project.SaveProjectToXml(destFolderName);
                                 break;
