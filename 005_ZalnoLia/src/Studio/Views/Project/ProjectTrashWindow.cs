@@ -25,6 +25,7 @@ namespace Launcher.Studio.Views
             this.InitializeComponent();
             this.DataContext = ProjectManageViewModel.Instance;
             this.StateChanged += new System.EventHandler(ProjectMainWindow_StateChanged);
+            this.Closed += (s, e) => { if (Instance == this) Instance = null; };
         }
         void ProjectMainWindow_StateChanged(object sender, EventArgs e)
         {
