@@ -206,8 +206,16 @@ namespace Launcher.Studio.Views.HomePage
             {
                 container.Children.Clear();
                 container.Background = new SolidColorBrush(Colors.Black);
-                Loaded += CenterPanelWindow_Loaded;
-                Show();
+                if (IsLoaded)
+                {
+                    Show();
+                    CenterPanelWindow_Loaded(this, null);
+                }
+                else
+                {
+                    Loaded += CenterPanelWindow_Loaded;
+                    Show();
+                }
             }
         }
 
