@@ -825,6 +825,7 @@ namespace Launcher.Studio.Models
                 catch (Exception ex)
                 {
                     Global.LogError("SaveProjectToXml error: " + ex);
+                    throw;
                 }
             }
         }
