@@ -119,7 +119,7 @@ namespace Launcher
         public const string RES_360 = "640x360";
         public const string RES_480 = "640x480";
         public const string RES_720 = "1280x720";
-        public const string RES_1080 = "1280x720";
+        public const string RES_1080 = "1920x1080";
         private const int TimeoutMaxWait = 10000;
 
         public const int LOW_PC_GRADE = 15;
