@@ -128,6 +128,7 @@ namespace Launcher.Studio.Annotation.ShapeStrokes
                     y = k * (x - pStart.X) + pStart.Y;
                     col.Add(new StylusPoint(x, y));
                 }
+                col[col.Count - 1] = new StylusPoint(max, k * (max - pStart.X) + pStart.Y);
                 return col;
             }
             catch
