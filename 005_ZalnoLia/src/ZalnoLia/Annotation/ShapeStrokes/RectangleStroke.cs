@@ -126,7 +126,7 @@ namespace Launcher.Studio.Annotation.ShapeStrokes
 
         public override Stroke Clone()
         {
-            return new RectangleStroke(StylusPoints.Clone(), DrawingAttributes.Clone()) { FillColor = this.FillColor };
+            return new RectangleStroke(StylusPoints.Clone(), DrawingAttributes.Clone()) { FillColor = this.FillColor, DashStyle = this.DashStyle };
         }
 
         /// <summary>
