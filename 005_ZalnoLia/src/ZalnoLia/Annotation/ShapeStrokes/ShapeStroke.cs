@@ -39,7 +39,7 @@ namespace Launcher.Studio.Annotation.ShapeStrokes
             DrawingAttributes.FitToCurve = false;
         }
 
-        public ShapeStroke() : base(null, null)
+        public ShapeStroke() : base(new StylusPointCollection(new Point[] { new Point() }), new DrawingAttributes())
         {
 
         }
