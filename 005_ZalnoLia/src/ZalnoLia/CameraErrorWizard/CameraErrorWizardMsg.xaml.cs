@@ -142,7 +142,7 @@ namespace Launcher
                 // Set the camera error code and format the error msg content
                 CameraErrorCode = 0;
                 var cameraFamily = CameraFamily.CAMERA_FAMILY_OTHERS;
-                var selectedCamera = app.m_newControlPanel.GetSelectedCamera();
+                var selectedCamera = app.m_newControlPanel != null ? app.m_newControlPanel.GetSelectedCamera() : null;
                 if (!string.IsNullOrEmpty(selectedCamera) && _cameraFamilies.TryGetValue(selectedCamera, out cameraFamily))
                     CameraErrorCode = app.m_liveController.GetCameraErrorCode((int)cameraFamily);
                 // Set the window width by different content
