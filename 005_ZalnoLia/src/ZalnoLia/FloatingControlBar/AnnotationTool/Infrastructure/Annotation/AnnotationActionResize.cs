@@ -45,6 +45,8 @@ namespace RenlaVik.AlviLin.Infrastructure.Annotation
             _newLeft = newLeft;
             _oldWidth = oldWidth;
             _newWidth = newWidth;
+            _oldTop = _newTop = element.Top;
+            _oldHeight = _newHeight = element.Height;
         }
 
         public override void Do()
