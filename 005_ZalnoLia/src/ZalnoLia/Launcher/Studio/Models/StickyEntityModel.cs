@@ -56,6 +56,7 @@ namespace Launcher.Studio.Models
                 {
                     _ThumbColor = value;
                     OnProertyChanged("ThumbColor");
+                    OnProertyChanged("ShowBackgroundColor");
                 }
             }
         }
