@@ -370,7 +370,7 @@ namespace Launcher
 					}
 				}
 			}
-			UserControl curr = TakeSelector.ElementAt(TakeSelectorView.SelectedIndex + 1);
+			UserControl curr = GetRightCustomListBoxItemTitle();
 			if (curr is CustomListBoxItemTitle)
 			{
 				VideoTitle = (curr as CustomListBoxItemTitle).Title;
@@ -2425,7 +2425,7 @@ namespace Launcher
 							{
 								trimRange = currentData.EditData.TrimRange;
 								cutRanges = currentData.EditData.CutRanges;
-								if (cutRanges != null || cutRanges.Count == 0)
+								if (cutRanges != null)
 								{
 									addInitCutSlider = false;
 								}
