@@ -97,6 +97,8 @@ namespace Launcher
                     this.Dispatcher.Invoke(() =>
                     {
                         prevCamCount = this.CameraComboBox.Items.Count;
+                        if (prevCamCount == 1 && Lang.none.Equals(this.CameraComboBox.Items[0] as string))
+                            prevCamCount = 0;
                     });
                     if (forceUpdate)
                         m_liveController.EnumerateCameras();
@@ -264,7 +266,7 @@ namespace Launcher
                 return cmb.SelectedIndex;
             for (int i = 0; i < cmb.Items.Count; ++i)
             {
-                if (item == cmb.Items[i])
+                if (item == cmb.Items[i] as string)
                     return i;
             }
             return -1;
