@@ -35,7 +35,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
         private readonly string _outZip = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Temp\milerel_debug.zip";
         private BackgroundWorker bgwSendEmail;
         private BackgroundWorker bgwInformation;
-        private Regex regex = new Regex(@"^[a-zA-Z]+[a-zA-Z0-9]+[[a-zA-Z0-9-_.!#$%'*+/=?^]{1,20}@[a-zA-Z0-9]{1,20}.[a-zA-Z]{2,3}$");
+        private Regex regex = new Regex(@"^[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-zA-Z0-9!#$%&'*+/=?^_`{|}~-]+)*@[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])?(?:\.[a-zA-Z0-9](?:[a-zA-Z0-9-]*[a-zA-Z0-9])?)*\.[a-zA-Z]{2,}$");
         private SendEmailResult ser;
         private System.Windows.Window mainForm;
         private WaitingMessageBox msb;
