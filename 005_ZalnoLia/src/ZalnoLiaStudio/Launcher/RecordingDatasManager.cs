@@ -137,8 +137,8 @@ namespace Launcher.Manager
                     item.PreviewThumbnailFile = newThumbnailViewPath;
                 }
 
-                SaveRecordingDatas(recordingDatas);
-                File.Delete(recordingDataPath);
+                if (SaveRecordingDatas(recordingDatas))
+                    File.Delete(recordingDataPath);
             }
             catch (Exception ex)
             {
@@ -165,6 +165,14 @@ namespace Launcher.Manager
         /// <returns></returns>
         public static System.Collections.Generic.List<RecordingData> GetRecordingDatas()
         {
+            return ReadRecordingDatas() ?? new System.Collections.Generic.List<RecordingData>();
+        }
+
+        /// <summary>
+        /// Reads all recording datas; null when the file can't be read, so that callers don't save over it.
+        /// </summary>
+        private static System.Collections.Generic.List<RecordingData> ReadRecordingDatas()
+        {
             var listRecordingData = new System.Collections.Generic.List<RecordingData>();
             try
             {
@@ -185,7 +193,7 @@ namespace Launcher.Manager
             }
             catch (Exception)
             {
-
+                listRecordingData = null;
             }
             return listRecordingData;
         }
@@ -305,7 +313,7 @@ namespace Launcher.Manager
         /// <returns></returns>
         public static bool DeleteById(long id)
         {
-            var list = GetRecordingDatas();
+            var list = ReadRecordingDatas();
             if (list != null)
             {
                 var item = list.FirstOrDefault(p => p.Id == id);
@@ -326,7 +334,7 @@ namespace Launcher.Manager
         {
             if (removeIdList == null || removeIdList.Count == 0) return true;
 
-            var list = GetRecordingDatas();
+            var list = ReadRecordingDatas();
             if (list != null)
             {
                 list.RemoveAll(p => removeIdList.Contains(p.Id));
@@ -344,7 +352,7 @@ namespace Launcher.Manager
         /// <returns></returns>
         public static bool RecoverByData(RecordingData recordingData)
         {
-            var list = GetRecordingDatas();
+            var list = ReadRecordingDatas();
             if (list != null)
             {
                 var item = list.FirstOrDefault(p => p.Id == recordingData.Id);
