@@ -30,6 +30,12 @@ namespace Launcher.Manager
                 AsyncState state = new AsyncState() { Buffer = new byte[BufferSize], EvtHandle = new ManualResetEvent(false), Stream = Server };
                 Server.BeginRead(state.Buffer, 0, state.Buffer.Length, ReadCallback, state);
                 state.EvtHandle.WaitOne();
+                if (InputStr.Length == 0)
+                {
+                    // the client closed without sending anything: no request to answer
+                    Server.Disconnect();
+                    continue;
+                }
                 var output = "";
                 if (Readed != null)
                     output = Readed(InputStr.ToString().Replace("\0", " ").Trim()).Trim();
@@ -84,6 +90,8 @@ namespace Launcher.Manager
             }
             if (bytesRead < BufferSize)
             {
+                if (state.MemoryStream == null)
+                    state.MemoryStream = new MemoryStream();
                 state.MemoryStream.Position = 0;
                 using (StreamReader sr = new StreamReader(state.MemoryStream))
                 {
