@@ -299,7 +299,7 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                     {
                         if (parkingScreen.Bounds.Height == parkingScreen.WorkingArea.Height && parkingScreen.WorkingArea.X > parkingScreen.Bounds.X)
                         {
-                            Left = parkingScreen.Bounds.Left / dpi.DpiScaleX + parkingScreen.WorkingArea.X + 5;
+                            Left = parkingScreen.WorkingArea.X / dpi.DpiScaleX + 5;
                         }
                         else
                         {
