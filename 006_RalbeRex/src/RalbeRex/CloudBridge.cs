@@ -1326,7 +1326,7 @@ namespace RalbeRex
 
         public Boolean IsUploadingData()
         {
-            return (m_uploadThread != null);
+            return (m_uploadThread != null && m_uploadThread.IsAlive);
         }
 
         public Boolean Logout()
@@ -1759,11 +1759,11 @@ namespace RalbeRex
         {
             if (m_client == null)
             {
-                logger("debug", "RestClient cannot null.");
+                this.AddLog("debug", "RestClient cannot null.");
                 return false;
             }
 
-            logger("debug", string.Format("InviteUser() called with email:{0}, streamId:{1}", email, streamId));
+            this.AddLog("debug", string.Format("InviteUser() called with email:{0}, streamId:{1}", email, streamId));
             try
             {
                 RestRequest request = new RestRequest(Method.POST);
@@ -1781,7 +1781,7 @@ namespace RalbeRex
 
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                    logger("debug", string.Format("Unable to call InviteUser, Status {0}", response.StatusCode));
+                    this.AddLog("debug", string.Format("Unable to call InviteUser, Status {0}", response.StatusCode));
                     return false;
                 }
 
@@ -1790,13 +1790,13 @@ namespace RalbeRex
 
                 if (xmlDic.ContainsKey("message"))
                 {
-                    logger("debug", string.Format("InviteUser's message: {0}", xmlDic["message"]));
+                    this.AddLog("debug", string.Format("InviteUser's message: {0}", xmlDic["message"]));
                 }
 
                 if (xmlDic.ContainsKey("status"))
                 {
                     string status = xmlDic["status"];
-                    logger("debug", string.Format("InviteUser's status: {0}", status));
+                    this.AddLog("debug", string.Format("InviteUser's status: {0}", status));
                     if (status != "SUCCESS")
                     {
                         return false;
@@ -1805,7 +1805,7 @@ namespace RalbeRex
             }
             catch (Exception ex)
             {
-                logger("debug", "InviteUser's exception:" + ex.Message);
+                this.AddLog("debug", "InviteUser's exception:" + ex.Message);
                 return false;
             }
 
@@ -1820,11 +1820,11 @@ namespace RalbeRex
             }
             if (m_client == null)
             {
-                logger("debug", "RestClient cannot null.");
+                this.AddLog("debug", "RestClient cannot null.");
                 return ApiResult.RESULT_FAILURE_OTHER;
             }
 
-            logger("debug", string.Format("IsAccountActivated() called"));
+            this.AddLog("debug", string.Format("IsAccountActivated() called"));
             try
             {
                 RestRequest request = new RestRequest(Method.POST);
@@ -1849,7 +1849,7 @@ namespace RalbeRex
             }
             catch (Exception ex)
             {
-                logger("debug", "IsAccountActivated's exception:" + ex.Message);
+                this.AddLog("debug", "IsAccountActivated's exception:" + ex.Message);
                 return ApiResult.RESULT_FAILURE_OTHER;
             }
 
