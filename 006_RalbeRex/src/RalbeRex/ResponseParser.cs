@@ -193,7 +193,7 @@ namespace RalbeRex
                     }
                     else if (childNode.Name == "zoom")
                     {
-                        logo.Zoom = double.Parse(childNode.InnerText);
+                        logo.Zoom = double.Parse(childNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (childNode.Name == "position")
                     {
