@@ -44,7 +44,7 @@ namespace RalbeRex
             int PartProgress = e.PercentDone; // Current part progress
             int Progress = ((nPartsComplete * 100) / nTotalParts) + (PartProgress / nTotalParts); // Total progress
 
-            m_cloud.logger("debug", "Upload Part Progress: " + PartProgress + "/100. Total Progress: " + Progress );
+            m_cloud.logger?.Invoke("debug", "Upload Part Progress: " + PartProgress + "/100. Total Progress: " + Progress );
 
             if (PartProgress == 100)
                 nPartsComplete++;
@@ -58,21 +58,21 @@ namespace RalbeRex
             try
             {
 
-                m_cloud.logger( "debug", "DoUpload() call" );
+                m_cloud.logger?.Invoke( "debug", "DoUpload() call" );
                 XmlDocument meta = new XmlDocument();
                 meta.XmlResolver = null;
                 try
                 {
-                    m_cloud.logger( "debug", "DoUpload() loading metadata " + m_meta );
+                    m_cloud.logger?.Invoke( "debug", "DoUpload() loading metadata " + m_meta );
                     meta.Load(m_meta);
                 }
                 catch (FileNotFoundException)
                 {
-                    m_cloud.logger( "error", "DoUpload() Could not find metadata " + m_meta + "!" );
+                    m_cloud.logger?.Invoke( "error", "DoUpload() Could not find metadata " + m_meta + "!" );
                 }
                 catch (XmlException e)
                 {
-                    m_cloud.logger( "error", "DoMetadata() Could not parse metadata " + m_meta + " error: " + e.Message  );
+                    m_cloud.logger?.Invoke( "error", "DoMetadata() Could not parse metadata " + m_meta + " error: " + e.Message  );
                     spCallback( false, 1, "Error parsing metadata file!" );
                     return;
                 }
@@ -81,7 +81,7 @@ namespace RalbeRex
                 XmlNodeList resourceDirNode = meta.GetElementsByTagName("Resources");
                 if (outputFilenameNode.Count == 0)
                 {
-                    m_cloud.logger( "error", "DoUpload() video file is missing!" );
+                    m_cloud.logger?.Invoke( "error", "DoUpload() video file is missing!" );
                     spCallback(false, 1, "OUTPUT_FILENAME missing.");
                     return;
                 }
@@ -93,7 +93,7 @@ namespace RalbeRex
                     ResourceDir = Path.GetFullPath(ResourceDir);
                 }
 
-                m_cloud.logger( "debug", "DoUpload() video: " + VideoFile + " resDir: " + ResourceDir );
+                m_cloud.logger?.Invoke( "debug", "DoUpload() video: " + VideoFile + " resDir: " + ResourceDir );
                 IAmazonS3 s3Client = new AmazonS3Client(m_cloud.m_accessKeyID, m_cloud.m_secretAccessKey);
                 if (ResourceDir != "")
                 {
@@ -106,13 +106,13 @@ namespace RalbeRex
                         uploadDirectoryRequest.BucketName = m_cloud.m_bucket;
                         uploadDirectoryRequest.KeyPrefix = m_cloud.m_key.Replace("720p.mp4", "");
                         if (m_cloud.m_date != "") uploadDirectoryRequest.UploadDirectoryFileRequestEvent += (s, e) => e.UploadRequest.Metadata.Add("x-amz-date", m_cloud.m_date);
-                        m_cloud.logger( "debug", "DoUpload() uploading resources." );
+                        m_cloud.logger?.Invoke( "debug", "DoUpload() uploading resources." );
                         transferUtility.UploadDirectory(uploadDirectoryRequest);
-                        m_cloud.logger( "debug", "DoUpload() resource upload complete." );
+                        m_cloud.logger?.Invoke( "debug", "DoUpload() resource upload complete." );
                     }
                     catch (AmazonS3Exception amazonS3Exception)
                     {
-                        m_cloud.logger( "error", "DoUpload() exception while uploading resources: " + amazonS3Exception.Message );
+                        m_cloud.logger?.Invoke( "error", "DoUpload() exception while uploading resources: " + amazonS3Exception.Message );
                         Console.WriteLine(amazonS3Exception.Message, amazonS3Exception.InnerException);
                     }
                 }
@@ -123,7 +123,7 @@ namespace RalbeRex
 
                 try
                 {
-                    m_cloud.logger( "debug", "DoUpload() uploading video" );
+                    m_cloud.logger?.Invoke( "debug", "DoUpload() uploading video" );
                     List<UploadPartResponse> responses = new List<UploadPartResponse>();
                     initRequest = new InitiateMultipartUploadRequest { BucketName = m_cloud.m_bucket, Key = m_cloud.m_key };
                     initResponse = s3Client.InitiateMultipartUpload(initRequest);
@@ -132,7 +132,7 @@ namespace RalbeRex
 
                     nTotalParts = (int)Math.Ceiling((double)fileSize / (double)partSize);
 
-                    m_cloud.logger( "debug", "DoUpload() upload video in " + nTotalParts +" parts, " + partSize + " bytes each" );
+                    m_cloud.logger?.Invoke( "debug", "DoUpload() upload video in " + nTotalParts +" parts, " + partSize + " bytes each" );
 
                     long FilePosition = 0;
                     for (int i = 1; FilePosition < fileSize; i++)
@@ -153,7 +153,7 @@ namespace RalbeRex
                     EventHandler<Amazon.Runtime.StreamTransferProgressArgs>(uploadRequest_UploadPartProgressEvent);
 
 
-                        m_cloud.logger( "debug", "DoUpload() uploading part " + i );
+                        m_cloud.logger?.Invoke( "debug", "DoUpload() uploading part " + i );
                         responses.Add(s3Client.UploadPart(uploadRequest));
 
                         FilePosition += partSize;
@@ -166,19 +166,19 @@ namespace RalbeRex
                                 UploadId = initResponse.UploadId };
                     CompRequest.AddPartETags(responses);
 
-                    m_cloud.logger( "debug", "DoUpload() completing multipart video upload" );
+                    m_cloud.logger?.Invoke( "debug", "DoUpload() completing multipart video upload" );
                     CompleteMultipartUploadResponse compResponse = s3Client.CompleteMultipartUpload(CompRequest);
                 }
                 catch (AmazonS3Exception e)
                 {
-                    m_cloud.logger( "error", "DoUpload() S3 exception: " + e.Message + " " + e.ErrorCode );
+                    m_cloud.logger?.Invoke( "error", "DoUpload() S3 exception: " + e.Message + " " + e.ErrorCode );
 
                     // Attempt to abort the faulted upload.
                     if (initResponse != null)
                     {
                         try
                         {
-                            m_cloud.logger( "debug", "DoUpload() attempting to abort multipart upload" );
+                            m_cloud.logger?.Invoke( "debug", "DoUpload() attempting to abort multipart upload" );
                             s3Client.AbortMultipartUpload(new AbortMultipartUploadRequest
                             {
                                 BucketName = m_cloud.m_bucket,
@@ -187,7 +187,7 @@ namespace RalbeRex
                         }
                         catch (Exception abortException)
                         {
-                            m_cloud.logger("error", "DoUpload() exception while attempting to abort mp upload: " + abortException.Message);
+                            m_cloud.logger?.Invoke("error", "DoUpload() exception while attempting to abort mp upload: " + abortException.Message);
                         }
                     }
 
@@ -197,7 +197,7 @@ namespace RalbeRex
                     }
                     else if (e.Message.Contains("difference between the request time"))
                     {
-                        m_cloud.logger("error", "DoUpload() detected S3 time/date slew exception.");
+                        m_cloud.logger?.Invoke("error", "DoUpload() detected S3 time/date slew exception.");
                         spCallback(false, 99, "The computer date/time appears to be incorrect. Please verify that your date and time are correct and upload again.");
                     }
                     else
@@ -210,14 +210,14 @@ namespace RalbeRex
                 }
                 catch (Exception e)
                 {
-                    m_cloud.logger("error", "DoUpload() exception: " + e.Message);
+                    m_cloud.logger?.Invoke("error", "DoUpload() exception: " + e.Message);
 
                     // Attempt to abort the faulted upload.
                     if (initResponse != null)
                     {
                         try
                         {
-                            m_cloud.logger("debug", "DoUpload() attempting to abort multipart upload");
+                            m_cloud.logger?.Invoke("debug", "DoUpload() attempting to abort multipart upload");
                             s3Client.AbortMultipartUpload(new AbortMultipartUploadRequest
                             {
                                 BucketName = m_cloud.m_bucket,
@@ -226,7 +226,7 @@ namespace RalbeRex
                         }
                         catch (Exception abortException)
                         {
-                            m_cloud.logger( "error", "DoUpload() exception while attempting to abort mp upload: " + abortException.Message );
+                            m_cloud.logger?.Invoke( "error", "DoUpload() exception while attempting to abort mp upload: " + abortException.Message );
                         }
                     }
 
@@ -255,11 +255,11 @@ namespace RalbeRex
                         break;
                 }
 
-                m_cloud.logger( "debug", "DoUpload() executing confirm request with perm: " + m_perm );
+                m_cloud.logger?.Invoke( "debug", "DoUpload() executing confirm request with perm: " + m_perm );
                 lock (m_lock)
                 {
                     var response = m_cloud.m_client.Execute( confirmRequest );
-                    m_cloud.logger( "debug", "DoUpload() Uploaded " + nPartsComplete + " parts, expected " + nTotalParts + " parts..."  );
+                    m_cloud.logger?.Invoke( "debug", "DoUpload() Uploaded " + nPartsComplete + " parts, expected " + nTotalParts + " parts..."  );
 
                     if (response.StatusCode == 0)
                     {
@@ -267,7 +267,7 @@ namespace RalbeRex
                     }
                     else if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        m_cloud.logger( "debug", "DoUpload() confirm request OK" );
+                        m_cloud.logger?.Invoke( "debug", "DoUpload() confirm request OK" );
                         ResponseParser parser = new ResponseParser();
                         Dictionary<string, string> responseMap = parser.ProcessXML(response.Content.ToString());
 						
@@ -280,16 +280,18 @@ namespace RalbeRex
 						}
 						catch (System.Collections.Generic.KeyNotFoundException e)
                         {
-                            m_cloud.logger( "error", "DoUpload() confirm request exception: " + e.Message );
+                            m_cloud.logger?.Invoke( "error", "DoUpload() confirm request exception: " + e.Message );
                             spCallback( false, 99, "Failure message: " + response.Content );
                         }
 						
                         if(resultStatus == "SUCCESS")
                             spCallback( true, 100, m_cloud.m_Url );
+                        else if(resultStatus != null)
+                            spCallback( false, 99, "Failure message: " + response.Content );
                     }
                     else
                     {
-                        m_cloud.logger( "error", "DoUpload() confirm request not OK, status: " + response.StatusCode );
+                        m_cloud.logger?.Invoke( "error", "DoUpload() confirm request not OK, status: " + response.StatusCode );
                         spCallback( false, 99, "Failure message: " + response.Content );
                     }
 
@@ -299,6 +301,12 @@ namespace RalbeRex
             catch(ThreadAbortException)
             {
                 spCallback( false, 99, "Thread was being aborted" );
+            }
+            catch(Exception e)
+            {
+                m_cloud.logger?.Invoke( "error", "DoUpload() exception: " + e.Message );
+                spCallback( false, 99, e.Message );
+                m_cloud.uploading = false;
             }
         }
     }
