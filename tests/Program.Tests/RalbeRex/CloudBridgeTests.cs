@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using RalbeRex;
 using Xunit;
 
@@ -106,6 +107,33 @@ namespace Program.Tests.RalbeRexTests
                 Assert.IsType<AvatarDeleteFailed>(deleted.Status);
                 Assert.True(stand.Cloud.ListAvatar(out avatars));
                 Assert.Null(avatars.AvatarList);
+            }
+        }
+
+        [Fact]
+        public void Without_a_logger_an_invitation_and_the_activation_check_answer_instead_of_throwing()
+        {
+            CloudBridge cloud = new CloudBridge();
+            cloud.SetApiPrefix("http://127.0.0.1:1/");
+
+            Assert.False(cloud.InviteUser("guest@example.com", "stream-1"));
+            Assert.NotEqual(ApiResult.RESULT_SUCCESS, cloud.IsAccountActivated());
+        }
+
+        [Fact]
+        public void An_upload_whose_metadata_names_no_resources_reports_one_failure_and_is_over()
+        {
+            using (CloudStandIn stand = new CloudStandIn())
+            {
+                string meta = Path.Combine(stand.DataFolder, "upload.xml");
+                File.WriteAllText(meta, "<Upload><OUTPUT_FILENAME>talk.mp4</OUTPUT_FILENAME></Upload>");
+                List<bool> results = new List<bool>();
+                stand.Login(CloudStandIn.Password);
+
+                Assert.True(stand.Cloud.UploadMedia(meta, (success, progress, errorText) => results.Add(success), UploadPerm.UPLOAD_PUBLIC));
+
+                Assert.True(SpinWait.SpinUntil(() => !stand.Cloud.IsUploadingData(), 10000));
+                Assert.Equal(new[] { false }, results);
             }
         }
     }

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using RalbeRex;
 using Xunit;
 
@@ -21,6 +23,23 @@ namespace Program.Tests.RalbeRexTests
             Assert.Null(new ResponseXmlParser<Avatars>().Process("<resp/>").AvatarList);
             Assert.Null(new ResponseXmlParser<Avatars>().Process("not xml").AvatarList);
             Assert.Null(new ResponseXmlParser<Avatars>().Process("<resp><item><id>a</id></item></resp>").AvatarList[0].Files);
+        }
+
+        [Fact]
+        public void A_logo_zoom_is_read_with_a_point_whatever_the_culture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                OrgSetting setting = new ResponseParser().ProcessOrgSettingXML("<resp><org_setting><logos><logo><id>3</id><zoom>1.5</zoom></logo></logos></org_setting></resp>");
+
+                Assert.Equal(1.5, Assert.Single(setting.OrgLogos).Zoom);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
