@@ -212,6 +212,8 @@ namespace Launcher
             string selected_camera = "";
             System.Threading.ThreadPool.QueueUserWorkItem(t =>
             {
+                try
+                {
                 if (App.IsUpgradeCase || App.ExitApp || App.StopCam)
                 {
                     return;
@@ -273,7 +275,7 @@ namespace Launcher
                             {
                                 var updating_camera_list = new Action(() =>
                                 {
-                                    if (CameraComboBox.Items.Count <= 0)
+                                    if (CameraComboBox.Items.Count <= 0 || Lang.none.Equals(CameraComboBox.Items[0] as string))
                                     {
                                         CameraComboBox.ItemsSource = camera_list;
                                         CameraComboBox.SelectedIndex = 0;
@@ -453,6 +455,10 @@ namespace Launcher
                                     this.Dispatcher.Invoke(() =>
                                     {
                                         cameraCount = CameraComboBox.Items.Count;
+                                        if (cameraCount == 1 && Lang.none.Equals(CameraComboBox.Items[0] as string))
+                                        {
+                                            cameraCount = 0;
+                                        }
                                     });
                                     if (cameraCount <= 0)
                                     {
@@ -486,6 +492,14 @@ namespace Launcher
                         EnableVideoOnOffButton(this.CameraStarted);
                     }
                 });
+                }
+                finally
+                {
+                    lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
+                    {
+                        _cameraStarting = false;
+                    }
+                }
             });
         }
 
@@ -577,11 +591,11 @@ namespace Launcher
             SyncedAction(() =>
             {
                 CameraManager.StopCamera(m_liveController);
-                lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
-                {
-                    _cameraStopping = false;
-                }
             });
+            lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
+            {
+                _cameraStopping = false;
+            }
 
             if (IsShowAvatar)
             {

@@ -43,7 +43,7 @@ namespace Launcher.Studio.ViewModels.Drive
             //5 minutes
             syncTrigger = new System.Timers.Timer();
             int seconds = 300;
-            if (int.TryParse(Properties.Settings.Default.DriveSyncTriggerSeconds, out seconds)) { }
+            if (!int.TryParse(Properties.Settings.Default.DriveSyncTriggerSeconds, out seconds)) { seconds = 300; }
             syncTrigger.Interval = seconds * 1000;
             syncTrigger.Elapsed += SyncTrigger_Elapsed;
         }
@@ -475,7 +475,7 @@ namespace Launcher.Studio.ViewModels.Drive
                                 recording.Id = id;
                             }
                             recording.Title = item.DisplayName.Substring(0, split);
-                            recording.StartRecodingTime = WebDavUtility.GetTime(Path.GetFileNameWithoutExtension(thumbDriveItem.DisplayName));
+                            recording.StartRecodingTime = new DateTime(1970, 1, 1).AddSeconds(long.Parse(Path.GetFileNameWithoutExtension(thumbDriveItem.DisplayName)));
                             addNewList.Add(recording);
                             continue;
                         }
