@@ -2164,11 +2164,11 @@ namespace Launcher
 
         public void OpenURL(string url)
         {
-            int VAR_A = url.IndexOf("http://", StringComparison.CurrentCultureIgnoreCase);
-            int VAR_B = url.IndexOf("https://", StringComparison.CurrentCultureIgnoreCase);
-            int VAR_C = url.IndexOf("file:///", StringComparison.CurrentCultureIgnoreCase);
-            bool analyzePass = (VAR_A == 0 || VAR_B == 0);
-            bool analyzePath = ((VAR_C == -1) ? true : false);
+            int httpIndex = url.IndexOf("http://", StringComparison.CurrentCultureIgnoreCase);
+            int httpsIndex = url.IndexOf("https://", StringComparison.CurrentCultureIgnoreCase);
+            int fileIndex = url.IndexOf("file:///", StringComparison.CurrentCultureIgnoreCase);
+            bool analyzePass = (httpIndex == 0 || httpsIndex == 0);
+            bool analyzePath = fileIndex == -1;
             if (url != "" && analyzePass && analyzePath)
             {
                 App app = (Application.Current as App);
@@ -2843,8 +2843,8 @@ namespace Launcher
         private bool AskForFeedback()
         {
             bool dice = new Random().Next(5) == 1;
-            bool boff = DateTime.Now.Subtract(m_startTime).TotalMinutes > 5;
-            return (boff && dice);
+            bool ranLongEnough = DateTime.Now.Subtract(m_startTime).TotalMinutes > 5;
+            return (ranLongEnough && dice);
         }
 
         private void Logout(bool forceEvenAppsBusy = false)
@@ -3599,8 +3599,8 @@ namespace Launcher
 
             try
             {
-                WuQuantizer qunt = new WuQuantizer();
-                using (System.Drawing.Image img = qunt.QuantizeImage(bmpScreenshot))
+                WuQuantizer quantizer = new WuQuantizer();
+                using (System.Drawing.Image img = quantizer.QuantizeImage(bmpScreenshot))
                 { //colors: 8 bit
                     img.Save(inFileName, System.Drawing.Imaging.ImageFormat.Png);
                 }
