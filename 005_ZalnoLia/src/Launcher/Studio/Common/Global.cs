@@ -869,14 +869,14 @@ namespace Launcher.Studio.Common
             {
                 string str;
 
-                using (MemoryStream Asd = new MemoryStream())
+                using (MemoryStream pngStream = new MemoryStream())
                 {
                     BitmapEncoder enc = new PngBitmapEncoder();
                     enc.Frames.Add(BitmapFrame.Create(image));
-                    enc.Save(Asd);
-                    Asd.Position = 0;
+                    enc.Save(pngStream);
+                    pngStream.Position = 0;
 
-                    using (Bitmap bitmap = new Bitmap(Asd))
+                    using (Bitmap bitmap = new Bitmap(pngStream))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
