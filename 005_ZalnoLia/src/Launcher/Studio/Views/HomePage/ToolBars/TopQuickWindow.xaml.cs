@@ -21,11 +21,11 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
     public partial class TopQuickWindow
     {
         private bool isClosed = false;
-        private NotesWindow nwd;
-        private PersonaWindow pswd;
-        private AnnotationWindow anwd;
-        private PreviewWindow prvWd;
-        private RecordCountDownWindow rcdwd;
+        private NotesWindow notesWindow;
+        private PersonaWindow personaWindow;
+        private AnnotationWindow annotationWindow;
+        private PreviewWindow previewWindow;
+        private RecordCountDownWindow recordCountDownWindow;
 
         public EventHandler OnboardingFinishedEvent;
         public EventHandler ExitFullViewEvent;
@@ -50,10 +50,10 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
             topQuickBar.RecordButtonClicked += topQuickBar_RecordButtonClicked;
             topQuickBar.StopRecordButtonClicked += topQuickBar_StopRecordButtonClicked;
 
-            nwd = new NotesWindow(sceneListViewModel);
-            pswd = new PersonaWindow(sceneListViewModel);
-            anwd = new AnnotationWindow(viewModel);
-            prvWd = new PreviewWindow(sceneListViewModel);
+            notesWindow = new NotesWindow(sceneListViewModel);
+            personaWindow = new PersonaWindow(sceneListViewModel);
+            annotationWindow = new AnnotationWindow(viewModel);
+            previewWindow = new PreviewWindow(sceneListViewModel);
 
             AnnotationViewModel = viewModel;
 
@@ -93,14 +93,14 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                 bool.TryParse(e.OriginalSource.ToString(), out isChecked);
                 if (isChecked)
                 {
-                    if (anwd != null) anwd.Owner = this;
+                    if (annotationWindow != null) annotationWindow.Owner = this;
                     var centerPointInScreen = GetCenterPanelWindowTopLeft();
                     var currentScreen = GetScreen(centerPointInScreen);
-                    anwd.Show(currentScreen, dpi);
+                    annotationWindow.Show(currentScreen, dpi);
                 }
                 else
                 {
-                    if (anwd != null) anwd.Hide();
+                    if (annotationWindow != null) annotationWindow.Hide();
                     Global.Publish(new GlobalEventArgs(EnumCommandType.ResetAnnotationPenMode, null));
                 }
             }
@@ -115,14 +115,14 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                 bool.TryParse(e.OriginalSource.ToString(), out isChecked);
                 if (isChecked)
                 {
-                    if (prvWd != null) prvWd.Owner = this;
+                    if (previewWindow != null) previewWindow.Owner = this;
                     var centerPointInScreen = GetCenterPanelWindowTopLeft();
                     var currentScreen = GetScreen(centerPointInScreen);
-                    prvWd.Show(currentScreen, dpi);
+                    previewWindow.Show(currentScreen, dpi);
                 }
                 else
                 {
-                    if (prvWd != null) prvWd.Hide();
+                    if (previewWindow != null) previewWindow.Hide();
                 }
             }
         }
@@ -135,14 +135,14 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                 bool.TryParse(e.OriginalSource.ToString(), out isChecked);
                 if (isChecked)
                 {
-                    if (nwd != null) nwd.Owner = this;
+                    if (notesWindow != null) notesWindow.Owner = this;
                     var centerPointInScreen = GetCenterPanelWindowTopLeft();
                     var currentScreen = GetScreen(centerPointInScreen);
-                    nwd.Show(currentScreen, dpi);
+                    notesWindow.Show(currentScreen, dpi);
                 }
                 else
                 {
-                    if (nwd != null) nwd.Hide();
+                    if (notesWindow != null) notesWindow.Hide();
                 }
             }
         }
@@ -155,14 +155,14 @@ namespace Launcher.Studio.Views.HomePage.ToolBars
                 bool.TryParse(e.OriginalSource.ToString(), out isChecked);
                 if (isChecked)
                 {
-                    if (pswd != null) pswd.Owner = this;
+                    if (personaWindow != null) personaWindow.Owner = this;
                     var centerPointInScreen = GetCenterPanelWindowTopLeft();
                     var currentScreen = GetScreen(centerPointInScreen);
-                    pswd.Show(currentScreen, dpi);
+                    personaWindow.Show(currentScreen, dpi);
                 }
                 else
                 {
-                    if (pswd != null) pswd.Hide();
+                    if (personaWindow != null) personaWindow.Hide();
                 }
             }
         }
