@@ -2103,45 +2103,45 @@ namespace Launcher.Studio.Annotation
             UseCustomCursor = true;
             if (Enum.TryParse(SelectedTool, out EnumDrawTool et))
             {
-                string dik;
+                string cursorPath;
                 switch (et)
                 {
                     case EnumDrawTool.pen:
-                        dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\pen.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 6, 22);
+                        cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\pen.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 6, 22);
                         break;
                     case EnumDrawTool.highlight:
-                        dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\highlight.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 6, 22);
+                        cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\highlight.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 6, 22);
                         break;
                     case EnumDrawTool.rectangle:
-                        dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 14, 14);
+                        cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 14, 14);
                         break;
                     case EnumDrawTool.circle:
-                        dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 14, 14);
+                        cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 14, 14);
                         break;
                     case EnumDrawTool.line:
-                        dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\line.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 6, 22);
+                        cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\line.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 6, 22);
                         break;
                     case EnumDrawTool.cursor:
                         if (ShowClickedState)
                         {
-                            dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cursorClicked.png");
-                            this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 28, 28);
+                            cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cursorClicked.png");
+                            this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 28, 28);
                         }
                         else
                         {
-                            dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cursor.png");
-                            this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 20, 20);
+                            cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cursor.png");
+                            this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 20, 20);
                         }
 
                         break;
                     case EnumDrawTool.eraser:
-                        dik = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\eraser.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(dik, 28, 28);
+                        cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\eraser.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 28, 28);
                         break;
                     default:
                         break;
@@ -2380,8 +2380,8 @@ namespace Launcher.Studio.Annotation
                             ChangeToCursorSelectMode();
                             currentToolMode = InkPadEditingMode.LowerThird;
                             InkPadEditingMode = InkPadEditingMode.LowerThird;
-                            string zxp = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
-                            this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(zxp, 14, 14);
+                            string cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
+                            this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 14, 14);
                             if (args.Parameters!=null && args.Parameters is LowerThridStyleMode)
                             {
                                 newLowerThirdStyle = args.Parameters as LowerThridStyleMode;
@@ -2395,8 +2395,8 @@ namespace Launcher.Studio.Annotation
                         ChangeToCursorSelectMode();
                         currentToolMode = InkPadEditingMode.Sticky;
                         InkPadEditingMode = InkPadEditingMode.Sticky;
-                        string zxp = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
-                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(zxp, 14, 14);
+                        string cursorPath = StudioResources.UserControls.MouseManager.GetAbsolutePath(@"Images\Cursors\cross.png");
+                        this.Cursor = StudioResources.UserControls.MouseManager.CreateCursor(cursorPath, 14, 14);
                     }
                     else if (args.CommandType == EnumCommandType.ExitLowerThirdMode)
                     {
