@@ -148,8 +148,8 @@ namespace Launcher
                                 string idName = sb.ToString();
                                 idName = idName.ToUpper();
 
-                               string idtt = id.ToUpper();
-                                if (idName==idtt)
+                               string upperId = id.ToUpper();
+                                if (idName==upperId)
                                 {
                                     if (SetupDiGetDeviceRegistryProperty(devicesHandle, ref devInfo, SPDRP_FRIENDLYNAME, out regDataType, buffer, 2048, out requiredSize))
                                     {
