@@ -167,12 +167,12 @@ namespace RenlaVik.AlviLin.Conversation.ViewModels.AnotationToolsViewModels
             var emojiElement = new EmojiElementViewModel(point, SelectedSize, ColorSelector.SelectedColor);
 
             var app = Application.Current as Launcher.App;
-            string su = app.m_annoTools.SelectedAnnotationControl != null ? app.m_annoTools.SelectedAnnotationControl.Name : "e7";
+            string emojiName = app.m_annoTools.SelectedAnnotationControl != null ? app.m_annoTools.SelectedAnnotationControl.Name : "e7";
 
-            if (!su.StartsWith("e"))
-                su = "e7";
+            if (!emojiName.StartsWith("e"))
+                emojiName = "e7";
 
-            emojiElement.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(String.Format("pack://application:,,,/LiveResources;component/Assets/Annotation/{0}.png", su)));
+            emojiElement.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(String.Format("pack://application:,,,/LiveResources;component/Assets/Annotation/{0}.png", emojiName)));
 
             _anotationCanvasControl.RunAction(emojiElement, true);
         }
