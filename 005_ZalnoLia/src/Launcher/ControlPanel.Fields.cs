@@ -64,8 +64,8 @@ namespace Launcher
         public static extern int MoveWindow(IntPtr hWnd, int x, int y, int nWidth, int nHeight, bool BRePaint);
         public const int WM_GENTLESTOP = 0x666;
         public const int WM_HOTKEY = 0x0312;
-        public const int WM_COMMAND = 0x112;
-        public const int WM_CLOSE = 0xF060;
+        public const int WM_SYSCOMMAND = 0x112;
+        public const int SC_CLOSE = 0xF060;
 
         //=================== Save as Preset button ==============
         private bool toggleSavePresetBtnChecked;

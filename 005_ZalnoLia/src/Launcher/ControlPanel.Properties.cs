@@ -343,7 +343,7 @@ namespace Launcher {
                     handled = true;
                     break;
                 case 274: {
-                        if (wParam.ToInt32() == WM_CLOSE) {
+                        if (wParam.ToInt32() == SC_CLOSE) {
                             (System.Windows.Application.Current as App).ExitTheApp();
                             handled = true;
                         }
