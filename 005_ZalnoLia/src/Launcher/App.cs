@@ -1544,7 +1544,7 @@ namespace Launcher
                             foreach (IntPtr handle in EnumerateProcessWindowHandles(p))
                             {
                                 Console.WriteLine("sending gentle kill to whnd: " + handle.ToString());
-                                PostMessage(handle, 0x0666, new UIntPtr((uint)0), new IntPtr(0));
+                                PostMessage(handle, ControlPanel.WM_GENTLESTOP, new UIntPtr((uint)0), new IntPtr(0));
                             }
                             // see if we can kindley get it to exit
                             if (!p.WaitForExit(5000))
@@ -1673,7 +1673,7 @@ namespace Launcher
             if (main != IntPtr.Zero)
             {
                 // send the kill command so it can shutdown nicely
-                PostMessage(main, 0x0112, (UIntPtr)(0xF060), (IntPtr)(0));
+                PostMessage(main, ControlPanel.WM_SYSCOMMAND, (UIntPtr)(ControlPanel.SC_CLOSE), (IntPtr)(0));
                 // got it to close nicely, no need to continue killing
             }
             else
@@ -1686,7 +1686,7 @@ namespace Launcher
 
                         foreach (IntPtr handle in EnumerateProcessWindowHandles(p))
                         {
-                            PostMessage(handle, 0x0666, new UIntPtr((uint)0), new IntPtr(0));
+                            PostMessage(handle, ControlPanel.WM_GENTLESTOP, new UIntPtr((uint)0), new IntPtr(0));
                         }
                         // see if we can kindley get it to exit
                         if (!p.WaitForExit(5000))

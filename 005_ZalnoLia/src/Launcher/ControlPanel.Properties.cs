@@ -18,7 +18,7 @@ namespace Launcher {
 
             switch (msg) {
 
-                case 1638: {
+                case WM_GENTLESTOP: {
                         (System.Windows.Application.Current as App).ExitTheApp();
                         handled = true;
                         break;
@@ -342,7 +342,7 @@ namespace Launcher {
                     }
                     handled = true;
                     break;
-                case 274: {
+                case WM_SYSCOMMAND: {
                         if (wParam.ToInt32() == SC_CLOSE) {
                             (System.Windows.Application.Current as App).ExitTheApp();
                             handled = true;

@@ -151,12 +151,12 @@ namespace Launcher
                                string upperId = id.ToUpper();
                                 if (idName==upperId)
                                 {
-                                    if (SetupDiGetDeviceRegistryProperty(devicesHandle, ref devInfo, SPDRP_FRIENDLYNAME, out regDataType, buffer, 2048, out requiredSize))
+                                    if (SetupDiGetDeviceRegistryProperty(devicesHandle, ref devInfo, SPDRP_FRIENDLYNAME, out regDataType, buffer, MAX_STRING_LENGTH, out requiredSize))
                                     {
                                         result = Marshal.PtrToStringAuto(buffer);
                                         break;
                                     }
-                                    else if (SetupDiGetDeviceRegistryProperty(devicesHandle, ref devInfo, SPDRP_DEVICEDESC, out regDataType, buffer, 2048, out requiredSize))
+                                    else if (SetupDiGetDeviceRegistryProperty(devicesHandle, ref devInfo, SPDRP_DEVICEDESC, out regDataType, buffer, MAX_STRING_LENGTH, out requiredSize))
                                     {
                                         result = Marshal.PtrToStringAuto(buffer);
                                         break;

@@ -39,8 +39,8 @@ namespace Launcher.Studio.Views
         Point personaCenter;
         Point currentpersonaCenter;
 
-        double normalTop16_9 = (851 - 380.25) / 2 - 63;
-        double normalTop4_3 = (851 - 380.25 / 0.75) / 2 - 63;
+        double normalTop16_9 = (851 - DEFAULT_MAX_HEIGHT) / 2 - 63;
+        double normalTop4_3 = (851 - DEFAULT_MAX_HEIGHT / 0.75) / 2 - 63;
 
         bool isDragging; //用于表示是否已经开始拖动控件
         Point clickPosition; //记录鼠标左键点击控件的位置
