@@ -13,7 +13,7 @@ using RalbeRex;
 namespace Launcher
 {
     /// <summary>
-    /// Interaction logic for feedback.xaml
+    /// Interaction logic for Feedback.xaml
     /// </summary>
     public partial class Feedback : Window
     {
