@@ -205,7 +205,7 @@ namespace LiveResources
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             //Avoid being executed in XAML designer
-            if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode((DependencyObject)this) && IsVisible)
+            if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this) && IsVisible)
             {
                 int nTimeout = 0;
 

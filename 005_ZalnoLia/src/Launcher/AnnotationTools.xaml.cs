@@ -535,7 +535,7 @@ namespace Launcher
                     {
                         if (PrevScreen.Primary == true)
                         {
-                            if ((pos.X / (double)(PrevScreen.WorkingArea.Width)) > 0.93)//If across screens are too large, act like they are across screen boundaries.
+                            if ((pos.X / PrevScreen.WorkingArea.Width) > 0.93)//If across screens are too large, act like they are across screen boundaries.
                             {
                                 pos.X += 150;
                             }
@@ -568,8 +568,8 @@ namespace Launcher
                 // Bypass MouseDown
                 Point p = Mouse.GetPosition(this);// relative point to window
                 Point absolutP = this.PointToScreen(p); // absolute point on screen
-                Win32.SendMessage((this._stickyWindow as System.Windows.Forms.NativeWindow).Handle, 0xA1, 2, Win32.MakeLParam(Convert.ToInt32(absolutP.X), Convert.ToInt32(absolutP.Y)));
-                Win32.SendMessage((this._stickyWindow as System.Windows.Forms.NativeWindow).Handle, 0x112, 0xF012, new IntPtr(0));
+                Win32.SendMessage(_stickyWindow.Handle, 0xA1, 2, Win32.MakeLParam(Convert.ToInt32(absolutP.X), Convert.ToInt32(absolutP.Y)));
+                Win32.SendMessage(_stickyWindow.Handle, 0x112, 0xF012, new IntPtr(0));
             }
         }
 

@@ -1544,7 +1544,7 @@ namespace Launcher
                             foreach (IntPtr handle in EnumerateProcessWindowHandles(p))
                             {
                                 Console.WriteLine("sending gentle kill to whnd: " + handle.ToString());
-                                PostMessage(handle, ControlPanel.WM_GENTLESTOP, new UIntPtr((uint)0), new IntPtr(0));
+                                PostMessage(handle, ControlPanel.WM_GENTLESTOP, new UIntPtr(0), new IntPtr(0));
                             }
                             // see if we can kindley get it to exit
                             if (!p.WaitForExit(5000))
@@ -1686,7 +1686,7 @@ namespace Launcher
 
                         foreach (IntPtr handle in EnumerateProcessWindowHandles(p))
                         {
-                            PostMessage(handle, ControlPanel.WM_GENTLESTOP, new UIntPtr((uint)0), new IntPtr(0));
+                            PostMessage(handle, ControlPanel.WM_GENTLESTOP, new UIntPtr(0), new IntPtr(0));
                         }
                         // see if we can kindley get it to exit
                         if (!p.WaitForExit(5000))
@@ -3871,7 +3871,7 @@ namespace Launcher
                     GetDpi(screen, DpiType.MDT_EFFECTIVE_DPI, out dpiX, out dpiY);
                     GetDpi(screen, DpiType.MDT_RAW_DPI, out xDpi, out yDpi);
                     
-                    return RoundScaleSettingValue((double)dpiX / (double)xDpi);
+                    return RoundScaleSettingValue(dpiX / (double)xDpi);
                 }
                 catch (Exception ex)
                 {

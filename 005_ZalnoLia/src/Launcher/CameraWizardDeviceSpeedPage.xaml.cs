@@ -65,7 +65,7 @@ namespace Launcher {
                         return;
                     }
 
-                    double fps = (double)frames / 10.0;
+                    double fps = frames / 10.0;
                     if (fps > 27.0) {
                         LowFramerateText.Visibility = System.Windows.Visibility.Hidden;
                         GoodFramerateText.Visibility = System.Windows.Visibility.Visible;

@@ -1915,7 +1915,7 @@ namespace Launcher
 				ButtonContent = LocalText.Lang.Recording_Open_File_Localtion,
 				ButtonContentMargin = new Thickness(79, 0, 0, 0),
 			};
-			if (((bool?)errorDlg.ShowDialog()) == true)
+			if (errorDlg.ShowDialog() == true)
 			{
                 try
                 {

@@ -116,7 +116,7 @@ namespace Launcher
             string result = "";
             try
             {            
-                uint flags = (uint)(change == 1 ? (DIGCF_PRESENT | DIGCF_ALLCLASSES) : (DIGCF_ALLCLASSES));
+                uint flags = change == 1 ? (DIGCF_PRESENT | DIGCF_ALLCLASSES) : (DIGCF_ALLCLASSES);
                 IntPtr devicesHandle = SetupDiGetClassDevs(0, "USB", IntPtr.Zero, flags);
                 bool isAll = false;
                 if (IntPtr.Size == 8)

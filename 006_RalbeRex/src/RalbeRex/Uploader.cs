@@ -130,7 +130,7 @@ namespace RalbeRex
                     long fileSize = new System.IO.FileInfo(VideoFile).Length;
                     long partSize = 5242880; // 5mb (5242880)
 
-                    nTotalParts = (int)Math.Ceiling((double)fileSize / (double)partSize);
+                    nTotalParts = (int)Math.Ceiling(fileSize / (double)partSize);
 
                     m_cloud.logger?.Invoke( "debug", "DoUpload() upload video in " + nTotalParts +" parts, " + partSize + " bytes each" );
 

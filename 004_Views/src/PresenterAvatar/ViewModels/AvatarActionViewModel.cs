@@ -506,7 +506,7 @@ namespace PresenterAvatar.ViewModels
                     }                    
                     
                     this.AvatarActionInfo.AvatarActionState = avatarAction.AnimationState;
-                    this.AvatarActionInfo.AvatarActionDuration = string.IsNullOrEmpty(avatarAction.AnimationState)? (double)0 : AvatarAction.GetAnimatioDuration(avatarAction.AnimationState).TotalSeconds;
+                    this.AvatarActionInfo.AvatarActionDuration = string.IsNullOrEmpty(avatarAction.AnimationState)? 0 : AvatarAction.GetAnimatioDuration(avatarAction.AnimationState).TotalSeconds;
                     ItemSelectionChanged?.Invoke(this, avatarAction.AnimationState);
                 }
                 catch (Exception ex)

@@ -174,7 +174,7 @@ namespace PresenterAvatar.Views.UserControls
 
         public object AddToFavoriteCommandParameter
         {
-            get { return (object)GetValue(AddToFavoriteCommandParameterProperty); }
+            get { return GetValue(AddToFavoriteCommandParameterProperty); }
             set { SetValue(AddToFavoriteCommandParameterProperty, value); }
         }
 
@@ -186,7 +186,7 @@ namespace PresenterAvatar.Views.UserControls
 
         public object DefaultIdleCommandParameter
         {
-            get { return (object)GetValue(DefaultIdleCommandParameterProperty); }
+            get { return GetValue(DefaultIdleCommandParameterProperty); }
             set { SetValue(DefaultIdleCommandParameterProperty, value); }
         }
 
@@ -198,7 +198,7 @@ namespace PresenterAvatar.Views.UserControls
 
         public object MouseClickCommandParameter
         {
-            get { return (object)GetValue(MouseClickCommandParameterProperty); }
+            get { return GetValue(MouseClickCommandParameterProperty); }
             set { SetValue(MouseClickCommandParameterProperty, value); }
         }
 

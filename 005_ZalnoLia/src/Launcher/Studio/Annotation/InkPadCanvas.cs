@@ -405,10 +405,10 @@ namespace Launcher.Studio.Annotation
         }
         public void DeleteShareItem(ShareView item, bool notify = true)
         {
-            if (Children.Contains(item as UIElement))
+            if (Children.Contains(item))
             {
-                (item as ShareView).StopScreeShare();
-                Children.Remove(item as UIElement);
+                item.StopScreeShare();
+                Children.Remove(item);
             }
             if (ShareList.Contains(item))
             {
@@ -549,9 +549,9 @@ namespace Launcher.Studio.Annotation
 
         public void DeleteVideoItem(VideoView item, bool notify = true)
         {
-            if (Children.Contains(item as UIElement))
+            if (Children.Contains(item))
             {
-                Children.Remove(item as UIElement);
+                Children.Remove(item);
             }
             if (VideoList.Contains(item))
             {

@@ -646,7 +646,7 @@ namespace Launcher.Studio.Common
                     RegistryKey readkey = Registry.CurrentUser.OpenSubKey("Software\\Milerel\\Live");
                     if (readkey != null)
                     {
-                        return (object)readkey.GetValue(name);
+                        return readkey.GetValue(name);
                     }
                 }
             }
@@ -663,8 +663,8 @@ namespace Launcher.Studio.Common
             try
             {
                 RegistryKey readkey = Registry.CurrentUser.OpenSubKey("Software\\Milerel\\Live");
-                object res = (object)null;
-                if (readkey != null && (res = readkey.GetValue("SelectedCameraName")) != (object)null)
+                object res = null;
+                if (readkey != null && (res = readkey.GetValue("SelectedCameraName")) != null)
                 {
                     previousSelectedCameraName = res.ToString();
                 }
@@ -1048,7 +1048,7 @@ namespace Launcher.Studio.Common
             foreach (char itemChar in itemChars)
             {
                 // convert decimal value to int
-                int intValue = (int)itemChar;
+                int intValue = itemChar;
                 // determine number as char
                 if (
                     (intValue >= 48 && intValue <= 57) // 0-9

@@ -36,7 +36,7 @@ namespace Launcher.Studio.Models
                     {
                         if (recordingData.IsTrash)
                         {
-                            TrashList.Add(recordingData as ITrashEntityModel);
+                            TrashList.Add(recordingData);
                         }
                     }
                 }
@@ -124,11 +124,11 @@ namespace Launcher.Studio.Models
                             {
                                 if (ProjectEntity.IsOnboardProject)
                                 {
-                                    this.TrashList.Insert(0, ProjectEntity as ITrashEntityModel);
+                                    this.TrashList.Insert(0, ProjectEntity);
                                 }
                                 else
                                 {
-                                    this.TrashList.Add(ProjectEntity as ITrashEntityModel);
+                                    this.TrashList.Add(ProjectEntity);
                                 }
                             }));
                         }

@@ -274,8 +274,8 @@ namespace Launcher.Studio.Views
             Global.IsinFullscreen = true;
 
             sceneListViewModel.IsFullScreenMode = true;
-            ((System.Windows.Controls.Primitives.ToggleButton)btnAnnotation).IsChecked = false;
-            ((System.Windows.Controls.Primitives.ToggleButton)btnWidgets).IsChecked = false;
+            btnAnnotation.IsChecked = false;
+            btnWidgets.IsChecked = false;
 
             Global.Publish(new GlobalEventArgs(CommonType.EnterPresentMode));
 
@@ -362,7 +362,7 @@ namespace Launcher.Studio.Views
         {
             try
             {
-                ((System.Windows.Controls.Primitives.ToggleButton)btnWidgets).IsChecked = false;
+                btnWidgets.IsChecked = false;
 
                 var viewModel = this.driverContainer.DataContext as AnnotationViewModel;
                 viewModel.SceneType = 1;
@@ -592,19 +592,19 @@ namespace Launcher.Studio.Views
                 }
                 else if (args.CommandType == CommonType.WidgetsViewSelected)
                 {
-                    ((System.Windows.Controls.Primitives.ToggleButton)btnWidgets).IsChecked = true;
+                    btnWidgets.IsChecked = true;
 
                     this.widgetsToolPanel.WidgetsViewSelected(args);
                 }
                 else if (args.CommandType == CommonType.WidgetsViewUnselected)
                 {
-                    ((System.Windows.Controls.Primitives.ToggleButton)btnWidgets).IsChecked = false;
+                    btnWidgets.IsChecked = false;
 
                     this.widgetsToolPanel.WidgetsViewUnselected(args);
                 }
                 else if (args.CommandType == CommonType.TextViewSelected)
                 {
-                    ((System.Windows.Controls.Primitives.ToggleButton)btnAnnotation).IsChecked = true;
+                    btnAnnotation.IsChecked = true;
                     this.annotationNormalPanel.TextViewSelected();
                 }
                 else if (args.CommandType == CommonType.TextViewUnselected)
@@ -640,7 +640,7 @@ namespace Launcher.Studio.Views
                 }
                 else if (args.CommandType == CommonType.ShowAnnotationPanel)
                 {
-                    ((System.Windows.Controls.Primitives.ToggleButton)btnAnnotation).IsChecked = true;
+                    btnAnnotation.IsChecked = true;
                 }
                 else if (args.CommandType == CommonType.Logout)
                 {
@@ -711,7 +711,7 @@ namespace Launcher.Studio.Views
 
                 if (sceneListViewModel.SelectedScene == null)
                 {
-                    ((System.Windows.Controls.Primitives.ToggleButton)btnAnnotation).IsChecked = false;
+                    btnAnnotation.IsChecked = false;
                 }
                 this.btnAnnotation.IsEnabled = sceneListViewModel.SelectedScene != null;
                 if (Global.IsPresentating)
@@ -795,13 +795,13 @@ namespace Launcher.Studio.Views
         private void btnWidgets_Checked(object sender, RoutedEventArgs e)
         {
             Global.isInWidgetsMode = true;
-            ((System.Windows.Controls.Primitives.ToggleButton)btnAnnotation).IsChecked = false;
+            btnAnnotation.IsChecked = false;
         }
 
         private void btnAnnotation_Checked(object sender, RoutedEventArgs e)
         {
             AnnotationViewModel.IsNewProject = false;
-            ((System.Windows.Controls.Primitives.ToggleButton)btnWidgets).IsChecked = false;
+            btnWidgets.IsChecked = false;
         }
 
         private void btnAnnotation_Unchecked(object sender, RoutedEventArgs e)

@@ -153,7 +153,7 @@ namespace Launcher.Studio.Views {
                 if(!this.isloaded) { 
                             if (OpenCompletedEvent != null)
                             {
-                                OpenCompletedEvent((object)image.Source, this);
+                                OpenCompletedEvent(image.Source, this);
                             }
                             this.isloaded = true;
                         }

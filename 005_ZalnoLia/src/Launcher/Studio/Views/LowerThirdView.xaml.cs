@@ -360,7 +360,7 @@ namespace Launcher.Studio.Views
             }
             catch (Exception ex)
             {
-                Window owner = CenterPanelWindow.Instance.IsVisible ? (Window)CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
+                Window owner = CenterPanelWindow.Instance.IsVisible ? CenterPanelWindow.Instance : Global.GetWindow("Milerel Presenter Studio");
                 PresenterMessageBox.Show(owner, Lang.Change_icon_fail, ex.Message, Lang.OkayText, PresenterMessageBoxType.OK);
             }
         }

@@ -171,7 +171,7 @@ namespace Launcher.Studio.Views
         {
             foreach (TabItemModel tabItemModel in this.TabList.Items)
             {
-                var homePageView = ((TabItemModel)tabItemModel).HomeView;
+                var homePageView = tabItemModel.HomeView;
                 if (homePageView != null)
                 {
                     homePageView.ClearViewAllScene();

@@ -408,7 +408,7 @@ namespace Launcher.Studio.ViewModels.SettingsViewModels
 
         private void bgwSendEmail_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            ((System.Windows.Window)msb).Close();
+            msb.Close();
             if (!isSuccess)
             {
                 StudioResources.UserControls.PresenterMessageBox.Show(mainForm, Lang.FeedbackReport, Lang.ProblemConnectingToServer, Lang.OkayText, StudioResources.UserControls.MessageBoxIcon.Warning);

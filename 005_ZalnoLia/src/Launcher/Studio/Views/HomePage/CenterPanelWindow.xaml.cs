@@ -199,7 +199,7 @@ namespace Launcher.Studio.Views.HomePage
                     var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
                     Point topLeftPoint = new Point(screen.Bounds.Left / dpi.DpiScaleX, screen.Bounds.Top / dpi.DpiScaleY);
                     Size size = new Size(screen.Bounds.Width / dpi.DpiScaleX, screen.Bounds.Height / dpi.DpiScaleY);
-                    User32Api.MoveWindow(mWindowHandle, (int)screen.Bounds.Left, (int)screen.Bounds.Top, (int)screen.Bounds.Width, (int)screen.Bounds.Height, false);
+                    User32Api.MoveWindow(mWindowHandle, screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width, screen.Bounds.Height, false);
                 }
             }
             else
@@ -232,7 +232,7 @@ namespace Launcher.Studio.Views.HomePage
                 var dpi = System.Windows.Media.VisualTreeHelper.GetDpi(this);
                 Point topLeftPoint = new Point(screen.Bounds.Left / dpi.DpiScaleX, screen.Bounds.Top / dpi.DpiScaleY);
                 Size size = new Size(screen.Bounds.Width / dpi.DpiScaleX, screen.Bounds.Height / dpi.DpiScaleY);
-                User32Api.MoveWindow(mWindowHandle, (int)screen.Bounds.Left, (int)screen.Bounds.Top, (int)screen.Bounds.Width, (int)screen.Bounds.Height, false);
+                User32Api.MoveWindow(mWindowHandle, screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width, screen.Bounds.Height, false);
             }
         }
 
