@@ -427,9 +427,8 @@ namespace StudioResources.UserControls
             string firstButtonText, string secondButtonText,
             PresenterMessageBoxResult firstButtonResult, PresenterMessageBoxResult secondButtonResult)
         {
-            bool isNotShowAgainChecked;
             return ShowBox(owner, title, content, firstButtonText, secondButtonText, firstButtonResult, secondButtonResult,
-                Visibility.Collapsed, null, out isNotShowAgainChecked);
+                Visibility.Collapsed, null, out _);
         }
 
         /// <summary>
