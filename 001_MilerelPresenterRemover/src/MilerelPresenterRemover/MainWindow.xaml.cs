@@ -21,14 +21,14 @@ namespace AssistantExecution
                 {
                     try
                     {
-                    if (!string.IsNullOrWhiteSpace(App.ProjectsLocation))
-                    {
-                        var assistantDir = System.IO.Path.Combine(App.ProjectsLocation, "Milerel Presenter");
-                        if (Directory.Exists(assistantDir))
+                        if (!string.IsNullOrWhiteSpace(App.ProjectsLocation))
                         {
-                            Directory.Delete(assistantDir, true);
+                            var assistantDir = System.IO.Path.Combine(App.ProjectsLocation, "Milerel Presenter");
+                            if (Directory.Exists(assistantDir))
+                            {
+                                Directory.Delete(assistantDir, true);
+                            }
                         }
-                    }
                     }
                     catch (Exception)
                     {

@@ -51,40 +51,40 @@ namespace Launcher {
             App app = (App)Application.Current;
 
             try {
-            int frames = app.m_liveController.GetNumDeviceFrames10Sec();
-            if (!_deviceSpeedWorker.CancellationPending) {
-                this.Dispatcher.BeginInvoke(new Action(() => {
+                int frames = app.m_liveController.GetNumDeviceFrames10Sec();
+                if (!_deviceSpeedWorker.CancellationPending) {
+                    this.Dispatcher.BeginInvoke(new Action(() => {
 
-                    //device speed report
-                    TestResultProgress.BeginAnimation(ProgressBar.ValueProperty, null);
-                    TestResultProgress.Value = 0;
-                    TestButton.IsEnabled = true;
+                        //device speed report
+                        TestResultProgress.BeginAnimation(ProgressBar.ValueProperty, null);
+                        TestResultProgress.Value = 0;
+                        TestButton.IsEnabled = true;
 
-                    if (!app.m_liveController.IsConnected()) {
-                        this.NavigationService.Navigate(win.introPage);
-                        return;
-                    }
-
-                    double fps = frames / 10.0;
-                    if (fps > 27.0) {
-                        LowFramerateText.Visibility = System.Windows.Visibility.Hidden;
-                        GoodFramerateText.Visibility = System.Windows.Visibility.Visible;
-                        TestResultProgress.Visibility = System.Windows.Visibility.Hidden;
-                        TestButton.Visibility = System.Windows.Visibility.Hidden;
-                    } else {
-                        if (fps > 20.0) {
-                            LowFramerateText.Visibility = System.Windows.Visibility.Visible;
-                            GoodFramerateText.Visibility = System.Windows.Visibility.Hidden;
-                            TestButton.Content = "RETEST";
-                        } else {
-                            LowFramerateText.Visibility = System.Windows.Visibility.Visible;
-                            GoodFramerateText.Visibility = System.Windows.Visibility.Hidden;
-                            TestButton.Content = "RETEST";
+                        if (!app.m_liveController.IsConnected()) {
+                            this.NavigationService.Navigate(win.introPage);
+                            return;
                         }
-                    }
-                    nextButton.Visibility = System.Windows.Visibility.Visible;
-                }));
-            }
+
+                        double fps = frames / 10.0;
+                        if (fps > 27.0) {
+                            LowFramerateText.Visibility = System.Windows.Visibility.Hidden;
+                            GoodFramerateText.Visibility = System.Windows.Visibility.Visible;
+                            TestResultProgress.Visibility = System.Windows.Visibility.Hidden;
+                            TestButton.Visibility = System.Windows.Visibility.Hidden;
+                        } else {
+                            if (fps > 20.0) {
+                                LowFramerateText.Visibility = System.Windows.Visibility.Visible;
+                                GoodFramerateText.Visibility = System.Windows.Visibility.Hidden;
+                                TestButton.Content = "RETEST";
+                            } else {
+                                LowFramerateText.Visibility = System.Windows.Visibility.Visible;
+                                GoodFramerateText.Visibility = System.Windows.Visibility.Hidden;
+                                TestButton.Content = "RETEST";
+                            }
+                        }
+                        nextButton.Visibility = System.Windows.Visibility.Visible;
+                    }));
+                }
             } finally {
                 _finishEvent.Set();
             }

@@ -214,284 +214,284 @@ namespace Launcher
             {
                 try
                 {
-                if (App.IsUpgradeCase || App.ExitApp || App.StopCam)
-                {
-                    return;
-                }
-                SyncedAction(() =>
-                {
-                    if (!this.Dispatcher.CheckAccess())
-                    {
-                        this.Dispatcher.Invoke(() => { selected_camera = GetSelectedCamera(); });
-                    }
-                    else
-                    {
-                        selected_camera = GetSelectedCamera();
-                    }
-
                     if (App.IsUpgradeCase || App.ExitApp || App.StopCam)
                     {
                         return;
                     }
-                    List<string> camera_list = null;
-                    int camera_check_interval = 100;
-                    int camera_check_timeout = isVideoButton ? 3 : 100;
-                    while ((camera_check_timeout = camera_check_timeout - 1) > 0)
+                    SyncedAction(() =>
                     {
-                        camera_list = m_liveController.GetCameraNames();
-                        if (camera_list.Count > 0)
+                        if (!this.Dispatcher.CheckAccess())
                         {
-                            if (!string.IsNullOrEmpty(previousSelectedCameraName) && camera_list.Contains(previousSelectedCameraName))
-                            {
-                                selected_camera = previousSelectedCameraName;
-                            }
-                            else
-                            {
-                                selected_camera = camera_list[0];
-                            }
-
-                            break;
+                            this.Dispatcher.Invoke(() => { selected_camera = GetSelectedCamera(); });
                         }
-                        System.Threading.Thread.Sleep(camera_check_interval);
-                    }
-
-                    bool success = false;
-                    bool isReTry = !string.IsNullOrEmpty(selected_camera);
-                    bool hasPopCameraErrorWin = false;
-
-                    while (isReTry)
-                    {
-                        isReTry = false;
+                        else
+                        {
+                            selected_camera = GetSelectedCamera();
+                        }
 
                         if (App.IsUpgradeCase || App.ExitApp || App.StopCam)
                         {
-                            break;
+                            return;
                         }
-                        success = StartCamera(selected_camera, false);
-                        // Retry with other camera 
-                        if (!success && this.UseLiveCamera)
+                        List<string> camera_list = null;
+                        int camera_check_interval = 100;
+                        int camera_check_timeout = isVideoButton ? 3 : 100;
+                        while ((camera_check_timeout = camera_check_timeout - 1) > 0)
                         {
-                            if (camera_list != null && camera_list.Count > 0)
+                            camera_list = m_liveController.GetCameraNames();
+                            if (camera_list.Count > 0)
                             {
-                                var updating_camera_list = new Action(() =>
+                                if (!string.IsNullOrEmpty(previousSelectedCameraName) && camera_list.Contains(previousSelectedCameraName))
                                 {
-                                    if (CameraComboBox.Items.Count <= 0 || Lang.none.Equals(CameraComboBox.Items[0] as string))
-                                    {
-                                        CameraComboBox.ItemsSource = camera_list;
-                                        CameraComboBox.SelectedIndex = 0;
-                                    }
-                                });
-                                if (!this.Dispatcher.CheckAccess())
-                                {
-                                    this.Dispatcher.Invoke(updating_camera_list);
+                                    selected_camera = previousSelectedCameraName;
                                 }
                                 else
                                 {
-                                    updating_camera_list();
+                                    selected_camera = camera_list[0];
                                 }
+
+                                break;
                             }
-                            int error_code = 0;
-                            CameraFamily cameraFamily = CameraFamily.CAMERA_FAMILY_OTHERS;
-                            if (!string.IsNullOrEmpty(selected_camera) && _cameraFamilies.TryGetValue(selected_camera, out cameraFamily))
+                            System.Threading.Thread.Sleep(camera_check_interval);
+                        }
+
+                        bool success = false;
+                        bool isReTry = !string.IsNullOrEmpty(selected_camera);
+                        bool hasPopCameraErrorWin = false;
+
+                        while (isReTry)
+                        {
+                            isReTry = false;
+
+                            if (App.IsUpgradeCase || App.ExitApp || App.StopCam)
                             {
-                                error_code = m_liveController.GetCameraErrorCode((int)cameraFamily);
+                                break;
                             }
-                            bool retry_open_live_camera = false;
-                            this.Dispatcher.Invoke(() =>
+                            success = StartCamera(selected_camera, false);
+                            // Retry with other camera 
+                            if (!success && this.UseLiveCamera)
                             {
-                                try
+                                if (camera_list != null && camera_list.Count > 0)
                                 {
-                                    if (error_code != 0 && !string.IsNullOrEmpty(selected_camera))
+                                    var updating_camera_list = new Action(() =>
                                     {
-                                        app.CloseOnBoardingPanel();
-                                        app.ShowCameraErrorWizardMsgError(selected_camera, error_code, true);
-                                        success = app.m_liveController.IsRunning();
-                                        if (!app.m_liveController.IsRunning())
+                                        if (CameraComboBox.Items.Count <= 0 || Lang.none.Equals(CameraComboBox.Items[0] as string))
                                         {
-                                            selected_camera = GetSelectedCamera();
-                                            if (!String.IsNullOrEmpty(selected_camera))
-                                            {
-                                                retry_open_live_camera = true;
-                                            }
+                                            CameraComboBox.ItemsSource = camera_list;
+                                            CameraComboBox.SelectedIndex = 0;
                                         }
+                                    });
+                                    if (!this.Dispatcher.CheckAccess())
+                                    {
+                                        this.Dispatcher.Invoke(updating_camera_list);
                                     }
                                     else
                                     {
-                                        app.StartupUE();
-                                        int success_check_interval = 100;
-                                        int success_check_timeout = isVideoButton ? 3 : 25;
-                                        while (!success && !((success_check_timeout = success_check_timeout - 1) < 0))
+                                        updating_camera_list();
+                                    }
+                                }
+                                int error_code = 0;
+                                CameraFamily cameraFamily = CameraFamily.CAMERA_FAMILY_OTHERS;
+                                if (!string.IsNullOrEmpty(selected_camera) && _cameraFamilies.TryGetValue(selected_camera, out cameraFamily))
+                                {
+                                    error_code = m_liveController.GetCameraErrorCode((int)cameraFamily);
+                                }
+                                bool retry_open_live_camera = false;
+                                this.Dispatcher.Invoke(() =>
+                                {
+                                    try
+                                    {
+                                        if (error_code != 0 && !string.IsNullOrEmpty(selected_camera))
                                         {
-                                            success = app.m_liveController.IsConnected();
-                                            System.Threading.Thread.Sleep(success_check_interval);
-                                        }
-                                        _cameraSuccess = success;
-                                        if (!success)
-                                        {
-                                            isReTry = !isVideoButton;
-                                            if (!hasPopCameraErrorWin)
+                                            app.CloseOnBoardingPanel();
+                                            app.ShowCameraErrorWizardMsgError(selected_camera, error_code, true);
+                                            success = app.m_liveController.IsRunning();
+                                            if (!app.m_liveController.IsRunning())
                                             {
-                                                app.CloseOnBoardingPanel();
-                                                hasPopCameraErrorWin = true;
-
-                                                if (Launcher.Studio.Common.CameraManager.IsNoShowLoadingWinForOpenVino
-                                                    && Launcher.Studio.Common.CameraManager.IsNeedInitializeOpenVino())
+                                                selected_camera = GetSelectedCamera();
+                                                if (!String.IsNullOrEmpty(selected_camera))
                                                 {
-                                                    StudioResources.UserControls.PresenterMessageBox.Show(this, Lang.CameraErrorWinTitle, Lang.CameraErrorWinTipsEx, Lang.OkayText, PresenterMessageBoxType.OK);
-                                                    System.Windows.Application.Current.Shutdown();
+                                                    retry_open_live_camera = true;
                                                 }
-                                                else
+                                            }
+                                        }
+                                        else
+                                        {
+                                            app.StartupUE();
+                                            int success_check_interval = 100;
+                                            int success_check_timeout = isVideoButton ? 3 : 25;
+                                            while (!success && !((success_check_timeout = success_check_timeout - 1) < 0))
+                                            {
+                                                success = app.m_liveController.IsConnected();
+                                                System.Threading.Thread.Sleep(success_check_interval);
+                                            }
+                                            _cameraSuccess = success;
+                                            if (!success)
+                                            {
+                                                isReTry = !isVideoButton;
+                                                if (!hasPopCameraErrorWin)
                                                 {
-                                                    ShowCameraErrorDialog();
+                                                    app.CloseOnBoardingPanel();
+                                                    hasPopCameraErrorWin = true;
+
+                                                    if (Launcher.Studio.Common.CameraManager.IsNoShowLoadingWinForOpenVino
+                                                        && Launcher.Studio.Common.CameraManager.IsNeedInitializeOpenVino())
+                                                    {
+                                                        StudioResources.UserControls.PresenterMessageBox.Show(this, Lang.CameraErrorWinTitle, Lang.CameraErrorWinTipsEx, Lang.OkayText, PresenterMessageBoxType.OK);
+                                                        System.Windows.Application.Current.Shutdown();
+                                                    }
+                                                    else
+                                                    {
+                                                        ShowCameraErrorDialog();
+                                                    }
                                                 }
                                             }
                                         }
                                     }
-                                }
-                                catch (Exception ex)
-                                {
-                                    app.m_logger.Log(Severity.LOG_WARNING, string.Format("Exception in StartCamera with detail {0}", ex.Message));
-                                }
-                            });
-
-                            if (retry_open_live_camera)
-                            {
-                                success = StartCamera(selected_camera, true);
-                            }
-                        }
-
-                        #region 重试开启Camera检查超时
-                        if (isBreak)
-                        {
-                            break;
-                        }
-                        if (isReTry)
-                        {
-                            System.Threading.Thread.Sleep(3 * 1000);
-                        }
-                        #endregion
-                    }
-
-                    // 关闭摄像头时候
-                    this.Dispatcher.Invoke(() =>
-                    {
-                        this.mainmenu_video_on_off_check.Visibility = Visibility.Collapsed;
-                        this.mainmenu_video_on_off.Visibility = Visibility.Visible;
-                    });
-                    // 开启摄像头, 处理摄像头启动成功以后的操作
-                    if (success)
-                    {
-                        if (!App.IsUpgradeCase && !App.ExitApp && !App.StopCam)
-                        {
-                            String actual_camera_name = "";
-                            if (app.m_liveController != null)
-                            {
-                                actual_camera_name = app.m_liveController.GetCameraName();
-                            }
-
-                            // previousSelectedCameraName
-                            //  可能从其他Monitor发起的keyDown，存储的Mouse位置发生了变换，所以会出现当前屏幕有桌面UE, 但是camera却没有启动的情况
-                            if (!String.IsNullOrEmpty(previousSelectedCameraName))
-                            {
-                                actual_camera_name = previousSelectedCameraName;
-                            }
-                            m_nxLiveController.mUeConnected = true;
-                            if (app.m_cloud != null)
-                            {
-                                app.m_cloud.PostEvent(actual_camera_name, app.GetUuid());
-                            }
-                            if (actual_camera_name != "unknown_camera" && app.m_nxLiveController != null)
-                            {
-                                app.m_nxLiveController.SetCameraName(actual_camera_name);
-                            }
-                            IsAutoGain = Settings.Default.EnableAutoGain;
-                            if (app.m_newControlPanel != null && app.m_liveController != null)
-                            {
-                                app.m_liveController.SetMirror(app.m_newControlPanel.IsMirrorUser);
-                                app.m_liveController.SetAutoGE(app.m_newControlPanel.IsAutoGE);
-                                app.m_liveController.SetDisableChair(app.m_newControlPanel.IsDisableChair);
-                                if (String.IsNullOrWhiteSpace(Settings.Default.UeDumpFilename))
-                                {
-                                    bool hasSupportMultiUser = HasSupportMultiUser(actual_camera_name);
-                                    app.m_newControlPanel.EnableMultiPersonSupportControl(hasSupportMultiUser);
-                                }
-                            }
-
-                            SelectedCameraName = actual_camera_name;
-                            ShowPersona();
-                            UpdateMicList(true);
-
-                            if (IsAutoGain && app.m_nxLiveController != null && (SelectedCameraName == "Asus Xtion Live Pro" || (SelectedCameraName != null && SelectedCameraName.Contains("PrimeSense"))))
-                            {
-                                System.Threading.ThreadPool.QueueUserWorkItem(anObj =>
-                                {
-                                    System.Threading.Thread.Sleep(1500);
-                                    app.m_liveController.SetCameraAutoGain(false);
-                                });
-                            }
-                        }
-                    }
-
-                    if (success && this.UseLiveCamera)
-                    {
-                        if (!App.IsUpgradeCase && !App.ExitApp && !App.StopCam)
-                        {
-                            if (m_liveController != null && app.m_liveController != null)
-                            {
-                                string actual_camera_name = app.m_liveController.GetCameraName();
-                                var camera_list_ = m_liveController.GetCameraNames();
-                                if (string.IsNullOrEmpty(selected_camera) && !String.IsNullOrEmpty(actual_camera_name))
-                                {
-                                    if (!(camera_list_.Count > 0))
+                                    catch (Exception ex)
                                     {
-                                        camera_list_ = new List<string>() { actual_camera_name };
+                                        app.m_logger.Log(Severity.LOG_WARNING, string.Format("Exception in StartCamera with detail {0}", ex.Message));
                                     }
-                                    int index = camera_list.IndexOf(actual_camera_name);
-                                    UpdateGUI(this.CameraComboBox, camera_list_, index);
-                                }
-                                else
+                                });
+
+                                if (retry_open_live_camera)
                                 {
-                                    var cameraCount = 0;
-                                    this.Dispatcher.Invoke(() =>
+                                    success = StartCamera(selected_camera, true);
+                                }
+                            }
+
+                            #region 重试开启Camera检查超时
+                            if (isBreak)
+                            {
+                                break;
+                            }
+                            if (isReTry)
+                            {
+                                System.Threading.Thread.Sleep(3 * 1000);
+                            }
+                            #endregion
+                        }
+
+                        // 关闭摄像头时候
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            this.mainmenu_video_on_off_check.Visibility = Visibility.Collapsed;
+                            this.mainmenu_video_on_off.Visibility = Visibility.Visible;
+                        });
+                        // 开启摄像头, 处理摄像头启动成功以后的操作
+                        if (success)
+                        {
+                            if (!App.IsUpgradeCase && !App.ExitApp && !App.StopCam)
+                            {
+                                String actual_camera_name = "";
+                                if (app.m_liveController != null)
+                                {
+                                    actual_camera_name = app.m_liveController.GetCameraName();
+                                }
+
+                                // previousSelectedCameraName
+                                //  可能从其他Monitor发起的keyDown，存储的Mouse位置发生了变换，所以会出现当前屏幕有桌面UE, 但是camera却没有启动的情况
+                                if (!String.IsNullOrEmpty(previousSelectedCameraName))
+                                {
+                                    actual_camera_name = previousSelectedCameraName;
+                                }
+                                m_nxLiveController.mUeConnected = true;
+                                if (app.m_cloud != null)
+                                {
+                                    app.m_cloud.PostEvent(actual_camera_name, app.GetUuid());
+                                }
+                                if (actual_camera_name != "unknown_camera" && app.m_nxLiveController != null)
+                                {
+                                    app.m_nxLiveController.SetCameraName(actual_camera_name);
+                                }
+                                IsAutoGain = Settings.Default.EnableAutoGain;
+                                if (app.m_newControlPanel != null && app.m_liveController != null)
+                                {
+                                    app.m_liveController.SetMirror(app.m_newControlPanel.IsMirrorUser);
+                                    app.m_liveController.SetAutoGE(app.m_newControlPanel.IsAutoGE);
+                                    app.m_liveController.SetDisableChair(app.m_newControlPanel.IsDisableChair);
+                                    if (String.IsNullOrWhiteSpace(Settings.Default.UeDumpFilename))
                                     {
-                                        cameraCount = CameraComboBox.Items.Count;
-                                        if (cameraCount == 1 && Lang.none.Equals(CameraComboBox.Items[0] as string))
-                                        {
-                                            cameraCount = 0;
-                                        }
+                                        bool hasSupportMultiUser = HasSupportMultiUser(actual_camera_name);
+                                        app.m_newControlPanel.EnableMultiPersonSupportControl(hasSupportMultiUser);
+                                    }
+                                }
+
+                                SelectedCameraName = actual_camera_name;
+                                ShowPersona();
+                                UpdateMicList(true);
+
+                                if (IsAutoGain && app.m_nxLiveController != null && (SelectedCameraName == "Asus Xtion Live Pro" || (SelectedCameraName != null && SelectedCameraName.Contains("PrimeSense"))))
+                                {
+                                    System.Threading.ThreadPool.QueueUserWorkItem(anObj =>
+                                    {
+                                        System.Threading.Thread.Sleep(1500);
+                                        app.m_liveController.SetCameraAutoGain(false);
                                     });
-                                    if (cameraCount <= 0)
+                                }
+                            }
+                        }
+
+                        if (success && this.UseLiveCamera)
+                        {
+                            if (!App.IsUpgradeCase && !App.ExitApp && !App.StopCam)
+                            {
+                                if (m_liveController != null && app.m_liveController != null)
+                                {
+                                    string actual_camera_name = app.m_liveController.GetCameraName();
+                                    var camera_list_ = m_liveController.GetCameraNames();
+                                    if (string.IsNullOrEmpty(selected_camera) && !String.IsNullOrEmpty(actual_camera_name))
                                     {
+                                        if (!(camera_list_.Count > 0))
+                                        {
+                                            camera_list_ = new List<string>() { actual_camera_name };
+                                        }
                                         int index = camera_list.IndexOf(actual_camera_name);
                                         UpdateGUI(this.CameraComboBox, camera_list_, index);
                                     }
+                                    else
+                                    {
+                                        var cameraCount = 0;
+                                        this.Dispatcher.Invoke(() =>
+                                        {
+                                            cameraCount = CameraComboBox.Items.Count;
+                                            if (cameraCount == 1 && Lang.none.Equals(CameraComboBox.Items[0] as string))
+                                            {
+                                                cameraCount = 0;
+                                            }
+                                        });
+                                        if (cameraCount <= 0)
+                                        {
+                                            int index = camera_list.IndexOf(actual_camera_name);
+                                            UpdateGUI(this.CameraComboBox, camera_list_, index);
+                                        }
+                                    }
+                                    SetSelectedItem(CameraComboBox, actual_camera_name);
                                 }
-                                SetSelectedItem(CameraComboBox, actual_camera_name);
                             }
                         }
-                    }
 
-                    CameraStarted = success;
+                        CameraStarted = success;
 
-                    lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
-                    {
-                        _cameraStarting = false;
-                    }
-
-                    if (CheckNoCamera())
-                    {
-                        this.Dispatcher.Invoke(() =>
+                        lock (_queueCameraChangeLock) //这个点击处理中只允许一次修改摄像头状态
                         {
-                            this.EnableVideoOnOffButton(true);
-                        });
-                        return;
-                    }
+                            _cameraStarting = false;
+                        }
 
-                    if (!isVideoButton)
-                    {
-                        EnableVideoOnOffButton(this.CameraStarted);
-                    }
-                });
+                        if (CheckNoCamera())
+                        {
+                            this.Dispatcher.Invoke(() =>
+                            {
+                                this.EnableVideoOnOffButton(true);
+                            });
+                            return;
+                        }
+
+                        if (!isVideoButton)
+                        {
+                            EnableVideoOnOffButton(this.CameraStarted);
+                        }
+                    });
                 }
                 finally
                 {
