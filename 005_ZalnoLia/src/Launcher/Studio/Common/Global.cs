@@ -646,7 +646,7 @@ namespace Launcher.Studio.Common
                     RegistryKey readkey = Registry.CurrentUser.OpenSubKey("Software\\Milerel\\Live");
                     if (readkey != null)
                     {
-                        return (object)readkey.GetValue(name);
+                        return readkey.GetValue(name);
                     }
                 }
             }
@@ -663,8 +663,8 @@ namespace Launcher.Studio.Common
             try
             {
                 RegistryKey readkey = Registry.CurrentUser.OpenSubKey("Software\\Milerel\\Live");
-                object res = (object)null;
-                if (readkey != null && (res = readkey.GetValue("SelectedCameraName")) != (object)null)
+                object res = null;
+                if (readkey != null && (res = readkey.GetValue("SelectedCameraName")) != null)
                 {
                     previousSelectedCameraName = res.ToString();
                 }
@@ -869,14 +869,14 @@ namespace Launcher.Studio.Common
             {
                 string str;
 
-                using (MemoryStream Asd = new MemoryStream())
+                using (MemoryStream pngStream = new MemoryStream())
                 {
                     BitmapEncoder enc = new PngBitmapEncoder();
                     enc.Frames.Add(BitmapFrame.Create(image));
-                    enc.Save(Asd);
-                    Asd.Position = 0;
+                    enc.Save(pngStream);
+                    pngStream.Position = 0;
 
-                    using (Bitmap bitmap = new Bitmap(Asd))
+                    using (Bitmap bitmap = new Bitmap(pngStream))
                     {
                         using (MemoryStream ms = new MemoryStream())
                         {
@@ -1048,7 +1048,7 @@ namespace Launcher.Studio.Common
             foreach (char itemChar in itemChars)
             {
                 // convert decimal value to int
-                int intValue = (int)itemChar;
+                int intValue = itemChar;
                 // determine number as char
                 if (
                     (intValue >= 48 && intValue <= 57) // 0-9
