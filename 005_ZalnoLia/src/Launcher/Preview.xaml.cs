@@ -1525,8 +1525,10 @@ namespace Launcher
 							double currentVideoFileSize = appliedPreviewDuration * currentVideoSize / PreviewBar.CurrentThumb.Maximum;
 							if (File.Exists(workArgs.inputFile) && currentVideoFileSize > 0)
 							{
-								string driveName = workArgs.filename.Substring(0, workArgs.filename.IndexOf(':'));
-								var currentDiskDrive = Global.GetHardDiskFreeSpace(driveName);
+								// A network share has no drive letter to measure: its save goes on unchecked.
+								int driveEnd = workArgs.filename.IndexOf(':');
+								string driveName = driveEnd < 0 ? null : workArgs.filename.Substring(0, driveEnd);
+								var currentDiskDrive = driveName == null ? double.PositiveInfinity : Global.GetHardDiskFreeSpace(driveName);
 								if (currentVideoFileSize + 1000000 < currentDiskDrive * 1024 * 1024 * 1024)
 								{
 									StartUploading();

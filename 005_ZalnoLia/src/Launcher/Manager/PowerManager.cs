@@ -25,8 +25,7 @@ namespace Launcher.Manager
         public IntPtr LocalizedReasonModule;
         public uint LocalizedReasonId;
         public uint ReasonStringCount;
-        [MarshalAs(UnmanagedType.LPWStr)]
-        public string[] ReasonStrings;
+        public IntPtr ReasonStrings;
     }
     enum PowerRequestType
     {
